@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.OS;
+using Android.Views;
+using ZalnoRen.Domain;
+using ZalnoRen.Domain.Enums;
+using ZalnoRen.MVP.MvpInterfaces;
+using ZalnoRen.MVP.Selection.ChargeSelection;
+
+namespace DorneLor.UI
+{
+	public class FragmentChargeSelection : Fragment, IChargeSelectionView, IView<IChargeSelection>, IFragmentView
+	{
+		private WidgetTableView tableView;
+
+		private View view;
+
+		private int currentSelectedRow;
+
+		private IChargeSelection chargeSelectionPresenterCallbacks;
+
+		private IMenuItem menuItemModeFree;
+
+		private IMenuItem menuItemModePrepaid;
+
+		public event Action MyViewCreated;
+
+		public override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			SetHasOptionsMenu(hasMenu: true);
+		}
+
+		public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
+		{
+			inflater.Inflate(2131689473, menu);
+			if (menu.HasVisibleItems)
+			{
+				menuItemModeFree = menu.FindItem(2131296749);
+				menuItemModePrepaid = menu.FindItem(2131296750);
+			}
+			MyViewCreated?.Invoke();
+			base.OnCreateOptionsMenu(menu, inflater);
+		}
+
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+			if (view == null)
+			{
+				view = inflater.Inflate(2130903101, container, attachToRoot: false);
+			}
+			tableView = view.FindViewById<WidgetTableView>(2131296551);
+			tableView.TableHeaderTextColor = 2131492945;
+			return view;
+		}
+
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			base.OnOptionsItemSelected(item);
+			switch (item.ItemId)
+			{
+			case 2131296748:
+				chargeSelectionPresenterCallbacks.CancelSelection();
+				break;
+			case 2131296747:
+				chargeSelectionPresenterCallbacks.OnChargeSelected(currentSelectedRow, true);
+				break;
+			case 2131296749:
+				chargeSelectionPresenterCallbacks.SwitchMode(ChargeSelectionMode.FreeCharge);
+				break;
+			case 2131296750:
+				chargeSelectionPresenterCallbacks.SwitchMode(ChargeSelectionMode.PrepaidCharge);
+				break;
+			}
+			return true;
+		}
+
+		public void ShowTableOfCharges(List<TableContentRow> listOfRows, List<TableHeaderColumn> listOfHeaders)
+		{
+			tableView.Initialize(listOfHeaders, listOfRows, new TableSortingMode((ViewDefinitions)10, 0, asc: true), null);
+		}
+
+		public void onAttach(IChargeSelection presenter)
+		{
+			chargeSelectionPresenterCallbacks = presenter;
+			tableView.OnRowClick += delegate(int position)
+			{
+				currentSelectedRow = tableView.TableContentRows[position].Tag;
+			};
+		}
+
+		public void SwitchMode(ChargeSelectionMode mode)
+		{
+			switch (mode)
+			{
+			case ChargeSelectionMode.FreeCharge:
+				menuItemModeFree.SetVisible(visible: false);
+				menuItemModePrepaid.SetVisible(visible: true);
+				break;
+			case ChargeSelectionMode.PrepaidCharge:
+				menuItemModeFree.SetVisible(visible: true);
+				menuItemModePrepaid.SetVisible(visible: false);
+				break;
+			default:
+				menuItemModeFree.SetVisible(visible: false);
+				menuItemModePrepaid.SetVisible(visible: false);
+				break;
+			}
+		}
+	}
+}

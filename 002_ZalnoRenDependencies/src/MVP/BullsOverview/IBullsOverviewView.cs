@@ -1,0 +1,17 @@
+using ZalnoRen.Domain;
+using ZalnoRen.MVP.MvpInterfaces;
+using System.Collections.Generic;
+
+namespace ZalnoRen.MVP.BullsOverview {
+
+    public interface IBullsOverviewView : IView<IBullsOverviewPresenter>, IFragmentView {
+
+        void ShowTableOfBulls(List<TableContentRow> listOfRows, List<TableHeaderColumn> listOfHeaders, TableSortingMode sortingType);
+
+        void RestoreSelection(int position);
+
+        string FilterText();
+
+        List<TableContentRow> TableContentRows { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZalnoRen.MVP.DocumentBrowser
+{
+    public interface IDocumentBrowserPresenter
+    {
+        void OnFileSelection(int position);
+
+        void OnNavigateBack();
+    }
+}

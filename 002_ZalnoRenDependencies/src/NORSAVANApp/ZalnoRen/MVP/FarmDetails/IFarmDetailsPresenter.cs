@@ -1,0 +1,7 @@
+namespace ZalnoRen.MVP.FarmDetails
+{
+    public interface IFarmDetailsPresenter
+    {
+        void OnBackToFarmSelection();
+    }
+}

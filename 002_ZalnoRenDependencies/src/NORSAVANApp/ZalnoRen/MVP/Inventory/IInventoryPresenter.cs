@@ -1,0 +1,7 @@
+namespace ZalnoRen.MVP.Inventory
+{
+    public interface IInventoryPresenter
+    {
+        void OnSave();
+    }
+}

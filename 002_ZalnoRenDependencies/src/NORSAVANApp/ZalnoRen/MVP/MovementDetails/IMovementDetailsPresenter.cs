@@ -1,0 +1,7 @@
+namespace ZalnoRen.MVP.MovementDetails
+{
+    public interface IMovementDetailsPresenter
+    {
+        void OnBackToMovementSelection();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZalnoRen.MVP.MvpInterfaces
+{
+    public interface IPresenter {
+
+        void InitializeView();
+
+        object GUI { get; }
+    }
+}

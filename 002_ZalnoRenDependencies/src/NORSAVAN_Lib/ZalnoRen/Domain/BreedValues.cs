@@ -1,0 +1,92 @@
+namespace ZalnoRen.Domain
+{
+    public class BreedValues
+    {
+        public BreedValues() { }
+
+        public int Id { get; set; }
+        public string BullenNummer { get; set; }
+        public string Genomisch { get; set; }
+        public string Geburtsdatum { get; set; }
+        public string Zuechter { get; set; }
+        public string Besitzer { get; set; }
+        public string Vater { get; set; }
+        public string VaterVater { get; set; }
+        public string Mutter { get; set; }
+        public string MutterVater { get; set; }
+        public string MutterMutter { get; set; }
+        public string MutterMutterVater { get; set; }
+        public string MutterMutterMutter { get; set; }
+        public string RZM { get; set; }
+        public string RZE { get; set; }
+        public string RZS { get; set; }
+        public string RZN { get; set; }
+        public string RZR { get; set; }
+        public string RZG { get; set; }
+        public string RZMSicherheit { get; set; }
+        public string RZESicherheit { get; set; }
+        public string RZSSicherheit { get; set; }
+        public string RZNSicherheit { get; set; }
+        public string RZRSicherheit { get; set; }
+        public string RZGSicherheit { get; set; }
+        public string Eigenschaft1 { get; set; }
+        public string Eigenschaft2 { get; set; }
+        public string Eigenschaft3 { get; set; }
+        public string Eigenschaft4 { get; set; }
+        public string Eigenschaft5 { get; set; }
+        public string MilchKg { get; set; }
+        public string FettProz { get; set; }
+        public string FettKg { get; set; }
+        public string EiweissProz { get; set; }
+        public string EiweissKg { get; set; }
+        public string MilchTyp { get; set; }
+        public string Koerper { get; set; }
+        public string Fundament { get; set; }
+        public string Euter { get; set; }
+        public int Groesse { get; set; }
+        public int Milchcharakter { get; set; }
+        public int Koerpertiefe { get; set; }
+        public int Staerke { get; set; }
+        public int Beckenneigung { get; set; }
+        public int Beckenbreite { get; set; }
+        public int Hinterbeinwinklung { get; set; }
+        public int Klauenwinkel { get; set; }
+        public int Sprunggelenk { get; set; }
+        public int Hinterbeinstellung { get; set; }
+        public int Bewegung { get; set; }
+        public int Hintereuterhoehe { get; set; }
+        public int Zentralband { get; set; }
+        public int StrichplazierungVorne { get; set; }
+        public int StrichplazierungHinten { get; set; }
+        public int VordereuterAufhaengung { get; set; }
+        public int Eutertiefe { get; set; }
+        public int Strichlaenge { get; set; }
+        public string AAaCode { get; set; }
+        public string RZD { get; set; }
+        public string RZKm { get; set; }
+        public string RZKd { get; set; }
+        public string RZDSicherheit { get; set; }
+        public string RZKmSicherheit { get; set; }
+        public string RZKdSicherheit { get; set; }
+        public string RZFit { get; set; }
+        public string RZFitSicherheit { get; set; }
+        public string RZRobot { get; set; }
+        public string RZRobotSicherheit { get; set; }
+        public string MilchleistungTochter { get; set; }
+        public string MilchleistungBetrieb { get; set; }
+        public string ExterieurTochter { get; set; }
+        public string ExterieurBetrieb { get; set; }
+        public string RZGesund { get; set; }
+        public string RZGesundSicherheit { get; set; }
+        public string RzRepro { get; set; }
+        public string RzReproSicherheit { get; set; }
+        public string RZMetabol { get; set; }
+        public string RZMetabolSicherheit { get; set; }
+        public string RZKlauen { get; set; }
+        public string RZKlauenSicherheit { get; set; }
+        public string DDControl { get; set; }
+        public string DDControlSicherheit { get; set; }
+        public string RZEuterFit { get; set; }
+        public string RZEuterFitSicherheit { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZalnoRen.Database.Updates
+{
+    public interface IUpdateDatabase
+    {
+        bool ChangeVersionOfDatabase();
+        bool Update();
+    }
+}

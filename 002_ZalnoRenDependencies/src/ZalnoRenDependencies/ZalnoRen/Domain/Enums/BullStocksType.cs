@@ -1,0 +1,9 @@
+namespace ZalnoRen.Domain.Enums
+{
+    public enum BullStocksType
+    {
+        Prepaid = 0,
+        Free = 1,
+        None = 2
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZalnoRen.Domain.Enums
+{
+    public enum ChargeSelectionMode
+    {
+        None = 0,
+        Free = 1,
+        Prepaid = 2
+    }
+}

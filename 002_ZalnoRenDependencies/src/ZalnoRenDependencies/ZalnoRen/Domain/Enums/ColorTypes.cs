@@ -1,0 +1,12 @@
+namespace ZalnoRen.Domain.Enums
+{
+    internal enum ColorTypes
+    {
+        Red,
+        Blue,
+        Green,
+        Black,
+        Gray,
+        Default
+    }
+}

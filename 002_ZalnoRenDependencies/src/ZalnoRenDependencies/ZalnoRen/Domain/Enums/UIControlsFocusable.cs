@@ -1,0 +1,17 @@
+namespace ZalnoRen.Domain.Enums
+{
+    public enum UIControlsFocusable
+    {
+        ANIMALNUMBER1 = 0,
+        ANIMALNUMBER2 = 1,
+        EMBRYOTRANSFER = 2,
+        ANIMALTYPE = 3,
+        BULLNUMBER = 4,
+        CHARGENUMBER = 5,
+        PORTION = 6,
+        PAIDBY = 7,
+        REPRESENTATIONTYPE = 8,
+        REPRESENTATIVENUMBER = 9,
+        CONTAINERNUMBER = 10,
+    }
+}

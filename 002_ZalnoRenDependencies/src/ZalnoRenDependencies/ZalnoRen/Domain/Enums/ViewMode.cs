@@ -1,0 +1,10 @@
+namespace ZalnoRen.Domain.Enums
+{
+    public enum ViewMode
+    {
+        CREATE = 1,
+        READ = 2,
+        UPDATE = 3,
+        DELETE = 4
+    }
+}

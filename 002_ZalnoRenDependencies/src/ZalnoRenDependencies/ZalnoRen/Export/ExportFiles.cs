@@ -1,0 +1,11 @@
+namespace ZalnoRen.Export
+{
+    internal enum ExportFiles
+    {
+        BullStocks,
+        InseminationsAndServices,
+        StorageForFarms,
+        StorageForBulls,
+        Inventur
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZalnoRen.ImportCSV.charges
+{
+    internal enum ChargeFileFields
+    {
+        BullNumber,
+        ChargeNumber,
+        ContainerNumber,
+        FarmNumber
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ZalnoRen.MVP.AnimalLactation
+{
+    public interface IViewRecommendedCopulation
+    {
+        event Action<int> RaiseSelectedRow;
+    }
+}

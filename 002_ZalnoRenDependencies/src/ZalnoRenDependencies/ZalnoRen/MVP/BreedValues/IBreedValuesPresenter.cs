@@ -1,0 +1,9 @@
+using ZalnoRen.MVP.MvpInterfaces;
+
+namespace ZalnoRen.MVP.BreedValues
+{
+    public interface IBreedValuesPresenter : IPresenter
+    {
+        void OnBackToBullSelection();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZalnoRen.MVP.BullDetails
+{
+    public interface IBullDetailsPresenter
+    {
+        void OnBackToBullSelection();
+    }
+}

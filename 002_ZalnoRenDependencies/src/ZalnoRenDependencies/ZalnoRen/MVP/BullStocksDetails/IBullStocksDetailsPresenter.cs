@@ -1,0 +1,7 @@
+namespace ZalnoRen.MVP.BullStocksDetails
+{
+    public interface IBullStocksDetailsPresenter
+    {
+        void OnOkClicked();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peltator.Pdf.Generator.Domain
+{
+    public enum FontFace
+    {
+        Helvetiva = 0,
+        Courier = 8,
+        TimesRoman = 4
+    }
+}

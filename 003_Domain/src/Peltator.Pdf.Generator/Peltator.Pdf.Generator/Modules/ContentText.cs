@@ -1,0 +1,3 @@
+namespace Peltator.Pdf.Generator.Modules
+{
+}
