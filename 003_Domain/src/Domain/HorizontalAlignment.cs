@@ -4,6 +4,8 @@ namespace Peltator.Pdf.Generator.Domain
     {
         Left = 0,
         Center = 1,
-        Right = 2
+        Right = 2,
+        LEFT = Left,
+        RIGHT = Right
     }
 }

@@ -25,7 +25,7 @@ namespace Peltator.Pdf.Generator
         public double MarginTop { get; set; }
         public double MarginBottom { get; set; }
 
-        public bool Create(PrintModules printModules, FileInfo file, Domain.FontFace fontFace, double fontSize)
+        public bool Create(PrintModules printModules, FileInfo file, Domain.FontFace fontFace = Domain.FontFace.Helvetica, double fontSize = 10d)
         {
             try
             {

@@ -18,7 +18,7 @@ namespace Peltator.Pdf.Generator
             return new[] { color.R, color.G, color.B };
         }
 
-        public static string CropStringToWidth(string str, double width, PdfFont font)
+        public static string CropStringToWidth(this string str, double width, PdfFont font)
         {
             double strWidth = PdfTextEngine.MeasureString(str, font).Width;
             while (strWidth > width)
@@ -29,7 +29,7 @@ namespace Peltator.Pdf.Generator
             return str;
         }
 
-        public static int CountStringOccurrence(string text, string pattern)
+        public static int CountStringOccurrence(this string text, string pattern)
         {
             // Loop through all instances of 'pattern' in 'text'.
             int count = 0;

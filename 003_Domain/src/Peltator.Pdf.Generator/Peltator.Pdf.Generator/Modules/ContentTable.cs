@@ -27,7 +27,7 @@ namespace Peltator.Pdf.Generator.Modules
             set { _forecolor = Shared.GetXFiniumColor(value); }
         }
 
-        public ContentTableGroupedWithSubtotal(DataTable table, List<ColumnInfo> columnInfos, int columnForGrouping, int[] columnsForSubTotal)
+        public ContentTableGroupedWithSubtotal(DataTable table, List<ColumnInfo> columnInfos, int columnForGrouping, params int[] columnsForSubTotal)
         {
             Table = table;
             ColumnInfos = columnInfos;

@@ -67,7 +67,7 @@ namespace Peltator.Pdf.Generator.Modules
         /// <param name="table">Zu erstellende Tabelle</param>
         /// <param name="columnInfos">Tabellen-Spaltendefinition</param>
         /// <param name="columnsForSubTotal">Spaltenindizes, für die Summen berechnet werden</param>
-        public ContentTableWithSubtotal(DataTable table, List<ColumnInfo> columnInfos, int[] columnsForSubTotal)
+        public ContentTableWithSubtotal(DataTable table, List<ColumnInfo> columnInfos, params int[] columnsForSubTotal)
         {
             Table = table;
             ColumnInfos = columnInfos;
