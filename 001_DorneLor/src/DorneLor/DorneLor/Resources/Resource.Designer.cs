@@ -6,7 +6,7 @@ namespace DorneLor {
 	/// </summary>
 	public partial class Resource {
 
-		public class Dimension {
+		public partial class Dimension {
 			public const int ActivityHorizontalPadding = 2131230883;
 			public const int ActivityPaneSpacing = 2131230885;
 			public const int ActivityVerticalPadding = 2131230884;
@@ -182,7 +182,7 @@ namespace DorneLor {
 			}
 		}
 		
-		public class Drawable {
+		public partial class Drawable {
 			public const int abc_ab_share_pack_mtrl_alpha = 2130837504;
 			public const int abc_action_bar_item_background_material = 2130837505;
 			public const int abc_btn_borderless_material = 2130837506;

@@ -8,7 +8,7 @@ namespace DorneLor {
 	/// and updated when the project is built.  Modifcations to this file will be lost when the project is built.
 	/// </summary>
 	public partial class Resource {
-		public class Id {
+		public partial class Id {
             public const int ALT = 2131296306;
             public const int BackupExportFilesLayout = 2131296618;
             public const int BreedValuesChart = 2131296536;
@@ -558,7 +558,7 @@ namespace DorneLor {
 			}
 		}
 		
-		public class Layout {
+		public partial class Layout {
             public const int abc_action_bar_title_item = 2130903040;
             public const int abc_action_bar_up_container = 2130903041;
             public const int abc_action_menu_item_layout = 2130903042;
