@@ -275,6 +275,11 @@ namespace Android.App
         {
         }
 
+        /// <summary>Called by the host before it delivers the user's input (tap, typing, pick, menu, dialog, back).</summary>
+        public virtual void OnUserInteraction()
+        {
+        }
+
         protected virtual void OnStop()
         {
         }

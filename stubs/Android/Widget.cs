@@ -439,6 +439,13 @@ namespace Android.Widget
         public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        /// <summary>Earliest and latest date the user may choose, in milliseconds since 1970 (UTC).</summary>
+        public long MinDate { get; set; }
+
+        public long MaxDate { get; set; }
+
+        public System.DateTime DateTime { get; set; } = System.DateTime.Today;
     }
 
     #endregion
@@ -609,6 +616,11 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
+
+        public override Java.Lang.Object GetItem(int position)
+        {
+            return this[position] as Java.Lang.Object;
+        }
     }
 
     /// <summary>Shows each item's text in a TextView.</summary>

@@ -185,6 +185,10 @@ namespace AndroidHost
 
         private string Run(string verb, string[] args)
         {
+            if (verb != "screen" && verb != "wait" && verb != "quit" && _activity != null)
+            {
+                OnUiThread(() => { _activity.OnUserInteraction(); return ""; });
+            }
             switch (verb)
             {
                 case "screen":

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Threading;
-using ZalnoRen.Database.Repositories;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;

@@ -147,11 +147,11 @@ namespace ZalnoRen.MVP.ProcessDetails
 				{
 					if (_editModeEnabled)
 					{
-						_processDetailsView.EnableViewElements (ViewMode.UPDATE, false);
+						_processDetailsView.EnableViewElements ((int)ViewMode.UPDATE, false);
 					}
 					else
 					{
-						_processDetailsView.EnableViewElements (ViewMode.UPDATE, true);
+						_processDetailsView.EnableViewElements ((int)ViewMode.UPDATE, true);
 					}
 				}
 				_processDetailsView.EnableEditMode (_editMode);
@@ -718,7 +718,7 @@ namespace ZalnoRen.MVP.ProcessDetails
 		{
 			_editModeEnabled = true;
 			_viewMode = ViewMode.UPDATE;
-			_processDetailsView.EnableViewElements (_viewMode, false);
+			_processDetailsView.EnableViewElements ((int)_viewMode, false);
 		}
 
 		public void OnSaveEdit ()
@@ -744,7 +744,7 @@ namespace ZalnoRen.MVP.ProcessDetails
 					}
 
 					_viewMode = ViewMode.READ;
-					_processDetailsView.EnableViewElements(ViewMode.UPDATE, true);
+					_processDetailsView.EnableViewElements((int)ViewMode.UPDATE, true);
 					_editModeEnabled = false;
 
 					OnShowTable();
@@ -766,7 +766,7 @@ namespace ZalnoRen.MVP.ProcessDetails
 			SetDefaultValues ();
 			_searching = false;
 
-			_processDetailsView.EnableViewElements (ViewMode.UPDATE, true);
+			_processDetailsView.EnableViewElements ((int)ViewMode.UPDATE, true);
 		}
 		#endregion
 	}

@@ -6,7 +6,6 @@ using Android.Widget;
 using ZalnoRen.MVP.UserLogin;
 using Java.Lang;
 using System;
-using ZalnoRen.Helpers;
 using Android.Support.V4.View;
 
 namespace DorneLor.UI

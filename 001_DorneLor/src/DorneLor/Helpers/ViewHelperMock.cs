@@ -120,7 +120,7 @@ namespace DorneLor.Helpers
         public void ApplicationExit()
         {
             _logger.InfoFormat("Start new intent to close Activity");
-            Process.KillProcess(Process.MyPid());
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
         }
 
         public void ApplicationRestart()

@@ -11,7 +11,6 @@ using Android.Support.V4.View;
 using Android.Support.V7.Widget;
 using Android.Graphics;
 using Android.Text;
-using Android.Text.Style;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.MVP.Movements;

@@ -10,7 +10,6 @@ using ZalnoRen.Domain.Enums;
 using System.Collections.Generic;
 using ZalnoRen.MVP.MovementsOverview;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.Other;
 
 namespace DorneLor.UI
 {

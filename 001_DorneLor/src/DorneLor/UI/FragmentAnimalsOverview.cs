@@ -7,12 +7,9 @@ using Android.Runtime;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using DorneLor.UI.CustomViews;
 using ZalnoRen.Domain;
 using ZalnoRen.MVP.AnimalsOverview;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.Utility.Helper;
-using ZalnoRen.Utility.Mediator;
 
 
 namespace DorneLor.UI

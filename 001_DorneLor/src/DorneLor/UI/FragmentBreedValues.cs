@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using DorneLor.UI.CustomViews;
 using ZalnoRen.Domain;
 using ZalnoRen.MVP.BreedValues;
 using ZalnoRen.MVP.MvpInterfaces;

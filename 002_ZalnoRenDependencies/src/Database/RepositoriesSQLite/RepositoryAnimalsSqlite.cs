@@ -1,4 +1,3 @@
-using Android.Database;
 using Mono.Data.Sqlcipher;
 using ZalnoRen.Database.RepositoryInterfaces;
 using ZalnoRen.Domain;

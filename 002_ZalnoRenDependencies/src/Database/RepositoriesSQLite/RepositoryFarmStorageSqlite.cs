@@ -1,10 +1,7 @@
-using Android.Database;
 using ZalnoRen.Database.RepositoryInterfaces;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
-using ZalnoRen.Helpers;
-using ZalnoRen.Helpers.IoC;
 using Mono.Data.Sqlcipher;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
-using ZalnoRen.Helper.FuncsAndActions;
 using ZalnoRen.MVP.MvpInterfaces;
 using System;
 using System.Collections.Generic;

@@ -198,7 +198,7 @@ namespace ZalnoRen.Helper
             if (visitorService != null && !processHasServices && !processHasInseminations)
             {
                 viewHelper.ShowDialogYesNo(R.GetString(Resource.String.HeaderWarning),R.GetString(Resource.String.QuestionCancelVisitorFee),R.GetString(Resource.String.ButtonTextYes), R.GetString(Resource.String.ButtonTextNo),
-                     cancelDataset: () =>
+                     SelPositive: () =>
                      {
                         Codeset statusErfasstUnbekannt = _codesetRep.GetCodesetWithName(DatasetStatus_KZ_STATUSBEWSATZ.KZ_STATUSBEWSATZ_GELOESCHT_UNBEKANNT.ToString());
                          Codeset statusErfasstBernommen = _codesetRep.GetCodesetWithName(DatasetStatus_KZ_STATUSBEWSATZ.KZ_STATUSBEWSATZ_GELOESCHT_BEKANNT.ToString());
@@ -213,7 +213,7 @@ namespace ZalnoRen.Helper
                          }
                          ManageAmountInCash(process, viewHelper);
                      },
-                     ignoreDataset: () =>
+                     SelNegative: () =>
                      {
                          ManageAmountInCash(process, viewHelper);
                      });

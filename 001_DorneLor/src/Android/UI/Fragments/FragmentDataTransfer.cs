@@ -5,7 +5,6 @@ using Android.Views;
 using Android.App;
 using Android.Widget;
 using DorneLor.Helpers;
-using DorneLor.Resources.layout;
 using Android.Telephony;
 
 namespace DorneLor.UI

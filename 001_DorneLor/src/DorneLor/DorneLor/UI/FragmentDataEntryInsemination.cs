@@ -8,13 +8,10 @@ using ZalnoRen.MVP.DataEntry.DataEntryInsemination;
 using ZalnoRen.MVP.MvpInterfaces;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.Utilities;
 using Java.Util;
 using Android.Views.InputMethods;
 using Android.Content;
 using Android.Support.V4.Content;
-using DorneLor.Utilities;
-using ZalnoRen.Utilities.DateTimeUtilitys;
 using System.Text.RegularExpressions;
 
 namespace DorneLor.UI

@@ -4,12 +4,10 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using ZalnoRen.Resource;
 using System;
 using ZalnoRen.MVP;
 using ZalnoRen.MVP.Licencing;
 using Android.Text;
-using ZalnoRen.Utilities;
 
 namespace DorneLor.UI
 {

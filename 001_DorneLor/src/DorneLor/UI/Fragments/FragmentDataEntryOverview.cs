@@ -10,7 +10,6 @@ using DorneLor.Helpers;
 using ZalnoRen.Database;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.Domain.Services;
 using ZalnoRen.MVP.DataEntryOverview;
 using ZalnoRen.MVP.MvpInterfaces;
 using Toolbar = Android.Support.V7.Widget.Toolbar;

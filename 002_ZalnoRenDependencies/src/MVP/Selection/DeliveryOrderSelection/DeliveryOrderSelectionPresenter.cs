@@ -79,8 +79,8 @@ namespace ZalnoRen.MVP.Selection.DeliveryOrderSelection {
 
         private void PrepareHeadersOfDeliveryOrdersTable() {
             _headerForDeliveryOrdersTable = new List<TableHeaderColumn>();
-            _headerForDeliveryOrdersTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldDeliveryOrder), 60, typeof(string), TextAlign.LEFT));
-            _headerForDeliveryOrdersTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldDate), 40, typeof(DateTime), TextAlign.LEFT));
+            _headerForDeliveryOrdersTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldDeliveryOrder), 60, typeof(string), TextAlign.LEFT, true));
+            _headerForDeliveryOrdersTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldDate), 40, typeof(DateTime), TextAlign.LEFT, true));
         }
 
         private void SetDefaultValues() {

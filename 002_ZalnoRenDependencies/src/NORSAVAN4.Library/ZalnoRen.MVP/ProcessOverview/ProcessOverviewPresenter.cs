@@ -8,7 +8,6 @@ using ZalnoRen.MVP.MvpInterfaces;
 using ZalnoRen.MVP.Selection.FarmSelection;
 using System.Threading;
 using ZalnoRen.MVP.ProcessDetails;
-using ZalnoRen.MVP.DataEntry.DataEntryEFNC;
 using ZalnoRen.MVP.DataEntry.DataEntryInsemination;
 
 namespace ZalnoRen.MVP.ProcessOverview
@@ -100,9 +99,9 @@ namespace ZalnoRen.MVP.ProcessOverview
 		private void PrepareHeadersForTable ()
 		{
 			headerForTable = new List<TableHeaderColumn> () {
-				new TableHeaderColumn (R.GetString (Resource.String.FieldProcess), width: 34, tableColumnType: typeof(string), textAlign: TextAlign.LEFT, lastColumnInRow: true),
-				new TableHeaderColumn (R.GetString (Resource.String.FieldDate), width: 33, tableColumnType: typeof(DateTime), textAlign: TextAlign.LEFT, lastColumnInRow: true),
-				new TableHeaderColumn (R.GetString (Resource.String.FieldFarm), width: 33, tableColumnType: typeof(string), textAlign: TextAlign.LEFT, lastColumnInRow: false)
+				new TableHeaderColumn (R.GetString (Resource.String.FieldProcess), 34, typeof(string), TextAlign.LEFT, true),
+				new TableHeaderColumn (R.GetString (Resource.String.FieldDate), 33, typeof(DateTime), TextAlign.LEFT, true),
+				new TableHeaderColumn (R.GetString (Resource.String.FieldFarm), 33, typeof(string), TextAlign.LEFT, true)
 			};
 			if (_currentSortingType != null)
 			{

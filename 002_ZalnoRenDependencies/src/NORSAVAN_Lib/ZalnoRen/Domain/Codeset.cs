@@ -46,5 +46,10 @@ namespace ZalnoRen.Domain
         public string Value { get; set; }
         public string SpecialValue{ get; set; }
         public bool IsCodesetOfPellevik { get; set; }
+
+        /// <summary>
+        /// Same flag as <see cref="IsCodesetOfPellevik"/> (column codesetRuw): the codeset comes from the office.
+        /// </summary>
+        public bool IsCodesetOfRuw { get => IsCodesetOfPellevik; set => IsCodesetOfPellevik = value; }
     }
 }

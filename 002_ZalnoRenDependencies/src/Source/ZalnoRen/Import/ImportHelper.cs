@@ -16,6 +16,12 @@ namespace ZalnoRen.ImportCSV
 
         protected ILog adr = LogManager.GetLogger("ImportHelper");
 
+        protected IViewHelper _viewHelper { get => ads; set => ads = value; }
+
+        protected IViewHelper ViewHelper { get => ads; set => ads = value; }
+
+        protected ILog Log => adr;
+
         protected int FAMRNUMBER_LENGTH = 8;
         protected int BULLNUMBER_LENGTH = 8;
         protected int BIC_FATHER_LENGTH = 2;

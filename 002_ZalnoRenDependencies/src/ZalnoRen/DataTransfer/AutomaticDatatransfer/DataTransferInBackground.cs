@@ -166,7 +166,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
 
         #region DataTransfer
 
-        public void ReceiveAndSendInBackground(Action successAction, Action<string> failedAction) {
+        public void ReceiveAndSendInBackground(Action onFilesReceivedAndSended, Action<string> failedAction) {
             if (_ftpClient != null && PrepareFtpConnection()) {
                 if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped) {
                     _logger.InfoFormat("Das Automatische Emfangen/Exportieren der Daten starten...");
@@ -187,7 +187,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                             if (updateDatabaseSuccess) {
                                 //case of new download
                                 CleanInventoryEntries();
-                                DownloadDataAfterSuccessfullUpload(successAction, failedAction);
+                                DownloadDataAfterSuccessfullUpload(onFilesReceivedAndSended, failedAction);
                             }
                             else {
                                 failedAction?.Invoke(
@@ -235,7 +235,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
             _logger.InfoFormat("Finish Download of Files...");
         }
 
-        public void DownloadConnectionProtocolFile(Action successAction, Action<string> failedAction) {
+        public void DownloadConnectionProtocolFile(Action onConnectionSuccessful, Action<string> failedAction) {
             bool success = true;
             try {
                 if (_ftpClient != null && PrepareFtpConnection()) {
@@ -253,7 +253,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                     _logger.InfoFormat("Download Connection-Protocol-File: log.pr2");
 
                     if (_ftpClient.FileExists(connectionProtocolFileNameRemote)) {
-                        bool result = _ftpClient.DownloadFile(connectionProtocolFileNameLocal, connectionProtocolFileNameRemote, verifyOptions: FtpVerify.Retry);
+                        bool result = _ftpClient.DownloadFile(connectionProtocolFileNameLocal, connectionProtocolFileNameRemote, verifyOptions: FtpVerify.Retry) == FtpStatus.Success;
                         FileInfo fi = new FileInfo(connectionProtocolFileNameLocal);
                         long receivedFileSize = _ftpClient.GetFileSize(connectionProtocolFileNameRemote);
                         if (!result || (result && receivedFileSize != fi?.Length)) {
@@ -275,7 +275,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                         failedAction?.Invoke("Fehler beim Herunterladen der Log.pr2 vom FTP-Server!");
                     }
                     else {
-                        successAction?.Invoke();
+                        onConnectionSuccessful?.Invoke();
                     }
                 }
                 else {
@@ -297,7 +297,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                     _ftpClient.DeleteFile(connectionProtocolFileNameRemote);
                 }
                 bool r = _ftpClient.UploadFile(localExportFile, connectionProtocolFileNameRemote,
-                    FtpExists.Overwrite, verifyOptions: FtpVerify.None);
+                    FtpRemoteExists.Overwrite, verifyOptions: FtpVerify.None) == FtpStatus.Success;
                 FileInfo fe = new FileInfo(localExportFile);
                 long remoteSize = _ftpClient.GetFileSize(connectionProtocolFileNameRemote);
                 if (!r || (r && remoteSize != fe?.Length)) {
@@ -330,7 +330,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                 _ftpClient.DeleteFile(connectionProtocolFileNameRemote);
             }
             bool restore = _ftpClient.UploadFile(localImportPathAndFile, connectionProtocolFileNameRemote,
-                FtpExists.Overwrite, verifyOptions: FtpVerify.None);
+                FtpRemoteExists.Overwrite, verifyOptions: FtpVerify.None) == FtpStatus.Success;
             FileInfo importLocalFi = new FileInfo(localImportPathAndFile);
             long importRemoteSize = _ftpClient.GetFileSize(connectionProtocolFileNameRemote);
             if (!restore || (restore && importRemoteSize != importLocalFi?.Length)) {
@@ -348,7 +348,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
             }
         }
 
-        public bool UploadErrorProtocolFile(Action<bool> successAction, Action<string> failedAction) {
+        public bool UploadErrorProtocolFile(Action<bool> onProtocolFileUploaded, Action<string> failedAction) {
             string errorProtocolLocalFileAndPath = Path.Combine(_viewHelper.DirectoryExport, "ErrorProtocol.txt");
             string errorProtocolRemoteFileAndPath = Path.Combine(_technicianDownloadFolderFTP, "ErrorProtocol.txt");
             FileInfo fi = new FileInfo(errorProtocolLocalFileAndPath);
@@ -359,7 +359,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                         if (_ftpClient.FileExists(errorProtocolRemoteFileAndPath)) {
                             _ftpClient.DeleteFile(errorProtocolRemoteFileAndPath);
                         }
-                        bool result = _ftpClient.UploadFile(errorProtocolLocalFileAndPath, errorProtocolRemoteFileAndPath, FtpExists.Overwrite, verifyOptions: FtpVerify.None);
+                        bool result = _ftpClient.UploadFile(errorProtocolLocalFileAndPath, errorProtocolRemoteFileAndPath, FtpRemoteExists.Overwrite, verifyOptions: FtpVerify.None) == FtpStatus.Success;
                         FileInfo info = new FileInfo(errorProtocolLocalFileAndPath);
                         long size = _ftpClient.GetFileSize(errorProtocolRemoteFileAndPath);
                         if (!result || (result && size != info?.Length)) {
@@ -376,11 +376,11 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                     }
                     var message = R.GetString(Resource.String.MessageBackupDBSuccessfull);
                     _logger.InfoFormat(message);
-                    successAction?.Invoke(_restartApp);
+                    onProtocolFileUploaded?.Invoke(_restartApp);
                     return true;
                 }
                 _logger.InfoFormat("Es wurde keine ErrorProtocol.txt-Datei gefunden!");
-                successAction?.Invoke(_restartApp);
+                onProtocolFileUploaded?.Invoke(_restartApp);
                 return true;
             }
             catch (Exception e) {
@@ -391,7 +391,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
             }
         }
 
-        public void DownloadProtocolFile(Action successAction, Action<string> failedAction) {
+        public void DownloadProtocolFile(Action onProtocolFileDownloaded, Action<string> failedAction) {
             bool success = true;
             try {
                 if (_ftpClient != null && PrepareFtpConnection()) {
@@ -404,7 +404,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                         File.Delete(protocolFileNameLocal);
                     }
                     if (_ftpClient.FileExists(protocolFileRemote)) {
-                        bool result = _ftpClient.DownloadFile(protocolFileNameLocal, protocolFileRemote);
+                        bool result = _ftpClient.DownloadFile(protocolFileNameLocal, protocolFileRemote) == FtpStatus.Success;
                         FileInfo fi = new FileInfo(protocolFileNameLocal);
                         long size = _ftpClient.GetFileSize(protocolFileRemote);
                         if (!result || (result && fi?.Length != size)) {
@@ -420,7 +420,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                         }
                     }
                     if (success) {
-                        successAction?.Invoke();
+                        onProtocolFileDownloaded?.Invoke();
                     }
                     else {
                         failedAction?.Invoke(R.GetString(Resource.String.ErrorMessageFailedConnectToFTP));
@@ -509,7 +509,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                                 string localFile = Path.Combine(_viewHelper.DirectoryImport, fileName);
                                 _logger.InfoFormat("Downloading file, from technician directory:" + fileName);
                                 if (_ftpClient.FileExists(remoteFile)) {
-                                    bool result = _ftpClient.DownloadFile(localFile, remoteFile);
+                                    bool result = _ftpClient.DownloadFile(localFile, remoteFile) == FtpStatus.Success;
                                     FileInfo fi = new FileInfo(localFile);
                                     long size = _ftpClient.GetFileSize(remoteFile);
                                     if (!result ||
@@ -533,7 +533,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                     foreach (var file in techItems) {
                         string localFile = Path.Combine(_viewHelper.DirectoryImport, file.Name);
                         if (file.Name.Split('.').Last() == "pdf" && _ftpClient.FileExists(file.FullName)) {
-                            bool result = _ftpClient.DownloadFile(localFile, file.FullName, verifyOptions: FtpVerify.Retry);
+                            bool result = _ftpClient.DownloadFile(localFile, file.FullName, verifyOptions: FtpVerify.Retry) == FtpStatus.Success;
                             FileInfo fi = new FileInfo(localFile);
                             long size = _ftpClient.GetFileSize(file.FullName);
                             if (!result || (result && fi?.Length != size)) {
@@ -556,7 +556,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                                 string localFile = Path.Combine(_viewHelper.DirectoryImport, fileName);
                                 _logger.InfoFormat("Downloading file, from public directory:" + fileName);
                                 if (_ftpClient.FileExists(remoteFile)) {
-                                    bool result = _ftpClient.DownloadFile(localFile, remoteFile);
+                                    bool result = _ftpClient.DownloadFile(localFile, remoteFile) == FtpStatus.Success;
                                     FileInfo fi = new FileInfo(localFile);
                                     long size = _ftpClient.GetFileSize(remoteFile);
                                     if (!result ||
@@ -606,7 +606,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
             }
             if (PrepareFtpConnection()) {
                 if (_ftpClient.DirectoryExists(_technicianUpdateFolderFTP) && _ftpClient.FileExists(updateFile)) {
-                    bool result = _ftpClient.DownloadFile(tempFile, updateFile);
+                    bool result = _ftpClient.DownloadFile(tempFile, updateFile) == FtpStatus.Success;
                     long size = _ftpClient.GetFileSize(updateFile);
                     if (!result || (result && _ftpClient.FileExists(updateFile) && tmpFi?.Length != size)) {
                         failedAction?.Invoke(R.GetString(Resource.String.FailedToDownloadAllData));
@@ -669,8 +669,8 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                         string remoteFileAndPath = Path.Combine(_technicianDownloadFolderFTP, fileToExport);
                         FileInfo localFileInfo = new FileInfo(localFile);
                         _exportedFilesRep.SaveFileInDatabase(fileToExport);
-                        if (!_ftpClient.UploadFile(localFile, remoteFileAndPath, FtpExists.Overwrite,
-                            verifyOptions: FtpVerify.None)) {
+                        if (_ftpClient.UploadFile(localFile, remoteFileAndPath, FtpRemoteExists.Overwrite,
+                            verifyOptions: FtpVerify.None) != FtpStatus.Success) {
                             CloseConnection();
                             _logger.ErrorFormat("Die Datei " + fileToExport +
                                                 " kann nicht auf den FTP-Server hochgeladen werden! Verbindung wird geschlossen.");
@@ -738,7 +738,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                                     _ftpClient.DeleteFile(remoteFile);
                                 }
                                 counter++;
-                                _ftpClient.UploadFile(protocolFileNameLocal, remoteFile, FtpExists.Overwrite, verifyOptions: FtpVerify.None);
+                                _ftpClient.UploadFile(protocolFileNameLocal, remoteFile, FtpRemoteExists.Overwrite, verifyOptions: FtpVerify.None);
                             }
                             else {
                                 //delete file
@@ -796,7 +796,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                     if (_ftpClient.FileExists(destinationDbRemote)) {
                         _ftpClient.DeleteFile(destinationDbRemote);
                     }
-                    bool result = _ftpClient.UploadFile(localDb, destinationDbRemote, FtpExists.Overwrite, verifyOptions: FtpVerify.None);
+                    bool result = _ftpClient.UploadFile(localDb, destinationDbRemote, FtpRemoteExists.Overwrite, verifyOptions: FtpVerify.None) == FtpStatus.Success;
                     FileInfo fi = new FileInfo(localDb);
                     long size = _ftpClient.GetFileSize(destinationDbRemote);
                     if (!result || (result && size != fi?.Length)) {

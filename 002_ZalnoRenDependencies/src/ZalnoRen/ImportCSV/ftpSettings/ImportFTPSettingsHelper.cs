@@ -26,6 +26,7 @@ namespace ZalnoRen.ImportCSV.ftpSettings
         private ErrorType _errorType = ErrorType.None;
 
         private int _currentFieldNumber = -1;
+        private log4net.ILog log = log4net.LogManager.GetLogger("ImportFTPSettingsHelper");
 
         private string _ftpServerName = "";
         private string _ftpUsername = "";

@@ -217,7 +217,7 @@ namespace ZalnoRen.MVP.BullsOverview
             _bullsOverviewView.MyViewCreated -= InitializeView;
             _bullsOverviewView = null;
 
-            _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, bBackPressed: false);
+            _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, createPresenter: false);
             _bullsOverviewView.MyViewCreated += InitializeView;
         }
 
@@ -464,7 +464,7 @@ namespace ZalnoRen.MVP.BullsOverview
             //activate Bullstocks overview
             _bullStocksDetailsPresenter = null;
             _bullStocksDetailsView = null;
-            _bullStocksDetailsView = (IBullStocksDetailsView)_viewHelper.SwitchView(ViewDefinitions.BullStocksDetails, bBackPressed: false);
+            _bullStocksDetailsView = (IBullStocksDetailsView)_viewHelper.SwitchView(ViewDefinitions.BullStocksDetails, createPresenter: false);
             _bullStocksDetailsPresenter = new BullStocksDetailsPresenter(_bullStocksDetailsView, _viewHelper);
             _bullStocksDetailsPresenter.CurrentBullId = bullId;
             _bullStocksDetailsPresenter.Prepaid = prepaid;
@@ -487,7 +487,7 @@ namespace ZalnoRen.MVP.BullsOverview
                 //create bullDetailsView
                 _bullDetailsView = null;
                 _bullDetailsPresenter = null;
-                _bullDetailsView = (IBullDetailsView)this._viewHelper.SwitchView(ViewDefinitions.BullDetails, bBackPressed: false);
+                _bullDetailsView = (IBullDetailsView)this._viewHelper.SwitchView(ViewDefinitions.BullDetails, createPresenter: false);
                 _bullDetailsPresenter = new BullDetailsPresenter(_bullDetailsView, _viewHelper);
                 _bullDetailsPresenter.CurrentBull = currentBull;
                 _bullDetailsPresenter.ReturnToListOfBulls += () =>
@@ -495,7 +495,7 @@ namespace ZalnoRen.MVP.BullsOverview
                     _bullsOverviewView = null;
                     _bullDetailsView = null;
                     _bullDetailsPresenter = null;
-                    _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, bBackPressed: false);
+                    _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, createPresenter: false);
                     _bullsOverviewView.MyViewCreated += InitializeView;
                 };
             }
@@ -559,7 +559,7 @@ namespace ZalnoRen.MVP.BullsOverview
                     _bullsOverviewView = null;
                     _breedValuesView = null;
                     _breedValuesPresenter = null;
-                    _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, bBackPressed: false);
+                    _bullsOverviewView = (IBullsOverviewView)_viewHelper.SwitchView(ViewDefinitions.BullsOverview, createPresenter: false);
                     _bullsOverviewView.MyViewCreated += InitializeView;
                 };
 

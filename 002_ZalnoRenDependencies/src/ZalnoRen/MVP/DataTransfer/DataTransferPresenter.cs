@@ -6,17 +6,12 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using Android.App;
-using ZalnoRen.Database.Repositories.RepositoryInterfaces;
-using ZalnoRen.Database.Repositories.RepositoryManager;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.Domain.Settings;
 using ZalnoRen.Export;
 using ZalnoRen.Helper;
 using ZalnoRen.ImportCSV;
-using ZalnoRen.MVP.Checkout;
-using ZalnoRen.MVP.DataTransfer.Transfer;
 using ZalnoRen.MVP.ExportProtocolOverview;
 using ZalnoRen.MVP.MvpInterfaces;
 using log4net;
@@ -432,7 +427,7 @@ namespace ZalnoRen.MVP.DataTransfer
                         var localdest = new FileInfo(fileNameLocal);
 
                         _exportedFilesRep.SaveFileInDatabase(file);
-                        if (!_ftpClient.UploadFile(fileNameLocal, fileNameRemote))
+                        if (_ftpClient.UploadFile(fileNameLocal, fileNameRemote) != FtpStatus.Success)
                         {
                             CloseConnection();
                             _logger.ErrorFormat($"Die Datei {file} kann nicht auf den FTP-Server hochgeladen werden! Verbindung wird geschlossen.");
@@ -546,7 +541,7 @@ namespace ZalnoRen.MVP.DataTransfer
                 {
                     if (_ftpClient.FileExists(remoteVersionFile))
                     {
-                        bool result = _ftpClient.DownloadFile(localVersionFile, remoteVersionFile, true);
+                        bool result = _ftpClient.DownloadFile(localVersionFile, remoteVersionFile, FtpLocalExists.Overwrite) == FtpStatus.Success;
                         var fileLength = _ftpClient.GetFileSize(remoteVersionFile);
 
                         if (!result || result && _ftpClient.FileExists(remoteVersionFile) && localdest?.Length != fileLength)
@@ -622,7 +617,7 @@ namespace ZalnoRen.MVP.DataTransfer
 
                         if (_ftpClient.FileExists(fileNameRemote))
                         {
-                            bool result = _ftpClient.DownloadFile(fileNameLocal, fileNameRemote, true);
+                            bool result = _ftpClient.DownloadFile(fileNameLocal, fileNameRemote, FtpLocalExists.Overwrite) == FtpStatus.Success;
                             var localdest = new FileInfo(fileNameLocal);
                             var fileLength = _ftpClient.GetFileSize(fileNameRemote);
 
@@ -649,7 +644,7 @@ namespace ZalnoRen.MVP.DataTransfer
                         if (file.Name.Split('.').Last() == "pdf")
                         {
                             if (!_ftpClient.FileExists(file.FullName)) continue;
-                            bool result = _ftpClient.DownloadFile(fileNameLocal, file.FullName, true, FtpVerify.Retry);
+                            bool result = _ftpClient.DownloadFile(fileNameLocal, file.FullName, FtpLocalExists.Overwrite, FtpVerify.Retry) == FtpStatus.Success;
                             var localdest = new FileInfo(fileNameLocal);
                             var fileLength = _ftpClient.GetFileSize(file.FullName);
 
@@ -683,7 +678,7 @@ namespace ZalnoRen.MVP.DataTransfer
                         _logger.InfoFormat("Downloading file, from public directory:" + fileOut);
 
                         if (!_ftpClient.FileExists(fileNameRemote)) continue;
-                        bool result = _ftpClient.DownloadFile(fileNameLocal, fileNameRemote, true);
+                        bool result = _ftpClient.DownloadFile(fileNameLocal, fileNameRemote, FtpLocalExists.Overwrite) == FtpStatus.Success;
                         var localdest = new FileInfo(fileNameLocal);
                         var fileLength = _ftpClient.GetFileSize(fileNameRemote);
 
@@ -864,7 +859,7 @@ namespace ZalnoRen.MVP.DataTransfer
 
                 if (_ftpClient.FileExists(protocolLogFileNameRemote))
                 {
-                    var resultDownlad = _ftpClient.DownloadFile(localProtocolLogFileForImport, protocolLogFileNameRemote, true, FtpVerify.Retry);
+                    bool resultDownlad = _ftpClient.DownloadFile(localProtocolLogFileForImport, protocolLogFileNameRemote, FtpLocalExists.Overwrite, FtpVerify.Retry) == FtpStatus.Success;
 
                     var localdest = new FileInfo(localProtocolLogFileForImport);
                     var fileLength = _ftpClient.GetFileSize(protocolLogFileNameRemote);
@@ -921,7 +916,7 @@ namespace ZalnoRen.MVP.DataTransfer
                         _ftpClient.DeleteFile(databaseNameRemote);
                     }
 
-                    var response = _ftpClient.UploadFile(localDB, databaseNameRemote);
+                    bool response = _ftpClient.UploadFile(localDB, databaseNameRemote) == FtpStatus.Success;
                     var localdest = new FileInfo(localDB);
                     var fileLength = _ftpClient.GetFileSize(databaseNameRemote);
 
@@ -961,7 +956,7 @@ namespace ZalnoRen.MVP.DataTransfer
                 {
                     _ftpClient.DeleteFile(connectionProtocolFileNameRemote);
                 }
-                var uploadResult = _ftpClient.UploadFile(localExportFile, connectionProtocolFileNameRemote);
+                bool uploadResult = _ftpClient.UploadFile(localExportFile, connectionProtocolFileNameRemote) == FtpStatus.Success;
                 localdest = new FileInfo(localExportFile);
                 var fileLength = _ftpClient.GetFileSize(connectionProtocolFileNameRemote);
 
@@ -1003,7 +998,7 @@ namespace ZalnoRen.MVP.DataTransfer
                 _ftpClient.DeleteFile(connectionProtocolFileNameRemote);
             }
 
-            bool uploadResult = _ftpClient.UploadFile(localImportFile, connectionProtocolFileNameRemote);
+            bool uploadResult = _ftpClient.UploadFile(localImportFile, connectionProtocolFileNameRemote) == FtpStatus.Success;
             var localdest = new FileInfo(localImportFile);
             var fileLength = _ftpClient.GetFileSize(connectionProtocolFileNameRemote);
 
@@ -1046,7 +1041,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     if (_ftpClient.FileExists(protocolLogFileNameRemote))
                     {
                         //Download Protokoll-file    
-                        bool result = _ftpClient.DownloadFile(localProtocolLogFile, protocolLogFileNameRemote);
+                        bool result = _ftpClient.DownloadFile(localProtocolLogFile, protocolLogFileNameRemote) == FtpStatus.Success;
 
                         var localdest = new FileInfo(localProtocolLogFile);
                         var fileLength = _ftpClient.GetFileSize(protocolLogFileNameRemote);
@@ -1114,7 +1109,7 @@ namespace ZalnoRen.MVP.DataTransfer
                             _ftpClient.DeleteFile(fileNameRemote);
                         }
 
-                        bool result = _ftpClient.UploadFile(fileNameLocal, fileNameRemote);
+                        bool result = _ftpClient.UploadFile(fileNameLocal, fileNameRemote) == FtpStatus.Success;
                         var localdest2 = new FileInfo(fileNameLocal);
                         var fileLength = _ftpClient.GetFileSize(fileNameRemote);
 
@@ -1741,7 +1736,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     {
                         if (_ftpClient.FileExists(source_file))
                         { 
-                        bool result = _ftpClient.DownloadFile(localdest, source_file, true, FtpVerify.Retry);
+                        bool result = _ftpClient.DownloadFile(localdest, source_file, FtpLocalExists.Overwrite, FtpVerify.Retry) == FtpStatus.Success;
                         var localdest2 = new FileInfo(localdest);
                         var fileLength = _ftpClient.GetFileSize(source_file);
 
@@ -1966,7 +1961,7 @@ namespace ZalnoRen.MVP.DataTransfer
                             _ftpClient.DeleteFile(databaseNameRemote);
                         }
 
-                        bool response = _ftpClient.UploadFile(localDB, databaseNameRemote);
+                        bool response = _ftpClient.UploadFile(localDB, databaseNameRemote) == FtpStatus.Success;
                         var localdest = new FileInfo(localDB);
                         var fileLength = _ftpClient.GetFileSize(databaseNameRemote);
 
@@ -1987,7 +1982,7 @@ namespace ZalnoRen.MVP.DataTransfer
                             _ftpClient.DeleteFile(logFileRemote);
                         }
 
-                        var response = _ftpClient.UploadFile(localLog, logFileRemote);
+                        bool response = _ftpClient.UploadFile(localLog, logFileRemote) == FtpStatus.Success;
                         var localdest = new FileInfo(localLog);
                         var fileLength = _ftpClient.GetFileSize(logFileRemote);
                         if (!response || response && localdest?.Length != fileLength)
@@ -2012,7 +2007,7 @@ namespace ZalnoRen.MVP.DataTransfer
                                 _ftpClient.DeleteFile(ftpLogFileRemote);
                             }
 
-                            var response = _ftpClient.UploadFile(localFtpLogWithNewName, ftpLogFileRemote);
+                            bool response = _ftpClient.UploadFile(localFtpLogWithNewName, ftpLogFileRemote) == FtpStatus.Success;
                             var localdest = new FileInfo(localFtpLogWithNewName);
                             var fileLength = _ftpClient.GetFileSize(ftpLogFileRemote);
                             if (!response || response && localdest?.Length != fileLength)

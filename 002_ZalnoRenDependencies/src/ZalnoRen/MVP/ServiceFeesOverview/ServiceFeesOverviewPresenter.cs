@@ -28,8 +28,8 @@ namespace ZalnoRen.MVP.ServiceFeesOverview {
         #region Private methods
         private void PrepareHeadersForServiceFeesTable() {
             headerForServiceFeesTable = new List<TableHeaderColumn>();
-            headerForServiceFeesTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldService), 75, typeof(string), Domain.Enums.TextAlign.LEFT));
-            headerForServiceFeesTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldFee), 25, typeof(int), Domain.Enums.TextAlign.RIGHT));
+            headerForServiceFeesTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldService), 75, typeof(string), Domain.Enums.TextAlign.LEFT, true));
+            headerForServiceFeesTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldFee), 25, typeof(int), Domain.Enums.TextAlign.RIGHT, true));
         }
 
         private void PrepareRowsForServiceFeesTable() {

@@ -3,7 +3,6 @@ using ZalnoRen.Database.RepositoryInterfaces;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
-using ZalnoRen.Helper.FTP;
 using log4net;
 
 namespace ZalnoRen.MVP.UserLogout

@@ -1,6 +1,7 @@
 using System;
 using ZalnoRen.Database.RepositoryInterfaces;
 using ZalnoRen.Domain;
+using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
 using ZalnoRen.ImportCSV.inseminationDatasets;
 

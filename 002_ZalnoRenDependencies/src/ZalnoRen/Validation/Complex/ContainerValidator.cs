@@ -4,7 +4,7 @@ using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
 using System;
 using System.Text;
-using static ZalnoRen.Validation.ValidatorHelper;
+using static ZalnoRen.Validation.Complex.ValidatorHelper;
 
 namespace ZalnoRen.Validation.Complex
 {

@@ -41,10 +41,10 @@ namespace ZalnoRen.Export
 		private bool _resendData;
 
 
-		public ExportHelper(IViewHelper viewHelper,bool sendAndReceive,bool resend = false)
+		public ExportHelper(IViewHelper viewHelper,bool isAutomaticDatatransfer,bool resend = false)
 		{
 		    _resendData = resend;
-		    _sendAndReceive = sendAndReceive;
+		    _sendAndReceive = isAutomaticDatatransfer;
 		    _viewHelper = viewHelper;
             _exportFilesPath = _viewHelper.DirectoryExport;
 		}

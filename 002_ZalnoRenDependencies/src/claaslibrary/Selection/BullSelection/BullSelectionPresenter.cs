@@ -15,11 +15,11 @@ using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
 using ZalnoRen.MVP.BullDetails;
 using ZalnoRen.MVP.BullStocksDetails;
-using ZalnoRen.MVP.MvpInterfaces.Selection;
 using ZalnoRen.MVP.MvpInterfaces;
 using ZalnoRen.Database;
 using System.Threading;
 using R = ZalnoRen.Helper.R;
+using Environment = System.Environment;
 
 namespace ZalnoRen.MVP.Selection.BullSelection
 {

@@ -105,7 +105,7 @@ namespace DorneLor.UI
 
             Type typeOfCurrentSortingColumn = listOfHeaders[sortingType.NumberOfColumn].DataType;
 
-            searchView.InputType = typeOfCurrentSortingColumn == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText;
+            searchView.InputType = (int)(typeOfCurrentSortingColumn == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
             if ((sortingType.FilterText != null) && (sortingType.FilterText.Length > 0))
             {
                 FragmentUtils.SetSearchViewText(searchView, sortingType.FilterText);
@@ -134,7 +134,7 @@ namespace DorneLor.UI
             {
                 searchView.SetQuery("", false); //Setzen des Querytextes + Iconifid wird derzeit wegen dem Event TextChange nicht benötigt
                 searchView.ClearFocus();
-                searchView.InputType = (type == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
+                searchView.InputType = (int)(type == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
                 searchView.Iconified = true;
 
                 presenter.OnTableSortingModeChanged(new TableSortingMode(ViewDefinitions.FarmOverview, column, asc));

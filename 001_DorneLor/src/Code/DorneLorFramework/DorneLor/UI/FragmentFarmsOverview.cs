@@ -117,7 +117,7 @@ namespace DorneLor.UI
 
             Type typeOfCurrentSortingColumn = listOfHeaders[sortingType.NumberOfColumn].DataType;
             
-            searchView.InputType = typeOfCurrentSortingColumn == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText;
+            searchView.InputType = (int)(typeOfCurrentSortingColumn == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
         }
 
         public void RestoreSelection(int position)
@@ -142,7 +142,7 @@ namespace DorneLor.UI
             {
                 searchView.SetQuery("", false); //Setzen des Querytextes + Iconifid wird derzeit wegen dem Event TextChange nicht benötigt
                 searchView.ClearFocus();
-                searchView.InputType = (type == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
+                searchView.InputType = (int)(type == typeof(int) ? Android.Text.InputTypes.ClassNumber : Android.Text.InputTypes.ClassText);
                 searchView.Iconified = true;
 
                 presenter.OnTableSortingModeChanged(new TableSortingMode(ViewDefinitions.FarmOverview, column, asc));

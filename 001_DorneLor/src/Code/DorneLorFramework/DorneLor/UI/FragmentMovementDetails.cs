@@ -11,7 +11,6 @@ using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
 using ZalnoRen.MVP.FarmsOverview;
 using ZalnoRen.MVP.MovementDetails;
-using ZalnoRen.MVP.MovementHistoryDetails;
 using System;
 using System.Collections.Generic;
 

@@ -12,18 +12,13 @@ using Android.Views;
 using System.Collections.Generic;
 using ZalnoRen.Helper;
 using Plugin.Permissions;
-using ZalnoRen.MVP.ProcessManage;
-using ZalnoRen.MVP.Inseminations;
 using ZalnoRen.MVP.ProcessDetails;
 using DorneLor.Adapters;
 using Android.Runtime;
-using ZalnoRen.MVP.Farms;
-using ZalnoRen.MVP.Animals;
 using log4net;
 using Android.Support.V7.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using Android.Hardware;
 using DorneLor.Resources;
 using ZalnoRen;
 

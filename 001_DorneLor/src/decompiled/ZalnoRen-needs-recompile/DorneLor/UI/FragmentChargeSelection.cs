@@ -78,7 +78,7 @@ namespace DorneLor.UI
 
 		public void ShowTableOfCharges(List<TableContentRow> listOfRows, List<TableHeaderColumn> listOfHeaders)
 		{
-			tableView.Initialize(listOfHeaders, listOfRows, new TableSortingMode((ViewDefinitions)10, 0, asc: true), null);
+			tableView.Initialize(listOfHeaders, listOfRows, new TableSortingMode((ViewDefinitions)10, 0, ascColumn: true), null);
 		}
 
 		public void onAttach(IChargeSelection presenter)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Android.App;
-using Android.Bluetooth;
 using Android.Content;
 using Android.Net.Wifi;
 using Android.OS;

@@ -8,12 +8,8 @@ using Android.Views;
 using Android.Widget;
 using DorneLor;
 using ZalnoRen;
-using ZalnoRen.Utilities;
-using ZalnoRen.Domain.Process;
-using Android.Views.Animations;
 using Android.Support.V7.Widget;
 using ZalnoRen.Domain;
-using DorneLor.UI.Views;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.MVP.ProcessOverview;
 using ZalnoRen.MVP.MvpInterfaces;
@@ -202,7 +198,7 @@ namespace DorneLor.UI
             imageButtonSelectDateMin.Click += (s, e) =>
             {
                 DateTime date = dateMinValue.HasValue ? dateMinValue.Value : DateTime.Now;
-                FragmentDialogSelectDate dialog = new FragmentDialogSelectDate(date, enableNullDate: true, isNullDateDefault: false);
+                FragmentDialogSelectDate dialog = new FragmentDialogSelectDate(date, isFilterWithoutTime: true, isTodayAvailable: false);
                 if (dateMaxValue.HasValue)
                     dialog.MaxDate = dateMaxValue.Value;
                 else
@@ -218,7 +214,7 @@ namespace DorneLor.UI
             imageButtonSelectDateMax.Click += (s, e) =>
             {
                 DateTime date = dateMaxValue.HasValue ? dateMaxValue.Value : DateTime.Now;
-                FragmentDialogSelectDate dialog = new FragmentDialogSelectDate(date, enableNullDate: true, isNullDateDefault: true);
+                FragmentDialogSelectDate dialog = new FragmentDialogSelectDate(date, isFilterWithoutTime: true, isTodayAvailable: true);
                 if (dateMinValue.HasValue)
                     dialog.MinDate = dateMinValue.Value;
                 dialog.MaxDate = DateTime.Now;

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using DorneLor.Data;
-using DorneLor.UI.Views;
 using ZalnoRen;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
@@ -143,7 +142,7 @@ namespace DorneLor.UI
 
 			imageButtonSelectDeliveryOrderDate.Click += (s, e) =>
 			{
-				var dialog = new FragmentDialogSelectDate(datePickerValue, enableNullDate: true, isNullDateDefault: false);
+				var dialog = new FragmentDialogSelectDate(datePickerValue, isFilterWithoutTime: true, isTodayAvailable: false);
 				dialog.MaxDate = datePickerValue;
 				dialog.RaiseDateSelected += date =>
 				{

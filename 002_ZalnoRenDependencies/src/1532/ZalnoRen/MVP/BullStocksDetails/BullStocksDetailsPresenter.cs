@@ -102,12 +102,12 @@ namespace ZalnoRen.MVP.BullStocksDetails
                                                     R.GetString(Resource.String.FieldCharge),
                                                     50,
                                                     typeof(string),
-                                                    TextAlign.LEFT));
+                                                    TextAlign.LEFT, true));
             _headersForTableBullStocks.Add(new TableHeaderColumn(
                                                     R.GetString(Resource.String.FieldCount),
                                                     50,
                                                     typeof(int),
-                                                    TextAlign.LEFT));
+                                                    TextAlign.LEFT, true));
             _headersForTableBullStocks[0].IsSelectedSortColumn = true;
 
             _rowsForTablePrepaidBullStocks = null;
@@ -150,17 +150,17 @@ namespace ZalnoRen.MVP.BullStocksDetails
                                                     R.GetString(Resource.String.FieldFarm),
                                                     40,
                                                     typeof(string),
-                                                    TextAlign.LEFT));
+                                                    TextAlign.LEFT, true));
             _headersForTableBullStocks.Add(new TableHeaderColumn(
                                                     R.GetString(Resource.String.FieldCharge),
                                                     40,
                                                     typeof(string),
-                                                    TextAlign.LEFT));
+                                                    TextAlign.LEFT, true));
             _headersForTableBullStocks.Add(new TableHeaderColumn(
                                                     R.GetString(Resource.String.FieldCount),
                                                     20,
                                                     typeof(int),
-                                                    TextAlign.LEFT));
+                                                    TextAlign.LEFT, true));
             _headersForTableBullStocks[0].IsSelectedSortColumn = true;
 
             _rowsForTablePrepaidBullStocks = null;

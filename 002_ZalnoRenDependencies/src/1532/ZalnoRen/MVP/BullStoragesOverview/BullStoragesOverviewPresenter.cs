@@ -15,6 +15,7 @@ using Peltator.Pdf.Generator.Domain;
 using Peltator.Pdf.Generator.Modules;
 using log4net;
 using Color = Android.Graphics.Color;
+using Path = System.IO.Path;
 
 namespace ZalnoRen.MVP.BullStoragesOverview
 {

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.MVP.Presenter;
 using ZalnoRen.Domain;
-using ZalnoRen.Domain.Interfaces;
-using ZalnoRen.MVP.Navigation;
-using ZalnoRen.Utility.SQLite;
-using ZalnoRen.Domain.Codesets;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Validation.Complex;
 

@@ -1,6 +1,4 @@
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.MVP.Navigation;
-using ZalnoRen.MVP.Presenter;
 using ZalnoRen.Validation.Complex;
 
 namespace ZalnoRen.MVP.UserLogin {

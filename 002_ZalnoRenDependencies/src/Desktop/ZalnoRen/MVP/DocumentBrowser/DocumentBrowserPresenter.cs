@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using ZalnoRen.Domain;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.Tools;
 
 namespace ZalnoRen.MVP.DocumentBrowser
 {

@@ -72,10 +72,10 @@ namespace ZalnoRen.MVP.Selection.AnimalSelection
 		{
 			_headerForAnimalsTable = null;
 			_headerForAnimalsTable = new List<TableHeaderColumn>() {
-				new TableHeaderColumn(R.GetString(Resource.String.FieldName), width: 25, tableColumnType: typeof(string), textAlign: TextAlign.LEFT, lastColumnInRow: true),
-				new TableHeaderColumn(R.GetString(Resource.String.FieldBarnNumber), width: 17, tableColumnType: typeof(int), textAlign: TextAlign.LEFT, lastColumnInRow: true),
-				new TableHeaderColumn(R.GetString(Resource.String.FieldEarNumber), width: 38, tableColumnType: typeof(int), textAlign: TextAlign.LEFT, lastColumnInRow: false),
-				new TableHeaderColumn(R.GetString(Resource.String.FieldNumber), width: 20, tableColumnType: typeof(int), textAlign: TextAlign.LEFT, lastColumnInRow: true)
+				new TableHeaderColumn(R.GetString(Resource.String.FieldName), 25, typeof(string), TextAlign.LEFT, true),
+				new TableHeaderColumn(R.GetString(Resource.String.FieldBarnNumber), 17, typeof(int), TextAlign.LEFT, true),
+				new TableHeaderColumn(R.GetString(Resource.String.FieldEarNumber), 38, typeof(int), TextAlign.LEFT, true),
+				new TableHeaderColumn(R.GetString(Resource.String.FieldNumber), 20, typeof(int), TextAlign.LEFT, true)
 			};
 			if (_currentSortingType != null)
 			{

@@ -33,7 +33,5 @@ namespace ZalnoRen.MVP.Movements
         string RecipientNumber { get; set; }
 
         void ShowBookingTypes(List<KeyValuePair<int, string[]>> bookingTypes, int position);
-
-        void EnableViewElements(int mode, bool enabled);
     }
 }

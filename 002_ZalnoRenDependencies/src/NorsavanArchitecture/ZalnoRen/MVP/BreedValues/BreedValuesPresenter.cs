@@ -4,7 +4,6 @@ using log4net;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.ExportCSV;
 using ZalnoRen.Domain.Enums;
 
 namespace ZalnoRen.MVP.BreedValues

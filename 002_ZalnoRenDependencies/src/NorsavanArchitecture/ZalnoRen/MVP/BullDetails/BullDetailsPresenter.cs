@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.ExportCSV;
 using ZalnoRen.ImportCSV;
-using ZalnoRen.Logging;
 using ZalnoRen.MVP.MvpInterfaces;
 using ZalnoRen.Helper;
 

@@ -1,7 +1,7 @@
 using Android.App;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Database.RepositoryInterfaces;
-using ZalnoRen.Database.SQLiteDbHelper;
+using static ZalnoRen.Database.SQLiteDbHelper;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using Android.App;
 using Android.Content;
-using Android.Database;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;

@@ -44,6 +44,7 @@ namespace ZalnoRen.ImportCSV.animals
         private Farm _currentFarmOfAnimal;
         private User _currentRegularTechnician;
         private bool _newAnimals = false;
+        private ILog _log = LogManager.GetLogger("ImportAnimalsHelper");
 
         public IRepositoryCodesets _codesetsRepo;
         public IRepositoryFarms _farmsRepo;

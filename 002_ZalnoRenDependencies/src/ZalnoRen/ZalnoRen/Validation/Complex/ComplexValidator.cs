@@ -1,6 +1,5 @@
 using ZalnoRen.MVP.DataEntry.DataEntryInsemination;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.Database.Repositories;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Helper;
 

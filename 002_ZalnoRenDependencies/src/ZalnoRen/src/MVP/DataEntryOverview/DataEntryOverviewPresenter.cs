@@ -689,14 +689,14 @@ namespace ZalnoRen.MVP.DataEntryOverview
                 {
                     int selectedIndex = 0;
                     _viewHelper.ShowDialogSelection(R.GetString(Resource.String.MessageSelectEarNumber), animals.Select(v => v.EarNumber).ToArray(), selectedIndex,
-                    onOk: () =>
+                    SelPositive: () =>
                         {
                             _currentAnimal = animals[selectedIndex];
                             _dataEntryOverviewView.AnimalName = _currentAnimal.Name;
                             _dataEntryOverviewView.AnimalNumber1 = _currentAnimal.SevenPositionsEarNumber;
                             OnSetFilter();
                         },
-                    onItemSelected: (e) =>
+                    action: (e) =>
                         {
                             selectedIndex = e;
                         });

@@ -4,6 +4,7 @@ namespace ZalnoRen.Domain.Enums
     {
         Prepaid = 0,
         Free = 1,
-        None = 2
+        None = 2,
+        KZ_BULLENBESTAND_ICH = Prepaid
     }
 }

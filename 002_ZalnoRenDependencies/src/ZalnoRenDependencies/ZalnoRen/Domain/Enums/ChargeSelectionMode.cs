@@ -4,6 +4,8 @@ namespace ZalnoRen.Domain.Enums
     {
         None = 0,
         Free = 1,
-        Prepaid = 2
+        Prepaid = 2,
+        FreeCharge = Free,
+        PrepaidCharge = Prepaid
     }
 }

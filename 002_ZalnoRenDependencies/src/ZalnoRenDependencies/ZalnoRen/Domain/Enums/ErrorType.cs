@@ -80,6 +80,7 @@ namespace ZalnoRen.Domain.Enums
         BullNumberExisiting,
         TechnicianExisiting,
         DocumentNotImported,
-        None
+        None,
+        NoMatch = CodesetMissing
     }
 }

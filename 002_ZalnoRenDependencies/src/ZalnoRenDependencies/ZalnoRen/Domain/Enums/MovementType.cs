@@ -9,6 +9,8 @@ namespace ZalnoRen.Domain.Enums
         KZ_ZUABGANG_VERKAUF_FREI = 4,
         KZ_ZUABGANG_VERKAUF_VORBEZ = 5,
         KZ_ZUABGANG_INVENT_FREI = 6,
-        KZ_ZUABGANG_INVENT_VORBEZ = 7
+        KZ_ZUABGANG_INVENT_VORBEZ = 7,
+        StockReduced = KZ_ZUABGANG_VERNICHT_FREI,
+        StockHigher = KZ_ZUABGANG_VERNICHT_VORBEZ
     }
 }

@@ -6,6 +6,9 @@ namespace ZalnoRen.Domain.Enums
         OnlyWithStocks = 1,
         OnlyWithPrepaidStocks = 2,
         OnlyWithFreeStocks = 3,
-        FreeAndPrepaidForCurrentFarm = 4
+        FreeAndPrepaidForCurrentFarm = 4,
+        BullsAll = All,
+        HoldedBulls = OnlyWithStocks,
+        BullsOwnFarm = OnlyWithPrepaidStocks
     }
 }

@@ -13,5 +13,16 @@ namespace ZalnoRen.Domain.Enums
         REPRESENTATIONTYPE = 8,
         REPRESENTATIVENUMBER = 9,
         CONTAINERNUMBER = 10,
+        FocusOnAnimalNumber1 = ANIMALNUMBER1,
+        FocusOnAnimalNumber2 = ANIMALNUMBER2,
+        FocusOnEmbryoTransfer = EMBRYOTRANSFER,
+        FocusOnAnimalType = ANIMALTYPE,
+        FocusOnBullNumber = BULLNUMBER,
+        FocusOnCharge = CHARGENUMBER,
+        FocusOnPortion = PORTION,
+        FocusOnPaidBy = PAIDBY,
+        FocusOnRepresentationType = REPRESENTATIONTYPE,
+        FocusOnRepresentativeNumber = REPRESENTATIVENUMBER,
+        FocusOnContainer = CONTAINERNUMBER,
     }
 }

@@ -5,6 +5,19 @@ namespace ZalnoRen.Domain.Enums
         PROGRAMMART_TECHNIKER = 0,
         PROGRAMMART_TIERARZT = 1,
         PROGRAMMART_EBB = 2,
-        NONE = 3
+        NONE = 3,
+        Admin = 4,
+        Guest = 5,
+        CentreWorker = 6,
+        Manager = 7,
+        // same roles under other names
+        Technician = PROGRAMMART_TECHNIKER,
+        TECHNICIAN = PROGRAMMART_TECHNIKER,
+        PROGRAMMART_BESAMER = PROGRAMMART_TECHNIKER,
+        Veterinarian = PROGRAMMART_TIERARZT,
+        EBBMember = PROGRAMMART_EBB,
+        BETRIEB = PROGRAMMART_EBB,
+        None = NONE,
+        ADMIN = Admin
     }
 }

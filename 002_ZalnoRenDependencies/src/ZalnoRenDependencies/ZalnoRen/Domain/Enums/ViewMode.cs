@@ -5,6 +5,9 @@ namespace ZalnoRen.Domain.Enums
         CREATE = 1,
         READ = 2,
         UPDATE = 3,
-        DELETE = 4
+        DELETE = 4,
+        AddNew = CREATE,
+        CreateNewEntry = CREATE,
+        EditDataEntry = UPDATE
     }
 }

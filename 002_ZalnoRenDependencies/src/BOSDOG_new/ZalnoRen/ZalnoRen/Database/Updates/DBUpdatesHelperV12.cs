@@ -1,8 +1,6 @@
 using System;
 using Mono.Data.Sqlcipher;
-using ZalnoRen.Database.PDO;
 using System.Linq;
-using ZalnoRen.Database.PDO.Statistics;
 
 
 namespace ZalnoRen.Database.Updates

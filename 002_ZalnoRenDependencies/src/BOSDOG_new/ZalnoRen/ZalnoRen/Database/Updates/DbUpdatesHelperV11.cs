@@ -1,9 +1,7 @@
 using System;
 using Mono.Data.Sqlcipher;
-using ZalnoRen.Database.PDO;
 using System.Linq;
 using System.Data;
-using ZalnoRen.Database.PDO.Statistics;
 
 
 namespace ZalnoRen.Database.Updates

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.MVP.Presenter;
 using ZalnoRen.Domain;
-using ZalnoRen.Domain.Interfaces;
-using ZalnoRen.Utility.SQLite;
-using ZalnoRen.MVP.Navigation;
 using ZalnoRen.Validation.Complex;
 
 namespace ZalnoRen.MVP.Selection.AnimalSelection

@@ -1,11 +1,7 @@
 using ZalnoRen.MVP.MvpInterfaces;
-using ZalnoRen.MVP.Presenter;
 using System.Collections.Generic;
 using ZalnoRen.Domain;
-using ZalnoRen.Domain.Interfaces;
-using ZalnoRen.Utility.SQLite;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.MVP.Navigation;
 using ZalnoRen.Validation.Complex;
 
 namespace ZalnoRen.MVP.Selection.DeliveryOrderSelection

@@ -1,6 +1,5 @@
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
-using ZalnoRen.Domain.Services;
 using ZalnoRen.Helper;
 using ZalnoRen.MVP.DataEntry.DataEntryService;
 using ZalnoRen.MVP.MvpInterfaces;
@@ -20,7 +19,6 @@ using ZalnoRen.MVP.AnimalLactation;
 using log4net;
 using System.Collections.Generic;
 using System.Linq;
-using ZalnoRen.Validation.Service;
 
 namespace ZalnoRen.MVP.DataEntry.DataEntryInsemination
 {

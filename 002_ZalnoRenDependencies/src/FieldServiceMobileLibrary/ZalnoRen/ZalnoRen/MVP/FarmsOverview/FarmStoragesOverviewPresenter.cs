@@ -15,6 +15,7 @@ using ZalnoRen.MVP.FarmDetails;
 using ZalnoRen.MVP.MvpInterfaces;
 using Environment = System.Environment;
 using Color = Android.Graphics.Color;
+using Path = System.IO.Path;
 
 namespace ZalnoRen.MVP.FarmsOverview
 {

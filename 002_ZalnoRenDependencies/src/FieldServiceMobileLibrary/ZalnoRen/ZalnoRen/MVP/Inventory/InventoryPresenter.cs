@@ -1,10 +1,8 @@
 using System;
 using ZalnoRen.Database.RepositoriesSQLite;
-using ZalnoRen.Database.RepositoriesSQLite.Base;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
 using ZalnoRen.Helper;
-using ZalnoRen.MVP.FarmBullStock;
 using ZalnoRen.MVP.MvpInterfaces;
 using Environment = System.Environment;
 

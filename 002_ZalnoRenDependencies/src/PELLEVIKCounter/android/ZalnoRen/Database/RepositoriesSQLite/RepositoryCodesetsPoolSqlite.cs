@@ -3,7 +3,6 @@ namespace ZalnoRen.Database.RepositoriesSQLite
     using System.Collections.Generic;
     using System.Linq;
     using ZalnoRen.Domain;
-    using ZalnoRen.Extensions.Log;
     using ZalnoRen.Helper;
     using log4net;
 
@@ -74,7 +73,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
 							" codesetShortDescription, " +
 							"codesetValue, " +
 							"codesetValueSpecial, " +
-							"codesetPellevik, " +
+							"codesetRuw, " +
 							"codesetActive" +
 							") " +
 							"VALUES (" +
@@ -183,7 +182,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                         " codesetShortDescription, " +
                                         "codesetValue, " +
                                         "codesetValueSpecial, " +
-                                        "codesetPellevik, " +
+                                        "codesetRuw, " +
                                         "codesetActive" +
                                         ") " +
                                         "VALUES (" +
@@ -227,7 +226,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                         " codesetValue=@codesetValue," +
                                         "codesetValueSpecial=@codesetValueSpecial, " +
                                         " codesetActive=@codesetActive, " +
-                                        "codesetPellevik=@codesetPellevik WHERE id=@codesetId AND codesetPellevik=@codesetPellevik;";
+                                        "codesetRuw=@codesetPellevik WHERE id=@codesetId AND codesetRuw=@codesetPellevik;";
 
                                     command.Parameters.Add("@codesetId", System.Data.DbType.Int32).Value = codesetId;
                                     command.Parameters.Add("@codesetGroup", System.Data.DbType.String).Value = codeset.Group;
@@ -385,7 +384,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                 using (var command = new Mono.Data.Sqlcipher.SqliteCommand(this._dbHelper.ConnectionCipher))
                 {
                     command.CommandText =
-                        "SELECT * FROM Codesets WHERE codesetPellevik=@codesetPellevik;";
+                        "SELECT * FROM Codesets WHERE codesetRuw=@codesetPellevik;";
 
                     command.Parameters.Add("@codesetPellevik", System.Data.DbType.Int32).Value = 1;
                     using (var result = command.ExecuteReader())
@@ -479,7 +478,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                             using (var command1 = this._dbHelper.ConnectionCipher.CreateCommand())
                             {
                                 command1.CommandText =
-                                    "SELECT id FROM Codesets WHERE codesetGroup=@codesetGroup AND codesetName=@codesetName AND codesetPellevik = @codesetPellevik;";
+                                    "SELECT id FROM Codesets WHERE codesetGroup=@codesetGroup AND codesetName=@codesetName AND codesetRuw = @codesetPellevik;";
 
                                 command1.Parameters.Add("@codesetGroup", System.Data.DbType.String).Value = codeset.Group;
                                 command1.Parameters.Add("@codesetName", System.Data.DbType.String).Value = codeset.Name;
@@ -512,7 +511,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                         " codesetShortDescription, " +
                                         "codesetValue, " +
                                         "codesetValueSpecial, " +
-                                        "codesetPellevik, " +
+                                        "codesetRuw, " +
                                         "codesetActive" +
                                         ") " +
                                         "VALUES (" +
@@ -556,7 +555,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                         "codesetValue=@codesetValue, " +
                                         "codesetValueSpecial=@codesetValueSpecial, " +
                                         "codesetActive=@codesetActive, " +
-                                        "codesetPellevik=@codesetPellevik " +
+                                        "codesetRuw=@codesetPellevik " +
                                         "WHERE id=@codesetId;";
 
                                     command.Parameters.Add("@codesetId", System.Data.DbType.Int32).Value = codesetId;

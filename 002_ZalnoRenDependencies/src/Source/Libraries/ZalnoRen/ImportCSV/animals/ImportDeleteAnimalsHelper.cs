@@ -33,6 +33,7 @@ namespace ZalnoRen.ImportCSV.animals
         private User _currentRegularTechnician;
 
         private int _currentFieldNumber;
+        private ILog _logger = LogManager.GetLogger("ImportDeleteAnimalsHelper");
 
         public ImportDeleteAnimalsHelper(IRepositoryCodesets codesetsRepo, IRepositoryFarms farmsRepo, IRepositoryAnimals animalRepo)
         {

@@ -1,5 +1,3 @@
-using ZalnoRen.Database.DataSources;
-using ZalnoRen.Database.Repositories;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
@@ -8,8 +6,6 @@ using ZalnoRen.Helper;
 using ZalnoRen.MVP.MvpInterfaces;
 using ZalnoRen.MVP.Selection.AnimalSelection;
 using ZalnoRen.MVP.Selection.FarmSelection;
-using ZalnoRen.MVP.Sorting;
-using ZalnoRen.Services;
 using Java.IO;
 using System;
 using System.Collections.Generic;

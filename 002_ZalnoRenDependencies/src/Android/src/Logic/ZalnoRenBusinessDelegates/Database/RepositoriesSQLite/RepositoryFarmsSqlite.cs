@@ -4,7 +4,6 @@ using ZalnoRen.Database.RepositoryInterfaces;
 using ZalnoRen.Domain;
 using Mono.Data.Sqlcipher;
 using System.Data;
-using ZalnoRen.Adapters.AdapterObjects;
 using ZalnoRen.Domain.Enums;
 using System.Diagnostics;
 
