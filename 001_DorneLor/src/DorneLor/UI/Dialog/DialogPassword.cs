@@ -3,6 +3,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using log4net;
+using ZalnoRen.Database.RepositoriesSQLite;
+using ZalnoRen.Domain;
+using ZalnoRen.Domain.Enums;
 
 namespace DorneLor.UI
 {
@@ -12,11 +15,6 @@ namespace DorneLor.UI
     public class DialogPassword : DialogFragment
     {
         #region Private fields
-
-        /// <summary>
-        /// Passwort für die erweiterten Funktionen (Support).
-        /// </summary>
-        private const string AdvancedModePassword = "pellevik";
 
         private readonly FragmentDataTransfer _fragmentDataTransfer;
         private readonly bool _showError;
@@ -56,7 +54,9 @@ namespace DorneLor.UI
             }
             builder.SetPositiveButton("OK", (s, e) =>
             {
-                if (editTextPassword.Text == AdvancedModePassword)
+                // Die erweiterten Funktionen gibt das FTP-Passwort aus den Einstellungen frei
+                Setting ftpPassword = new RepositorySettingsSqlite().GetSettingWithDescription(FTPSettings.FTP_PASSWORT.ToString());
+                if (ftpPassword != null && ftpPassword.Value.Length > 0 && editTextPassword.Text == ftpPassword.Value)
                 {
                     _fragmentDataTransfer.ShowAdvancedButtons();
                 }
