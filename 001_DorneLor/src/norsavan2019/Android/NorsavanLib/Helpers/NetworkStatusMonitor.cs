@@ -55,7 +55,6 @@ namespace DorneLor.Helpers
             {
                 return;
             }
-            UpdateNetworkStatus();
             _broadcastReceiver = new NetworkStatusBroadcastReceiver();
             _broadcastReceiver.ConnectionStatusChanged += OnConnectionStatusChanged;
             Application.Context.RegisterReceiver(_broadcastReceiver, new IntentFilter(ConnectivityManager.ConnectivityAction));
