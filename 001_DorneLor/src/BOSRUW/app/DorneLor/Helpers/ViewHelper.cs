@@ -371,7 +371,7 @@ namespace DorneLor.Helpers
                 }
             }
 
-            _databaseHelper = new DatabaseHelper(_currentActivity, _newHiddenDirectory, _directoryApp, this);
+            _databaseHelper = new DatabaseHelper(_currentActivity, _internalAppDirectory, _directoryApp, this);
 
             if (!_databaseHelper.InitDatabase(out errorMessage))
             {
@@ -942,6 +942,7 @@ namespace DorneLor.Helpers
                         }
                         title =  _currentActivity.GetString(Resource.String.title_process_overview);
                         return true;
+                    case ViewDefinitions.ViewCreateNewProcess:
                     case ViewDefinitions.ViewProcessDetails:
                         fragment = new FragmentProcessDetails();
                         if (createPresenter)

@@ -6,8 +6,6 @@ namespace ZalnoRen.Domain.Enums
         PROGRAMMART_TIERARZT = 1,
         PROGRAMMART_EBB = 2,
         NONE = 3,
-        Admin = 4,
-        Guest = 5,
         CentreWorker = 6,
         Manager = 7,
         // same roles under other names
@@ -15,7 +13,9 @@ namespace ZalnoRen.Domain.Enums
         TECHNICIAN = PROGRAMMART_TECHNIKER,
         PROGRAMMART_BESAMER = PROGRAMMART_TECHNIKER,
         Veterinarian = PROGRAMMART_TIERARZT,
+        Admin = PROGRAMMART_TIERARZT,
         EBBMember = PROGRAMMART_EBB,
+        Guest = PROGRAMMART_EBB,
         BETRIEB = PROGRAMMART_EBB,
         None = NONE,
         ADMIN = Admin
