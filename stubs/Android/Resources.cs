@@ -125,7 +125,7 @@ namespace Android.Content.Res
         private static string _directory;
 
         /// <summary>The framework's values.</summary>
-        private static readonly Dictionary<string, string> _android = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> _android = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "color/black", "#FF000000" }, { "color/white", "#FFFFFFFF" }, { "color/transparent", "#00000000" }
         };

@@ -8,6 +8,6 @@ namespace ZalnoRen.Domain.Enums
         DELETE = 4,
         AddNew = CREATE,
         CreateNewEntry = CREATE,
-        EditDataEntry = UPDATE
+        EditDataEntry = CREATE
     }
 }
