@@ -142,7 +142,7 @@ namespace DorneLor.UI
 
         public void EnableViewElements(int mode, bool enabled)
         {
-            if (mode == 0)
+            if (mode == (int)ViewMode.UPDATE)
             {
                 menuOptions.SetGroupVisible(Resource.Id.display_group, enabled);
                 menuOptions.SetGroupVisible(Resource.Id.edit_group, !enabled);
