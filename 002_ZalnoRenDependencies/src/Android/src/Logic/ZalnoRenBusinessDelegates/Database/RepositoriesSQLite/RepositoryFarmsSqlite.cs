@@ -49,7 +49,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
 
             if (id > 0)
             {
-                farm = new Farm(id, numberOfFarm, nameOfFarm, street, countryCode, zip, district, city, paidBy, paymentType, regularTechnician, isMemberOfMlp, useTestBullCodeset, status, mobilePhoneNumber, fixedLinePhoneNumber);
+                farm = new Farm(id, numberOfFarm, nameOfFarm, street, countryCode, zip, district, city, status, paymentType, regularTechnician, isMemberOfMlp, useTestBullCodeset, paidBy, mobilePhoneNumber, fixedLinePhoneNumber);
             }
 
             return farm;
