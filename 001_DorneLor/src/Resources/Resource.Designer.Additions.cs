@@ -23,7 +23,7 @@ namespace DorneLor
 			public const int myPrimaryDarkColor = 2131099658;
 			public const int NORSAVANGreenDark = 2131099659;
 			public const int table_content = 2131099660;
-			public const int TableHeader = 2131099661;
+			public const int TableHeader = 2131492945;
 			public const int text_bluedark = 2131099662;
 			public const int textColorPrimaryInverse = 2131099663;
 		}
