@@ -5,7 +5,7 @@ namespace ZalnoRen.Domain.Enums
     /// </summary>
     public enum ViewElement
     {
-        ButtonSearchBull = 1,
+        ButtonSearchBull = 2,
         ButtonSearchCharge = 10,
         ButtonSaveMovementData = 11,
         ButtonPrintDeliveryOrder = 12,
