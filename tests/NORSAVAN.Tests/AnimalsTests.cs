@@ -115,7 +115,10 @@ namespace NORSAVAN.Tests
             _app.Do("tap imageButtonSelectAnimal", "wait 0.5", "pick tableView 0", "menu action_select");
             var mating = _app.Do("tap imageButtonRecommendedCopulation");
             Assert.Contains("-- Dialog Anpaarungsvorschläge --", mating);
-            Assert.Equal(new[] { "91111111 | Arian | 20 | 4", "91111112 | Boris | 15 | 0" }, Rows(mating.Substring(mating.IndexOf("Anpaarungsvorschläge"))));
+            // bull, name, free and prepaid stock (other tests book the stock)
+            var rows = Rows(mating.Substring(mating.IndexOf("Anpaarungsvorschläge")));
+            Assert.Equal(new[] { "91111111 | Arian", "91111112 | Boris" }, rows.Select(r => string.Join(" | ", r.Split(" | ").Take(2))));
+            Assert.All(rows, r => Assert.Matches(@"^\d+ \| [A-Za-z]+ \| \d+ \| \d+$", r));
             Assert.DoesNotContain("Anpaarungsvorschläge", _app.Do("dialog positive"));
         }
 
