@@ -166,6 +166,24 @@ namespace NORSAVAN.Tests
             _app.Do("dialog positive");
         }
 
+        [Theory]
+        [InlineData("00", "12345", "", "", "Der erste Teil der Ohrmarke muss siebenstellig sein.")]
+        [InlineData("0912345", "123", "", "", "Der zweite Teil der Ohrmarke muss fünfstellig sein.")]
+        [InlineData("0912345", "12345", "VIELZULANGE", "", "Der Tiername ist zu lang.")]
+        [InlineData("0912345", "12345", "", "12345", "Die Stallnummer ist ungültig.")]
+        public void NewAnimalIsCheckedBeforeSaving(string seven, string five, string name, string barn, string message)
+        {
+            SelectAnimalAt("Paul Brenner");
+            Assert.Contains("Tierdetails", _app.Do("menu action_new"));
+            var refused = _app.Do("type editTextEarNumberSeven " + seven, "type editTextEarNumberFive " + five,
+                "type editTextName " + name, "type editTextBarnNumber " + barn, "menu action_save");
+            Assert.Contains("-- Dialog Fehler --\n  " + message, refused.Replace("\r", ""));
+            _app.Do("dialog positive", "menu action_cancel");
+            int saved = -1;
+            _app.OnUi(a => saved = new RepositoryAnimalsSqlite().GetAnimalWithEarnumber("276" + seven + five).Count);
+            Assert.Equal(0, saved);
+        }
+
         #endregion
     }
 }
