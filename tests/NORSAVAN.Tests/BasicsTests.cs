@@ -123,7 +123,7 @@ namespace NORSAVAN.Tests
         public void NavigationDrawerEntriesReachTheirScreens()
         {
             Steps.LoggedIn(_app);
-            Steps.WithRole(_app, "TIERARZT", () =>
+            Steps.WithRole(_app, "EBB", () =>
             {
                 foreach (var (entry, shown) in new[]
                 {
@@ -139,7 +139,7 @@ namespace NORSAVAN.Tests
                 }
 
                 var before = Do("back").Split('\n')[2];
-                var after = Do("pick listViewNavigation " + Steps.Entry(Do("menu home"), "Einstellungen"));
+                var after = Do("pick listViewNavigation " + Steps.Entry(Do("menu home"), "Buchungen"));
                 Assert.Contains(before, after);
             });
         }
