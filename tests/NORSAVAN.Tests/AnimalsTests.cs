@@ -58,10 +58,10 @@ namespace NORSAVAN.Tests
         [Fact]
         public void AnimalsOverviewShowsTheChosenAnimal()
         {
-            var overview = OpenAnimalsAt("Greta Lind");
-            Assert.Contains("textViewFarmNameValue [TextView] Greta Lind", overview);
+            var selection = SelectAnimalAt("Greta Lind");
+            Assert.Contains("ANNA | 12", selection);
 
-            var animal = _app.Do("tap imageButtonSelectAnimal", "wait 0.5", "pick tableView 0", "menu action_select");
+            var animal = _app.Do("pick tableView 0", "menu action_select");
             Assert.Contains("Tierübersicht", animal);
             Assert.Contains("textViewNameValue [TextView] ANNA (DE00 0912345671)", animal);
             Assert.Contains("editTextEarTag [EditText] 12", animal);
@@ -111,8 +111,8 @@ namespace NORSAVAN.Tests
         [Fact]
         public void RecommendedMatingShowsTheBullsAndTheirStock()
         {
-            OpenAnimalsAt("Greta Lind");
-            _app.Do("tap imageButtonSelectAnimal", "wait 0.5", "pick tableView 0", "menu action_select");
+            SelectAnimalAt("Greta Lind");
+            _app.Do("pick tableView 0", "menu action_select");
             var mating = _app.Do("tap imageButtonRecommendedCopulation");
             Assert.Contains("-- Dialog Anpaarungsvorschläge --", mating);
             // bull, name, free and prepaid stock (other tests book the stock)
@@ -158,8 +158,8 @@ namespace NORSAVAN.Tests
         [Fact]
         public void RecommendedMatingWithoutProposalsSaysSo()
         {
-            OpenAnimalsAt("Paul Brenner");
-            _app.Do("tap imageButtonSelectAnimal", "wait 0.5", "pick tableView 0", "menu action_select");
+            SelectAnimalAt("Paul Brenner");
+            _app.Do("pick tableView 0", "menu action_select");
             var message = _app.Do("tap imageButtonRecommendedCopulation");
             Assert.DoesNotContain("Anpaarungsvorschläge", message);
             Assert.Contains("-- Dialog", message);
