@@ -48,6 +48,11 @@ namespace ZalnoRen.Validation.Complex
             {
                 Presenter.DataEntryInseminationView.Price = fee;
             }
+            // nach bestandener Prüfung von "Bezahlt von" läuft die Kette über die Bullenprüfung weiter (BullValidator: FlagResultOfPaidByValidation)
+            if (PreviousValidator is PaidByValidator)
+            {
+                Presenter.FlagResultOfPaidByValidation = true;
+            }
             Console.WriteLine("ServiceFeeValidation Done -> " + fee);
         }
 
