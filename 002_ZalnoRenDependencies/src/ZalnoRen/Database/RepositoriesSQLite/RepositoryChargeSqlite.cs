@@ -28,7 +28,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             string containerNumber = reader.IsDBNull(3) ? "" : reader.GetString(3);
             string chargeNumber = reader.IsDBNull(4) ? "" : reader.GetString(4);
 
-            return new Charge(id, bullNumber, farmNumber, containerNumber, chargeNumber);
+            return new Charge(id, bullNumber, chargeNumber, containerNumber, farmNumber);
         }
 
         public List<Charge> GetChargesWithFarmBullContainer(Bull bull, User user, Farm farm)
