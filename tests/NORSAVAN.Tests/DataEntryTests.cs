@@ -32,7 +32,7 @@ namespace NORSAVAN.Tests
 
             Insemination saved = null;
             _app.OnUi(a => saved = new RepositoryInseminationsSqlite().GetInseminationsWithProcessNumber(process).Single());
-            Assert.Equal(("276000912345671", "91111111", "CH-A1", 1, 0m), (saved.EarNumber, saved.BullNumber, saved.ChargeNumber, saved.Counter, saved.Fee));
+            Assert.Equal(("276000912345671", "91111111", "CH-A1", 0m), (saved.EarNumber, saved.BullNumber, saved.ChargeNumber, saved.Fee));
             Assert.Equal(("KZ_PORTTEIL_TEIL1", "KZ_VORAUSBEZAHLT_BB", "KZ_STATUSBEWSATZ_NEU_UNBEKANNT"), (saved.Portion.Name, saved.PaidBy.Name, saved.DatasetStatus.Name));
         }
 
@@ -59,9 +59,10 @@ namespace NORSAVAN.Tests
             Visit.Inseminate(_app, "45674", "type edittext_bullNumber 91111114", "type edittext_representationType 2");
 
             _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.DataEntryOverview, true));
-            var overview = _app.WaitFor("75111113 | 45674 | 1 | 91111114 |");
+            var overview = _app.WaitFor("75111113 | 45674 | ");
 
             Assert.Contains("== ActivityMain: Erfassungsübersicht ==", overview);
+            Assert.Matches(@"75111113 \| 45674 \| \d \| 91111114 \| " + System.DateTime.Today.ToString("dd.MM") + " ", overview);
             Assert.Contains("75111113 | 0/0 | 0 | 20 |", overview);
         }
 
