@@ -72,6 +72,9 @@ namespace AndroidHost
         /// <summary>Starts the UI thread, the Application and the launcher activity; returns the first screen.</summary>
         public string Start()
         {
+            // the device's language: a German tablet (ANDROID_LOCALE, else de-DE)
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
+                new CultureInfo(System.Environment.GetEnvironmentVariable("ANDROID_LOCALE") ?? "de-DE");
             Toast.Shown += text => { lock (_toasts) { _toasts.Add(text); } };
             Looper.UncaughtException += e => { lock (_errors) { _errors.Add(e); } };
             Android.OS.Process.KillHandler = pid => Finished = true;

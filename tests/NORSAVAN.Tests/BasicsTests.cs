@@ -87,9 +87,8 @@ namespace NORSAVAN.Tests
             Steps.SecondUser(_app);
             Assert.Contains("== ActivityMain: Anmelden ==", _app.PassLicence());
 
-            var screen = Do("tap imageButtonSelectUser");
+            var screen = _app.WaitFor("Zweiter Techniker", "tap imageButtonSelectUser");
             Assert.Contains("FragmentUserSelection", screen);
-            Assert.Contains("Zweiter Techniker", screen);
             var line = screen.Split('\n').Select(l => l.Trim()).First(l => l.EndsWith("Zweiter Techniker | 0816"));
             screen = Do("pick listWidgetTableView " + line.Split(':')[0], "tap action_selection_ok");
             Assert.Contains("editTextUserNumber [EditText] 0816", screen);

@@ -61,7 +61,7 @@ namespace NORSAVAN.Tests
             Assert.Contains("editTextName [EditText] Arian", details);
             Assert.Contains("editTextFather [EditText] Dark", details);
             Assert.Contains("editTextBreed [EditText] HF", details);
-            Assert.Contains("editTextPrice [EditText] 25.5", details);
+            Assert.Contains("editTextPrice [EditText] 25,5", details);
 
             Assert.Contains("Bestand nach Bullen", _app.Do("menu action_back"));
         }
