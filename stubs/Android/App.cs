@@ -1327,6 +1327,12 @@ namespace Android.App
             }
         }
 
+        /// <summary>The receiver class a broadcast goes to (null for an activity).</summary>
+        internal Type Receiver
+        {
+            get { return _activity ? null : _intent.ComponentType; }
+        }
+
         public override bool Equals(object obj)
         {
             return obj is PendingIntent other && other._activity == _activity && other._requestCode == _requestCode
@@ -1343,6 +1349,7 @@ namespace Android.App
     public class AlarmManager : Java.Lang.Object
     {
         private readonly Dictionary<PendingIntent, Timer> _alarms = new Dictionary<PendingIntent, Timer>();
+        private readonly Dictionary<PendingIntent, long> _intervals = new Dictionary<PendingIntent, long>();
 
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
@@ -1365,6 +1372,19 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// For the host and tests: the clock reaches the time of the pending alarm that goes to the receiver class,
+        /// so it fires now as it would then (a repeating one goes on at its interval). False if none is pending.
+        /// </summary>
+        public bool FireNow(Type receiver)
+        {
+            lock (_alarms)
+            {
+                var alarm = _alarms.FirstOrDefault(a => a.Key.Receiver == receiver);
+                return alarm.Key != null && alarm.Value.Change(0, _intervals[alarm.Key]);
+            }
+        }
+
         private void Schedule(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation)
         {
             Cancel(operation);
@@ -1372,6 +1392,7 @@ namespace Android.App
             var delay = Math.Min(Math.Max(0, triggerAtMillis - now), 4294967294L);
             lock (_alarms)
             {
+                _intervals[operation] = intervalMillis;
                 _alarms[operation] = new Timer(_ =>
                 {
                     if (intervalMillis == Timeout.Infinite)

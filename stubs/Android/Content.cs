@@ -394,13 +394,13 @@ namespace Android.Net
             NetworkChange.NetworkAvailabilityChanged += (s, e) => Application.Context?.SendBroadcast(new Android.Content.Intent(ConnectivityAction));
         }
 
-        /// <summary>The first interface that is up (not loopback), as Wifi when wireless, else as Ethernet.</summary>
+        /// <summary>The first interface that is up (not loopback), as the tablet's Wifi (it has no mobile data, no Ethernet).</summary>
         public NetworkInfo ActiveNetworkInfo
         {
             get
             {
                 var nic = Up().FirstOrDefault();
-                return nic == null ? null : new NetworkInfo(nic.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 ? ConnectivityType.Wifi : ConnectivityType.Ethernet, true);
+                return nic == null ? null : new NetworkInfo(ConnectivityType.Wifi, true);
             }
         }
 
@@ -409,9 +409,7 @@ namespace Android.Net
             switch (networkType)
             {
                 case ConnectivityType.Wifi:
-                    return new NetworkInfo(networkType, Up().Any(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211));
-                case ConnectivityType.Ethernet:
-                    return new NetworkInfo(networkType, Up().Any(n => n.NetworkInterfaceType != NetworkInterfaceType.Wireless80211));
+                    return new NetworkInfo(networkType, Up().Any());
                 default:
                     return null;
             }
