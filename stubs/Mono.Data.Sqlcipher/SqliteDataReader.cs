@@ -44,9 +44,10 @@ namespace Mono.Data.Sqlcipher
             return _inner.GetOrdinal(name);
         }
 
+        /// <summary>Like Mono.Data.Sqlite (sqlite3_column_type): a column beyond the result's columns is NULL.</summary>
         public bool IsDBNull(int ordinal)
         {
-            return _inner.IsDBNull(ordinal);
+            return ordinal >= _inner.FieldCount || _inner.IsDBNull(ordinal);
         }
 
         public string GetString(int ordinal)
