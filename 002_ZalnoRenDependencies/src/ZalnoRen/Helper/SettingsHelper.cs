@@ -259,7 +259,7 @@ namespace ZalnoRen.Helper
 			}
 			else
 			{
-				DateTime.TryParseExact(lastInteractionSetting.Value, "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result);
+				DateTime.TryParse(lastInteractionSetting.Value, out result);
 			}
 			return result;
 		}
