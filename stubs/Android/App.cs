@@ -1092,8 +1092,14 @@ namespace Android.App
             _showing.Remove(this);
         }
 
+        /// <summary>Closes the dialog; from another thread it posts this to the UI thread, as Android does.</summary>
         public void Dismiss()
         {
+            if (!Looper.MainLooper.IsCurrentThread)
+            {
+                new Handler(Looper.MainLooper).Post(Dismiss);
+                return;
+            }
             if (!_shown)
             {
                 return;
