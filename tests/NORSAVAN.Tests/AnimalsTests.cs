@@ -40,15 +40,7 @@ namespace NORSAVAN.Tests
         /// <summary>The insemination data entry with a running process at Greta Lind.</summary>
         private string InseminationWithProcess()
         {
-            _app.WithMasterData();
-            _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.DataEntryInsemination, true));
-            var screen = Idle(_app);
-            if (screen.Contains("edittext_AnimalNumber2 [EditText]  (deaktiviert)"))
-            {
-                var selection = _app.WaitFor("Greta Lind", "tap imageButton_selectFarm");
-                _app.Do("pick tableViewWidget " + Array.FindIndex(Rows(selection), r => r.StartsWith("Greta Lind")), "menu menu_accept");
-                screen = _app.WaitFor("Vorgang wurde gestartet", "tap imageButton_process");
-            }
+            var screen = Visit.Start(_app, "111111").Screen;
             Assert.Contains("textview_farmName [TextView] Greta Lind", screen);
             return screen;
         }
@@ -130,7 +122,8 @@ namespace NORSAVAN.Tests
             var lactation = Idle(_app);
             Assert.Contains("Laktationen", lactation);
             Assert.Contains("editTextAnimal [EditText] ANNA (DE00 0912345671)", lactation);
-            Assert.StartsWith("1 | ", Rows(lactation).Last());
+            // the offered insemination of today (its counter follows the animal's earlier inseminations)
+            Assert.EndsWith(" | " + DateTime.Today.ToString("dd.MM.yyyy") + " | 0 | " + App.Technician, Rows(lactation).Last());
 
             _app.Do("pick tableView " + (Rows(lactation).Length - 1), "type numberPicker 3", "dialog positive");
             Assert.StartsWith("3 | ", Rows(Idle(_app)).Last());
