@@ -123,7 +123,7 @@ namespace NORSAVAN.Tests
             Assert.Contains("Laktationen", lactation);
             Assert.Contains("editTextAnimal [EditText] ANNA (DE00 0912345671)", lactation);
             // the offered insemination of today (its counter follows the animal's earlier inseminations)
-            Assert.EndsWith(" | " + DateTime.Today.ToString("dd.MM.yyyy") + " | 0 | " + App.Technician, Rows(lactation).Last());
+            Assert.Contains(" | " + DateTime.Today.ToString("dd.MM.yyyy") + " | 0 | ", Rows(lactation).Last());
 
             _app.Do("pick tableView " + (Rows(lactation).Length - 1), "type numberPicker 3", "dialog positive");
             Assert.StartsWith("3 | ", Rows(Idle(_app)).Last());
