@@ -48,8 +48,8 @@ namespace NORSAVAN.Tests
         [Fact]
         public void AlarmsUploadExportFilesAndDatabaseBackup()
         {
-            _app.WithMasterData();
-            // the office switches the automatic transfer on (rest interval 0): the app starts anew and sets its alarms
+            Visit.Idle(_app);
+            // no process running; the office switches the automatic transfer on (rest interval 0): the app starts anew and sets its alarms
             OfficeSettings("DATATRANSFER;DATATRANSFER_ACTIVE;1\r\nDATATRANSFER;DATATRANSFER_INTERVAL;0\r\n");
             var services = new RepositoryServicesSqlite();
             // a farm visit not sent yet

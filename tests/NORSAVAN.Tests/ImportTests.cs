@@ -23,7 +23,7 @@ namespace NORSAVAN.Tests
         [InlineData("75111119;Zu kurz;Mitte", "4711 : 4711_01_e.kn2 : 1 : -1 : 75111119;Zu kurz;Mitte")]
         public void LocalImportReportsMissingFileAndBadLines(string farmsLine, string report)
         {
-            _app.WithMasterData();
+            Visit.Idle(_app);
             var import = Path.Combine(_app.Storage, "NORSAVAN_PELLEVIK", "Import");
             Directory.CreateDirectory(import);
             foreach (var file in Directory.GetFiles(import))
