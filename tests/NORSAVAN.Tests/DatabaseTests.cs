@@ -17,13 +17,22 @@ namespace NORSAVAN.Tests
 {
     /// <summary>Database: an old plain database encrypted at the start, the upgrade chain, keys, the vet's bulls query.</summary>
     [Collection("App")]
-    public class DatabaseTests
+    public class DatabaseTests : IDisposable
     {
         private readonly App _app;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "norsavan-db-" + Guid.NewGuid().ToString("N"));
 
         public DatabaseTests(App app)
         {
             _app = app;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
         }
 
         #region Jobs
@@ -31,10 +40,9 @@ namespace NORSAVAN.Tests
         [Fact]
         public void OldPlainDatabaseIsEncryptedAtStart()
         {
-            var folder = NewFolder();
-            var storage = Path.Combine(folder, "sdcard");
+            var storage = Path.Combine(_folder, "sdcard");
             var hidden = Path.Combine(storage, ".NORSAVAN_PELLEVIK");
-            var plain = Path.Combine(folder, "files", "norsavan.db");
+            var plain = Path.Combine(_folder, "files", "norsavan.db");
             Directory.CreateDirectory(Path.GetDirectoryName(plain));
             using (var connection = new SqliteConnection("Data Source=" + plain))
             {
@@ -49,7 +57,7 @@ namespace NORSAVAN.Tests
 
             Elsewhere(storage, a =>
             {
-                var viewHelper = new ViewHelper(a) { InternalAppDirectory = Path.GetDirectoryName(plain), InternalDatasebaseDirectory = Path.Combine(folder, "encdb") };
+                var viewHelper = new ViewHelper(a) { InternalAppDirectory = Path.GetDirectoryName(plain), InternalDatasebaseDirectory = Path.Combine(_folder, "encdb") };
                 Assert.True(viewHelper.Initialize(out var error), error);
                 Assert.Equal("0815", new RepositorySettingsSqlite().GetSettingWithDescription("EINSTELL_STAMMTECHNIKER").Value);
                 Assert.Equal("Althof", new RepositoryFarmsSqlite().GetFarmWithFarmNumber("01230001").Name);
@@ -64,7 +72,6 @@ namespace NORSAVAN.Tests
             Assert.True(Steps.Opens(encrypted, "0815"));
             Assert.False(Steps.Opens(encrypted, App.Technician));
 
-            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -100,13 +107,9 @@ namespace NORSAVAN.Tests
         [InlineData(13, "-Zuchtwerte.id +Zuchtwerte1.RZM +Zuchtwerte2.RZGesund")]
         public void UpgradeStepAddsItsTablesAndColumns(int version, string changes)
         {
-            var folder = NewFolder();
-            Elsewhere(folder, a =>
+            Elsewhere(_folder, a =>
             {
-                var database = SQLiteDbHelper.DBHelper;
-                database.PathToCurrentDatabaseDirectory = folder;
-                database.PathToCurrentDatabase = Path.Combine(folder, "norsavan.db");
-                database.PathToRegTechFile = Path.Combine(folder, "RegTech.xml");
+                var database = OnFolder(_folder);
                 Assert.True(database.CreateNewEncryptedDatabase());
                 database.CurrentDatabaseVersion = version - 1;
                 Assert.True(database.UpgradeDatabase());
@@ -119,25 +122,22 @@ namespace NORSAVAN.Tests
                 var diff = after.Except(before).Select(s => "+" + s).Concat(before.Except(after).Select(s => "-" + s)).ToList();
                 Assert.All(changes.Split(' '), change => Assert.Contains(change, diff));
             });
-            Directory.Delete(folder, true);
         }
 
         [Fact]
         public void WrongKeyIsNotADatabase()
         {
-            var folder = NewFolder();
-            var hidden = Path.Combine(folder, ".NORSAVAN_PELLEVIK");
-            Elsewhere(folder, a => Assert.True(new ViewHelper(a) { InternalAppDirectory = folder, InternalDatasebaseDirectory = folder }.Initialize(out _)));
+            var hidden = Path.Combine(_folder, ".NORSAVAN_PELLEVIK");
+            Elsewhere(_folder, a => Assert.True(OnFolder(hidden).CreateNewEncryptedDatabase()));
             File.WriteAllText(Path.Combine(hidden, "RegTech.xml"), "<RegTech><Stammtechniker>0816</Stammtechniker></RegTech>");
 
-            Elsewhere(folder, a =>
+            Elsewhere(_folder, a =>
             {
-                Assert.False(new ViewHelper(a) { InternalAppDirectory = folder, InternalDatasebaseDirectory = folder }.Initialize(out var error));
+                Assert.False(new ViewHelper(a) { InternalAppDirectory = _folder, InternalDatasebaseDirectory = _folder }.Initialize(out var error));
                 Assert.Equal("Die Datenbank kann nicht geöffnet werden!\nMögliche Ursachen sind eine beschädigte Datenbank oder ein ungültiger Schlüssel zur Datenbank.", error);
                 Assert.False(SQLiteDbHelper.DBHelper.IsSqiteConnectionValid(out var reason));
                 Assert.Equal("NotADatabase", reason);
             });
-            Directory.Delete(folder, true);
         }
 
         #endregion Rules
@@ -181,6 +181,16 @@ namespace NORSAVAN.Tests
             });
         }
 
+        /// <summary>The database singleton on norsavan.db and RegTech.xml in the folder.</summary>
+        private static SQLiteDbHelper OnFolder(string folder)
+        {
+            var database = SQLiteDbHelper.DBHelper;
+            database.PathToCurrentDatabaseDirectory = folder;
+            database.PathToCurrentDatabase = Path.Combine(folder, "norsavan.db");
+            database.PathToRegTechFile = Path.Combine(folder, "RegTech.xml");
+            return database;
+        }
+
         private static void Execute(SqliteConnection connection, string sql)
         {
             using (var command = new SqliteCommand(connection))
@@ -188,11 +198,6 @@ namespace NORSAVAN.Tests
                 command.CommandText = sql;
                 command.ExecuteNonQuery();
             }
-        }
-
-        private static string NewFolder()
-        {
-            return Path.Combine(Path.GetTempPath(), "norsavan-db-" + Guid.NewGuid().ToString("N"));
         }
 
         /// <summary>A column (the first by default) of a query's rows on the database singleton's connection.</summary>
