@@ -180,9 +180,12 @@ namespace NORSAVAN.Tests
         public void Dispose()
         {
             Host.Execute("quit");
-            if (Directory.Exists(FtpFolder))
+            foreach (var folder in new[] { FtpFolder, Storage })
             {
-                Directory.Delete(FtpFolder, true);
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
             }
         }
     }
