@@ -36,7 +36,12 @@ namespace NORSAVAN.Tests
             _app.WaitFor("No PDF viewer", "type action_search ", "menu action_open");
             var lists = Directory.GetFiles(documents, "Liste-*.pdf");
             Assert.Equal(before + 1, lists.Length);
-            Assert.StartsWith("%PDF", File.ReadAllText(lists.OrderBy(File.GetLastWriteTime).Last()).Substring(0, 4));
+            // its text, read back by poppler's pdftotext: the bulls of the list
+            var pdftotext = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", new[] { lists.OrderBy(File.GetLastWriteTime).Last(), "-" }) { RedirectStandardOutput = true });
+            var text = pdftotext.StandardOutput.ReadToEnd();
+            pdftotext.WaitForExit();
+            Assert.Contains("Arian", text);
+            Assert.Contains("91111114", text);
         }
 
         [Fact]
