@@ -122,6 +122,12 @@ namespace Android.Views
 
         public bool Clickable { get; set; } = true;
 
+        /// <summary>True when a click listener is set (the host prints such views even without an id).</summary>
+        public bool HasOnClickListeners
+        {
+            get { return Click != null; }
+        }
+
         public bool Focusable { get; set; } = true;
 
         public bool FocusableInTouchMode { get; set; }

@@ -20,8 +20,9 @@ using log4net;
 namespace AndroidHost
 {
     /// <summary>
-    /// Runs the app's launcher activity on a UI thread and answers the commands screen, tap ID, type ID TEXT,
-    /// pick ID N, menu ID, dialog positive|negative|neutral|N, back, wait SECONDS and quit.
+    /// Runs the app's launcher activity on a UI thread and answers the commands screen, tap ID, longtap ID, type ID TEXT,
+    /// pick ID N, menu ID, dialog positive|negative|neutral|N, back, wait SECONDS and quit. A view without an id is
+    /// named by the nearest parent with an id and the child positions (in a list: the item's), e.g. tableView/0/2.
     /// </summary>
     public class Host
     {
@@ -204,6 +205,8 @@ namespace AndroidHost
                     return "";
                 case "tap":
                     return OnUiThread(() => Tap(args[0]));
+                case "longtap":
+                    return OnUiThread(() => Tap(args[0], true));
                 case "type":
                     return OnUiThread(() => Type(args[0], args.Length > 1 ? args[1] : ""));
                 case "pick":
@@ -215,11 +218,11 @@ namespace AndroidHost
                 case "back":
                     return OnUiThread(Back);
                 default:
-                    return "Unbekannter Befehl: " + verb + " (screen, tap ID, type ID TEXT, pick ID N, menu ID, dialog positive|negative|neutral|N, back, wait SECONDS, quit)";
+                    return "Unbekannter Befehl: " + verb + " (screen, tap ID, longtap ID, type ID TEXT, pick ID N, menu ID, dialog positive|negative|neutral|N, back, wait SECONDS, quit)";
             }
         }
 
-        private string Tap(string idName)
+        private string Tap(string idName, bool longClick = false)
         {
             var view = Find(idName);
             if (view == null)
@@ -230,7 +233,14 @@ namespace AndroidHost
             {
                 return idName + " ist deaktiviert";
             }
-            view.PerformClick();
+            if (longClick)
+            {
+                view.PerformLongClick();
+            }
+            else
+            {
+                view.PerformClick();
+            }
             return "";
         }
 
@@ -375,13 +385,22 @@ namespace AndroidHost
             _logger.Info("Activity gestartet: " + type.FullName);
         }
 
-        /// <summary>The shown view with this id name (dialogs first, then the activity, then menu action views).</summary>
+        /// <summary>
+        /// The shown view with this id name (dialogs first, then the activity, then menu action views); an address
+        /// ID/N/M goes on from there to child N (item N of a list), then its child M.
+        /// </summary>
         private View Find(string idName)
         {
-            var id = Id(idName);
+            var parts = idName.Split('/');
+            var id = Id(parts[0]);
             var views = Roots().SelectMany(All).Where(v => v.Id == id).ToList();
-            return views.FirstOrDefault(v => v.IsShown) ?? views.FirstOrDefault()
+            var view = views.FirstOrDefault(v => v.IsShown) ?? views.FirstOrDefault()
                 ?? _activity.OptionsMenu.Items.Where(i => i.ItemId == id).Select(i => i.ActionView).FirstOrDefault(v => v != null);
+            foreach (var position in parts.Skip(1).Select(p => int.Parse(p, CultureInfo.InvariantCulture)))
+            {
+                view = view is AdapterView list ? (position < list.Count ? list.GetItemView(position) : null) : (view as ViewGroup)?.GetChildAt(position);
+            }
+            return view;
         }
 
         private IEnumerable<View> Roots()
@@ -424,16 +443,21 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Prints the shown views that have an id (closed drawers are left out), lists with their items.</summary>
-        private void Print(StringBuilder sb, View view)
+        /// <summary>
+        /// Prints the shown views that have an id (closed drawers are left out), lists with their items, and the
+        /// tappable views without an id (in list items too) under their address (see Find).
+        /// </summary>
+        private void Print(StringBuilder sb, View view, string address = null, bool inItem = false)
         {
             if (view.Visibility != ViewStates.Visible)
             {
                 return;
             }
-            if (view.Id != 0 && view.Id != 16908290)
+            var named = view.Id != 0 && view.Id != 16908290 && !inItem;
+            address = named ? IdName(view.Id) : address;
+            if (named || address != null && view.HasOnClickListeners)
             {
-                sb.Append("  " + IdName(view.Id) + " [" + view.GetType().Name + "]");
+                sb.Append("  " + address + " [" + view.GetType().Name + "]");
                 switch (view)
                 {
                     case CompoundButton button:
@@ -461,9 +485,14 @@ namespace AndroidHost
             }
             if (view is ListView list && list.RawAdapter != null)
             {
-                for (var i = 0; i < list.Count; i++)
+                var items = Enumerable.Range(0, list.Count).Select(list.GetItemView).ToList();
+                for (var i = 0; i < items.Count; i++)
                 {
-                    sb.AppendLine("    " + i + (list.CheckedItemPosition == i ? " (x) " : ": ") + Texts(list.GetItemView(i)));
+                    sb.AppendLine("    " + i + (list.CheckedItemPosition == i ? " (x) " : ": ") + Texts(items[i]));
+                }
+                for (var i = 0; address != null && i < items.Count; i++)
+                {
+                    Print(sb, items[i], address + "/" + i, true);
                 }
                 return;
             }
@@ -473,7 +502,7 @@ namespace AndroidHost
                 {
                     if (!(view is DrawerLayout drawer) || i == 0 || drawer.IsDrawerOpen(group.GetChildAt(i)))
                     {
-                        Print(sb, group.GetChildAt(i));
+                        Print(sb, group.GetChildAt(i), address == null ? null : address + "/" + i, inItem);
                     }
                 }
             }
