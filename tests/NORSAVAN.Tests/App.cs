@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
 using Looper = Android.OS.Looper;
 using AndroidHost;
@@ -121,11 +122,17 @@ namespace NORSAVAN.Tests
             return screen;
         }
 
-        /// <summary>Opens the data transfer screen (no navigation entry leads there) once the network is there.</summary>
+        /// <summary>Opens the drawer, picks the entry with the title (and its counter, if any) and waits for the text.</summary>
+        public string Navigate(string entry, string shown)
+        {
+            var index = Regex.Match(Do("menu home"), @"(\d+): " + Regex.Escape(entry) + @"( \(\d+\))?$", RegexOptions.Multiline).Groups[1].Value;
+            return WaitFor(shown, "pick listViewNavigation " + index);
+        }
+
+        /// <summary>Opens the data transfer screen from the drawer's "Administration" once the network is there.</summary>
         public string OpenDataTransfer()
         {
-            OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.DataTransfer, true));
-            return WaitFor("Internetverbindung: Verbunden");
+            return Navigate("Administration", "Internetverbindung: Verbunden");
         }
 
         /// <summary>

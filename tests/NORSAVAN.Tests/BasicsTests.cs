@@ -128,7 +128,7 @@ namespace NORSAVAN.Tests
                 {
                     ("Betriebe", "FragmentFarmsOverview"),
                     ("Bullen", "FragmentBullsOverview"), ("Vorgangsübersicht", "FragmentProcessOverview"),
-                    ("Gebühren", "FragmentServiceFeesOverview"), ("Inventur", "-- Dialog"),
+                    ("Gebühren", "FragmentServiceFeesOverview"), ("Inventur", "-- Dialog"), ("Buchungen", "FragmentMovements"),
                 })
                 {
                     var screen = Do("pick listViewNavigation " + Steps.Entry(Do("menu home"), entry));
@@ -138,7 +138,8 @@ namespace NORSAVAN.Tests
                 }
 
                 var before = Do("back").Split('\n')[2];
-                var after = Do("pick listViewNavigation " + Steps.Entry(Do("menu home"), "Buchungen"));
+                // an entry that names no screen of the app keeps the screen
+                var after = Do("pick listViewNavigation " + Steps.Entry(Do("menu home"), "Vorgangsverwaltung"));
                 Assert.Contains(before, after);
             });
         }
@@ -147,9 +148,7 @@ namespace NORSAVAN.Tests
         public void Info()
         {
             Steps.LoggedIn(_app);
-            _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.ViewInfo, true));
-            var screen = Do("screen");
-            Assert.Contains("FragmentInfo", screen);
+            var screen = _app.Navigate("Info", "FragmentInfo");
             Assert.Matches(@"TextVersion \[TextView\] VERSION \S+ BUILD \S+ \(", screen);
             Assert.Contains("Stammtechniker: " + Steps.Setting(_app, "EINSTELL_STAMMTECHNIKER") + " Mitarbeiter: 01", screen);
         }
@@ -162,10 +161,8 @@ namespace NORSAVAN.Tests
             File.WriteAllText(Path.Combine(documents, "Besamungsanleitung.pdf"), "%PDF-1.4\n%%EOF\n");
             File.WriteAllText(Path.Combine(documents, "Notiz.txt"), "kein PDF");
 
-            _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.ViewDocumentBrowser, true));
-            var screen = Do("screen");
+            var screen = _app.Navigate("Dokumente", "Besamungsanleitung.pdf");
             Assert.Contains("FragmentDocumentBrowser", screen);
-            Assert.Contains("Besamungsanleitung.pdf", screen);
             Assert.DoesNotContain("Notiz.txt", screen);
         }
 
@@ -190,9 +187,9 @@ namespace NORSAVAN.Tests
         }
 
         [Theory]
-        [InlineData("TECHNIKER", 15, "Gebühren")]
-        [InlineData("TIERARZT", 21, "")]
-        [InlineData("EBB", 17, "Einstellungen")]
+        [InlineData("TECHNIKER", 20, "Gebühren")]
+        [InlineData("TIERARZT", 26, "")]
+        [InlineData("EBB", 22, "Einstellungen")]
         public void NavigationDrawerPerRole(string programmeType, int entries, string notShown)
         {
             Steps.LoggedIn(_app);
@@ -202,7 +199,7 @@ namespace NORSAVAN.Tests
                 var lines = screen.Split('\n').SkipWhile(l => !l.Contains("listViewNavigation")).Skip(1).TakeWhile(l => l.StartsWith("    ")).ToList();
                 Do("back");
                 Assert.Equal(entries, lines.Count);
-                Assert.Contains(lines, l => l.EndsWith(": Abmelden"));
+                Assert.EndsWith(": Abmelden", lines.Last());
                 Assert.DoesNotContain(lines, l => notShown.Length > 0 && l.Contains(": " + notShown));
             });
         }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Xunit;
-using ZalnoRen.Domain.Enums;
 
 namespace NORSAVAN.Tests
 {
@@ -47,7 +46,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void BullSelectionTakesTheBull()
         {
-            StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            StockSteps.Open(_app, "Lager", "spinnerMovementType");
             var selection = _app.WaitFor("Danny | 91111114", "tap imageButtonSearchBull");
             Assert.Contains("Bullenauswahl", selection);
 
@@ -60,7 +59,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void BullDetailsShowTheBull()
         {
-            var overview = StockSteps.Open(_app, ViewDefinitions.BullsOverview, "Danny | 91111114");
+            var overview = StockSteps.Open(_app, "Bullen", "Danny | 91111114");
             var details = _app.Do("pick listWidgetTableView " + StockSteps.Row(overview, "Arian | 91111111"), "menu action_details");
             Assert.Contains("Bullendetails", details);
             Assert.Contains("editTextName [EditText] Arian", details);
@@ -74,11 +73,10 @@ namespace NORSAVAN.Tests
         [Fact]
         public void StocksByBullOpenTheChargesOfABull()
         {
-            var stocks = StockSteps.Open(_app, ViewDefinitions.StocksByBulls, "Danny | 91111114");
-            Assert.Contains("Bestandsdetails", stocks);
+            var stocks = StockSteps.Open(_app, "Bestandsdetails", "Danny | 91111114");
+            Assert.Contains("== ActivityMain: Bestandsdetails ==", stocks);
 
-            StockSteps.TapCell(_app, "tableView", StockSteps.Row(stocks, "Danny | 91111114"), 3);
-            var details = _app.WaitFor("CH-D1 |", "screen");
+            var details = _app.WaitFor("CH-D1 |", "tap listWidgetTableView/" + StockSteps.Row(stocks, "Danny | 91111114") + "/3");
             Assert.Contains("Danny(91111114)", details);
             Assert.Contains("Bestandsdetails", _app.Do("menu action_back"));
         }
@@ -86,16 +84,18 @@ namespace NORSAVAN.Tests
         [Fact]
         public void StockDetailsShowPrepaidStocksPerFarm()
         {
-            var overview = StockSteps.Open(_app, ViewDefinitions.BullsOverview, "Anton | 91111113");
-            StockSteps.TapCell(_app, "tableView", StockSteps.Row(overview, "Anton | 91111113"), 4);
-            var details = _app.WaitFor("Greta Lind | CH-C1 | 5", "screen");
+            var overview = StockSteps.Open(_app, "Bullen", "Anton | 91111113");
+            // the row's stock button, printed by the host under its address: list, row, column
+            var button = "listWidgetTableView/" + StockSteps.Row(overview, "Anton | 91111113") + "/4";
+            Assert.Contains(button + " [Button] 5", overview);
+            var details = _app.WaitFor("Greta Lind | CH-C1 | 5", "tap " + button);
             Assert.Contains("tableViewBullStocks", details);
         }
 
         [Fact]
         public void StocksByFarmListThePrepaidBullsOfTheFarm()
         {
-            var farms = StockSteps.Open(_app, ViewDefinitions.StocksByFarm, "Paul Brenner | 75111112");
+            var farms = StockSteps.Open(_app, "Bestand nach Betrieb", "Paul Brenner | 75111112");
             var stocks = _app.Do("pick listWidgetTableView " + StockSteps.Row(farms, "Paul Brenner | 75111112"), "menu menu_accept");
             Assert.Contains("Bestand nach Betrieb", stocks);
             Assert.Contains("textViewFarmName [TextView] Paul Brenner", stocks);
@@ -106,7 +106,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void BreedValuesOfABull()
         {
-            var overview = StockSteps.Open(_app, ViewDefinitions.BullsOverview, "Arian | 91111111");
+            var overview = StockSteps.Open(_app, "Bullen", "Arian | 91111111");
             var values = _app.Do("pick listWidgetTableView " + StockSteps.Row(overview, "Arian | 91111111"), "menu action_surcharges");
             Assert.Contains("Zuchtwerte", values);
             Assert.Contains("editTextBreeder [EditText] Zuchtbetrieb Lind", values);
@@ -124,7 +124,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void BullWithoutBreedValuesIsRefused()
         {
-            var overview = StockSteps.Open(_app, ViewDefinitions.BullsOverview, "Danny | 91111114");
+            var overview = StockSteps.Open(_app, "Bullen", "Danny | 91111114");
             var screen = _app.Do("pick listWidgetTableView " + StockSteps.Row(overview, "Danny | 91111114"), "menu action_surcharges");
             Assert.Contains("-- Dialog Warnung --", screen);
             Assert.Contains("Bestand nach Bullen", screen);

@@ -2,7 +2,6 @@ using System.Linq;
 using Xunit;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
-using ZalnoRen.Domain.Enums;
 
 namespace NORSAVAN.Tests
 {
@@ -58,8 +57,7 @@ namespace NORSAVAN.Tests
             var process = Visit.Start(_app, "111113").Process;
             Visit.Inseminate(_app, "45674", "type edittext_bullNumber 91111114", "type edittext_representationType 2");
 
-            _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.DataEntryOverview, true));
-            var overview = _app.WaitFor("75111113 | 45674 | ");
+            var overview = _app.Navigate("Erfassungsübersicht", "75111113 | 45674 | ");
 
             Assert.Contains("== ActivityMain: Erfassungsübersicht ==", overview);
             Assert.Matches(@"75111113 \| 45674 \| \d \| 91111114 \| " + System.DateTime.Today.ToString("dd.MM") + " ", overview);

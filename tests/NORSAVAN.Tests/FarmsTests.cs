@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.App;
-using Android.Widget;
 using Xunit;
 using ZalnoRen.Domain;
 using ZalnoRen.Domain.Enums;
@@ -29,9 +28,7 @@ namespace NORSAVAN.Tests
         {
             app.WithMasterData();
             app.OnUi(a => Dialog.Showing.ToList().ForEach(d => d.Dismiss()));
-            var navigation = app.Do("menu home");
-            var index = Regex.Match(navigation, @"(\d+): " + Regex.Escape(entry)).Groups[1].Value;
-            return app.WaitFor(shown, "pick listViewNavigation " + index);
+            return app.Navigate(entry, shown);
         }
 
         /// <summary>The screen once no progress dialog shows any more.</summary>
@@ -52,11 +49,10 @@ namespace NORSAVAN.Tests
                 .TakeWhile(l => Regex.IsMatch(l, @"^    \d+")).Select(l => Regex.Replace(l, @"^    \d+(: | \(x\) )", "")).ToArray();
         }
 
-        /// <summary>Taps a column header of the table on the screen, as the user sorts.</summary>
+        /// <summary>Taps a column header of the table on the screen (its first child is a margin), as the user sorts.</summary>
         internal static string TapHeader(App app, int column)
         {
-            app.OnUi(a => a.FindViewById<LinearLayout>(a.Resources.GetIdentifier("linearlayoutWidgetTableViewHeader", "id", null)).GetChildAt(column + 1).PerformClick());
-            return app.Do("screen");
+            return app.Do("tap linearlayoutWidgetTableViewHeader/" + (column + 1));
         }
 
         private string OpenFarms()
@@ -115,20 +111,32 @@ namespace NORSAVAN.Tests
         }
 
         [Fact]
+        public void FarmsOverviewSortsByTheTappedColumn()
+        {
+            var screen = OpenFarms();
+            Assert.Contains("linearlayoutWidgetTableViewHeader/3 [TextView] Ort", screen);
+
+            Assert.Equal(new[] { "Berlin", "Frankfurt", "München" }, Rows(TapHeader(_app, 2)).Select(r => r.Split(" | ")[2]));
+            Assert.Equal(new[] { "München", "Frankfurt", "Berlin" }, Rows(TapHeader(_app, 2)).Select(r => r.Split(" | ")[2]));
+        }
+
+        [Fact]
         public void FarmStoragesListTheStoragesAndPrintThem()
         {
             _app.WithMasterData();
-            // the drawer offers the farm storages to the administrator only: opened as its entry does
-            _app.OnUi(a => a.ViewHelper.SwitchView(ViewDefinitions.ViewFarmStorage, true));
-            var screen = _app.WaitFor("Greta Lind", "screen");
-            Assert.Contains("Greta Lind | 75111111 | 1 | 2", Rows(screen));
-            Assert.Contains("Paul Brenner | 75111112 | 1 | 3", Rows(screen));
+            // the drawer offers the farm storages to the vet (administrator) only
+            Steps.WithRole(_app, "TIERARZT", () =>
+            {
+                var screen = Open(_app, "Betriebslager", "Greta Lind");
+                Assert.Contains("Greta Lind | 75111111 | 1 | 2", Rows(screen));
+                Assert.Contains("Paul Brenner | 75111112 | 1 | 3", Rows(screen));
 
-            var before = Directory.GetFiles(_app.Storage, "*.pdf", SearchOption.AllDirectories).Length;
-            _app.WaitFor("Toast", "menu menu_print");
-            var pdfs = Directory.GetFiles(_app.Storage, "Liste-*.pdf", SearchOption.AllDirectories);
-            Assert.Contains(pdfs, p => p.Contains(Path.Combine("Lagerorte", "Nach Betrieben")));
-            Assert.True(Directory.GetFiles(_app.Storage, "*.pdf", SearchOption.AllDirectories).Length > before);
+                var before = Directory.GetFiles(_app.Storage, "*.pdf", SearchOption.AllDirectories).Length;
+                _app.WaitFor("Toast", "menu menu_print");
+                var pdfs = Directory.GetFiles(_app.Storage, "Liste-*.pdf", SearchOption.AllDirectories);
+                Assert.Contains(pdfs, p => p.Contains(Path.Combine("Lagerorte", "Nach Betrieben")));
+                Assert.True(Directory.GetFiles(_app.Storage, "*.pdf", SearchOption.AllDirectories).Length > before);
+            });
         }
 
         #region Rules

@@ -1,5 +1,4 @@
 using System.IO;
-using Android.Views;
 using Xunit;
 using ZalnoRen.Database.RepositoriesSQLite;
 
@@ -36,10 +35,7 @@ namespace NORSAVAN.Tests
             }
             _app.OpenDataTransfer();
             // three long clicks on the status open the password dialog; the FTP password unlocks the local import
-            for (var i = 0; i < 3; i++)
-            {
-                _app.OnUi(a => a.FindViewById<View>(DorneLor.Resource.Id.textViewStatus).PerformLongClick());
-            }
+            Assert.Contains("-- Dialog Passwort --", _app.Do("longtap textViewStatus", "longtap textViewStatus", "longtap textViewStatus"));
             _app.Do("type EditTextPassword norsavan", "dialog positive");
 
             var screen = _app.WaitFor(farmsLine == null ? report : "Der Import ist abgeschlossen.", "tap imageButtonImportFiles");

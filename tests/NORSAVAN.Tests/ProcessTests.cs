@@ -3,7 +3,6 @@ using System.Linq;
 using Xunit;
 using ZalnoRen.Database.RepositoriesSQLite;
 using ZalnoRen.Domain;
-using ZalnoRen.Domain.Enums;
 
 namespace NORSAVAN.Tests
 {
@@ -62,7 +61,7 @@ namespace NORSAVAN.Tests
     /// <summary>Shared steps: a visit started at a farm of the master data, inseminations entered on the screen.</summary>
     internal static class Visit
     {
-        /// <summary>The insemination screen with no process running.</summary>
+        /// <summary>The insemination screen with no process running, opened from the drawer's "Neuer Vorgang".</summary>
         public static string Idle(App app)
         {
             app.WithMasterData();
@@ -77,9 +76,8 @@ namespace NORSAVAN.Tests
                 {
                     processes.StopRunningProcessWithId(running.Id);
                 }
-                a.ViewHelper.SwitchView(ViewDefinitions.DataEntryInsemination, true);
             });
-            return app.Do("screen");
+            return app.Navigate("Neuer Vorgang", "FragmentDataEntryInsemination");
         }
 
         /// <summary>Starts a new process at farm 75NNNNNN as the user does: farm number, then the process button.</summary>

@@ -2,11 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.App;
-using Android.Views;
-using Android.Widget;
 using Xunit;
 using ZalnoRen.Database.RepositoriesSQLite;
-using ZalnoRen.Domain.Enums;
 
 namespace NORSAVAN.Tests
 {
@@ -30,7 +27,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void ChargeSelectionListsTheChargesOfTheBull()
         {
-            StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            StockSteps.Open(_app, "Lager", "spinnerMovementType");
             _app.Do("type editTextNumberOfBull 91111112");
             var charges = _app.Do("tap imageButtonSelectCharge");
             Assert.Contains("Chargenauswahl Boris(91111112)", charges);
@@ -68,7 +65,7 @@ namespace NORSAVAN.Tests
         public void MovementsOverviewAndDetails()
         {
             var number = Destroy("91111114", 1);
-            StockSteps.Open(_app, ViewDefinitions.Movements, "spinner_booking_type");
+            StockSteps.Open(_app, "Buchungen", "spinner_booking_type");
             var overview = _app.WaitFor(number, "menu menu_filter");
             Assert.Contains("Bewegungsübersicht", overview);
 
@@ -82,20 +79,23 @@ namespace NORSAVAN.Tests
         [Fact]
         public void BullStoragesKeepTheContainer()
         {
-            var storages = StockSteps.Open(_app, ViewDefinitions.BullStoragesOverview, "Danny | 91111114");
-            var row = StockSteps.Row(storages, "Danny | 91111114");
-            StockSteps.TapCell(_app, "TableViewFarms", row, 2);
-            var picker = _app.Do("type numberPicker 7");
-            Assert.Contains("-- Dialog Behälter --", picker);
-            _app.Do("dialog positive");
+            // the drawer offers the bull storages to the vet (administrator) only
+            Steps.WithRole(_app, "TIERARZT", () =>
+            {
+                var storages = StockSteps.Open(_app, "Bullenlager", "Danny | 91111114");
+                var row = StockSteps.Row(storages, "Danny | 91111114");
+                var picker = _app.Do("tap listWidgetTableView/" + row + "/2", "type numberPicker 7");
+                Assert.Contains("-- Dialog Behälter --", picker);
+                _app.Do("dialog positive");
 
-            int container = 0;
-            _app.OnUi(a => container = new RepositoryBullStoragesSqlite().GetAllStorages().Single(s => s.BullNumber == "91111114").ContainerFree);
-            Assert.Equal(7, container);
+                int container = 0;
+                _app.OnUi(a => container = new RepositoryBullStoragesSqlite().GetAllStorages().Single(s => s.BullNumber == "91111114").ContainerFree);
+                Assert.Equal(7, container);
 
-            var documents = Directory.GetFiles(Path.Combine(_app.Storage, "NORSAVAN_PELLEVIK", "Documents"), "*.pdf", SearchOption.AllDirectories).Length;
-            _app.WaitFor("No PDF viewer", "menu MenuActionPrint");
-            Assert.Equal(documents + 1, Directory.GetFiles(Path.Combine(_app.Storage, "NORSAVAN_PELLEVIK", "Documents"), "*.pdf", SearchOption.AllDirectories).Length);
+                var documents = Directory.GetFiles(Path.Combine(_app.Storage, "NORSAVAN_PELLEVIK", "Documents"), "*.pdf", SearchOption.AllDirectories).Length;
+                _app.WaitFor("No PDF viewer", "menu MenuActionPrint");
+                Assert.Equal(documents + 1, Directory.GetFiles(Path.Combine(_app.Storage, "NORSAVAN_PELLEVIK", "Documents"), "*.pdf", SearchOption.AllDirectories).Length);
+            });
         }
 
         [Fact]
@@ -109,31 +109,37 @@ namespace NORSAVAN.Tests
             }
 
             var before = Entries();
-            StockSteps.CloseDialogs(_app);
-            _app.OnUi(a => a.ViewHelper.ShowDialogInventory());
-            Assert.Contains("-- Dialog Inventur --", _app.Do("screen"));
-            var saved = _app.Do("dialog positive");
-            if (saved.Contains("Trotzdem speichern?"))
+            // the drawer offers the inventory to the farmer's programme (guest) and the vet only
+            Steps.WithRole(_app, "EBB", () =>
             {
-                saved = _app.Do("dialog positive");
-            }
-            Assert.Contains("Der Inventureintrag wurde gespeichert.", saved);
-            Assert.Equal(before + 1, Entries());
+                StockSteps.Open(_app, "Inventur", "-- Dialog Inventur --");
+                var saved = _app.Do("dialog positive");
+                if (saved.Contains("Trotzdem speichern?"))
+                {
+                    saved = _app.Do("dialog positive");
+                }
+                Assert.Contains("Der Inventureintrag wurde gespeichert.", saved);
+                Assert.Equal(before + 1, Entries());
 
-            _app.OnUi(a => a.ViewHelper.ShowDialogInventory());
-            var asked = _app.Do("dialog positive");
-            Assert.Contains("Für das Jahr " + DateTime.Now.Year + " gibt es bereits eine Inventur. Trotzdem speichern?", asked);
-            _app.Do("dialog negative");
-            Assert.Equal(before + 1, Entries());
+                StockSteps.Open(_app, "Inventur", "-- Dialog Inventur --");
+                var asked = _app.Do("dialog positive");
+                Assert.Contains("Für das Jahr " + DateTime.Now.Year + " gibt es bereits eine Inventur. Trotzdem speichern?", asked);
+                _app.Do("dialog negative");
+                Assert.Equal(before + 1, Entries());
+            });
         }
 
         [Fact]
         public void ServiceFeesOverviewListsTheFees()
         {
-            var fees = StockSteps.Open(_app, ViewDefinitions.ServiceFeesOverview, "Besamung");
-            Assert.Contains("Gebühren", fees);
-            Assert.Contains("Besamung | 20,00 €", fees);
-            Assert.Contains("Ultraschall Grundpreis | 25,00 €", fees);
+            // the drawer offers the fees to the farmer's programme (guest) and the vet only
+            Steps.WithRole(_app, "EBB", () =>
+            {
+                var fees = StockSteps.Open(_app, "Gebühren", "Besamung");
+                Assert.Contains("FragmentServiceFeesOverview", fees);
+                Assert.Contains("Besamung | 20,00 €", fees);
+                Assert.Contains("Ultraschall Grundpreis | 25,00 €", fees);
+            });
         }
 
         #endregion
@@ -146,7 +152,7 @@ namespace NORSAVAN.Tests
         public void DestructionBooksOnTheStockOfItsType(bool prepaid, string bull, string shown, string hidden)
         {
             // free semen: every bull is offered; prepaid semen: only the bulls with prepaid stock at the farm
-            StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            StockSteps.Open(_app, "Lager", "spinnerMovementType");
             if (prepaid)
             {
                 _app.Do("pick spinnerMovementType 1", "type editTextRegionOfFarm 75", "type editTextNumberOfFarm 111112");
@@ -169,7 +175,7 @@ namespace NORSAVAN.Tests
         [InlineData(true, "91111111", "1", "Bitte einen Betrieb auswählen.")]
         public void DestructionIsRefusedWithoutItsData(bool prepaid, string bull, string portion, string warning)
         {
-            var screen = StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            var screen = StockSteps.Open(_app, "Lager", "spinnerMovementType");
             var number = FieldOf(screen, "editTextDeliveryOrderNumber");
             if (prepaid)
             {
@@ -184,7 +190,7 @@ namespace NORSAVAN.Tests
         [Fact]
         public void PortionAboveTheStockIsWarned()
         {
-            StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            StockSteps.Open(_app, "Lager", "spinnerMovementType");
             _app.Do("type editTextNumberOfBull 91111114", "tap imageButtonSelectCharge", "pick TableViewCharges 0", "menu MenuActionOK");
             var screen = _app.Do("type editTextPortion 999");
             Assert.Contains("-- Dialog Achtung --", screen);
@@ -199,7 +205,7 @@ namespace NORSAVAN.Tests
         /// <summary>Destroys own semen of the bull on a new delivery order and returns its number.</summary>
         private string Destroy(string bull, int portions)
         {
-            var screen = StockSteps.Open(_app, ViewDefinitions.StockMovements, "spinnerMovementType");
+            var screen = StockSteps.Open(_app, "Lager", "spinnerMovementType");
             var number = FieldOf(screen, "editTextDeliveryOrderNumber");
             _app.Do("type editTextNumberOfBull " + bull);
             var saved = Book(portions);
@@ -260,12 +266,11 @@ namespace NORSAVAN.Tests
             });
         }
 
-        /// <summary>Opens the view as its entry in the app does and waits for the text.</summary>
-        public static string Open(App app, ViewDefinitions view, string text)
+        /// <summary>Opens the screen from its drawer entry and waits for the text.</summary>
+        public static string Open(App app, string entry, string text)
         {
             CloseDialogs(app);
-            app.OnUi(a => a.ViewHelper.SwitchView(view, true));
-            return app.WaitFor(text, "screen");
+            return app.Navigate(entry, text);
         }
 
         /// <summary>The number of the shown list row that holds the text.</summary>
@@ -273,35 +278,6 @@ namespace NORSAVAN.Tests
         {
             var line = screen.Split('\n').First(l => l.StartsWith("    ") && l.Contains(text)).Trim();
             return int.Parse(line.Substring(0, line.IndexOfAny(new[] { ':', ' ' })));
-        }
-
-        /// <summary>Taps a cell (button or field) in a row of the table with the id.</summary>
-        public static void TapCell(App app, string table, int row, int column)
-        {
-            app.OnUi(a =>
-            {
-                var id = a.Resources.GetIdentifier(table, "id", null);
-                var list = Find<ListView>(Find<View>(a.Window.DecorView, v => v.Id == id && v.IsShown), v => true);
-                ((ViewGroup)list.GetItemView(row)).GetChildAt(column).PerformClick();
-            });
-        }
-
-        private static T Find<T>(View view, Func<T, bool> match) where T : View
-        {
-            if (view is T found && match(found))
-            {
-                return found;
-            }
-            var group = view as ViewGroup;
-            for (var i = 0; group != null && i < group.ChildCount; i++)
-            {
-                var child = Find(group.GetChildAt(i), match);
-                if (child != null)
-                {
-                    return child;
-                }
-            }
-            return null;
         }
     }
 }

@@ -942,7 +942,6 @@ namespace DorneLor.Helpers
                         }
                         title =  _currentActivity.GetString(Resource.String.title_process_overview);
                         return true;
-                    case ViewDefinitions.ViewCreateNewProcess:
                     case ViewDefinitions.ViewProcessDetails:
                         fragment = new FragmentProcessDetails();
                         if (createPresenter)

@@ -147,7 +147,7 @@ namespace DorneLor.UI
                 items.Add(new NavigationItem(17, GetString(UI_String.TitelBullStorage), bullStoragesRep.GetBullStoragesCount().ToString()));
                 items.Add(new NavigationItem(18, GetString(UI_String.TitleWarehouse), ""));
                 items.Add(new NavigationItem(19, GetString(UI_String.TitelNavigationBookings), ""));
-                items.Add(new NavigationItem(20, GetString(UI_String.billings), ""));
+                items.Add(new NavigationItem(26, GetString(UI_String.billings), ""));
                 items.Add(new NavigationItem(7, GetString(UI_String.ViewTitleSettings), ""));
                 items.Add(new NavigationItem(9, GetString(UI_String.TitleSettingsBackupRestore), ""));
             }
@@ -170,7 +170,7 @@ namespace DorneLor.UI
                 items.Add(new NavigationItem(15, "Inventur", ""));
                 items.Add(new NavigationItem(18, GetString(UI_String.TitleWarehouse), ""));
                 items.Add(new NavigationItem(19, GetString(UI_String.TitelNavigationBookings), ""));
-                items.Add(new NavigationItem(20, GetString(UI_String.billings), ""));
+                items.Add(new NavigationItem(26, GetString(UI_String.billings), ""));
             }
             else if (currentRole.Equals(UserRole.Technician))
             {
@@ -189,9 +189,14 @@ namespace DorneLor.UI
                 items.Add(new NavigationItem(14, GetString(UI_String.TitelNavigationAdministration), ""));
                 items.Add(new NavigationItem(18, GetString(UI_String.TitleWarehouse), ""));
                 items.Add(new NavigationItem(19, GetString(UI_String.TitelNavigationBookings), ""));
-                items.Add(new NavigationItem(20, GetString(UI_String.billings), ""));
+                items.Add(new NavigationItem(26, GetString(UI_String.billings), ""));
             }
-
+            // screens that no entry above names, for every role
+            items.Add(new NavigationItem(21, GetString(Resource.String.title_data_entry_overview), ""));
+            items.Add(new NavigationItem(22, GetString(Resource.String.title_bull_stock_detail), ""));
+            items.Add(new NavigationItem(23, GetString(Resource.String.title_by_farm), ""));
+            items.Add(new NavigationItem(24, GetString(Resource.String.title_document_browser), ""));
+            items.Add(new NavigationItem(25, GetString(Resource.String.title_app_info), ""));
 
             items.Sort((x, y) => CompareNavigationItem(x, y));
             listViewNavigation.Adapter = new AdapterNavigation(Activity, items);
@@ -261,7 +266,22 @@ namespace DorneLor.UI
                 case 19:
                     viewHelper.SwitchView(ViewDefinitions.ViewBooking, true);
                     return;
-                case 20:
+                case 21:
+                    viewHelper.SwitchView(ViewDefinitions.ViewDataEntryOverview, true);
+                    return;
+                case 22:
+                    viewHelper.SwitchView(ViewDefinitions.ViewBullStocksByBull, true);
+                    return;
+                case 23:
+                    viewHelper.SwitchView(ViewDefinitions.ViewBullStocksByFarm, true);
+                    return;
+                case 24:
+                    viewHelper.SwitchView(ViewDefinitions.ViewDocumentBrowser, true);
+                    return;
+                case 25:
+                    viewHelper.SwitchView(ViewDefinitions.ViewInfo, true);
+                    return;
+                case 26:
                     viewHelper.Abmelden();
                     return;
 

@@ -44,14 +44,9 @@ namespace ZalnoRen.Domain.Enums
         BullSelectionForInsemination,
         // navigation entries without own fragment
         ViewDeliverProcess,
-        ViewCreateNewProcess,
         ViewProcessManage,
         ViewSettings,
         ViewProcessesToCheck,
-        ViewBackup,
-        ViewAdministration,
-        ViewWarehouse,
-        ViewBooking,
         ViewMain,
         // same views under the names used by ViewHelper and the fragments
         ViewDataEntryInsemination = DataEntryInsemination,
@@ -104,6 +99,12 @@ namespace ZalnoRen.Domain.Enums
         ViewBullStoragesOverview = BullStoragesOverview,
         ViewBullStorage = BullStoragesOverview,
         ViewExportProtocolOverview = ExportProtocolOverview,
-        ViewBreedValues = BreedValues
+        ViewBreedValues = BreedValues,
+        // navigation entries named after an existing screen
+        ViewCreateNewProcess = DataEntryInsemination,
+        ViewAdministration = DataTransfer,
+        ViewBackup = DataTransfer,
+        ViewWarehouse = StockMovements,
+        ViewBooking = Movements
     }
 }
