@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using Android.App;
 using Looper = Android.OS.Looper;
 using AndroidHost;
@@ -125,8 +124,7 @@ namespace NORSAVAN.Tests
         /// <summary>Opens the drawer, picks the entry with the title (and its counter, if any) and waits for the text.</summary>
         public string Navigate(string entry, string shown)
         {
-            var index = Regex.Match(Do("menu home"), @"(\d+): " + Regex.Escape(entry) + @"( \(\d+\))?$", RegexOptions.Multiline).Groups[1].Value;
-            return WaitFor(shown, "pick listViewNavigation " + index);
+            return WaitFor(shown, "pick listViewNavigation " + Steps.Entry(Do("menu home"), entry));
         }
 
         /// <summary>Opens the data transfer screen from the drawer's "Administration" once the network is there.</summary>
