@@ -59,10 +59,10 @@ namespace NORSAVAN.Tests
             Assert.Contains("editTextInseminations [EditText] 0", summary);
             Assert.True(File.Exists(Path.Combine(_app.FtpFolder, App.Technician, "Download", App.Technician + ".pl2")));
             Assert.True(File.Exists(Path.Combine(_app.FtpFolder, "log.pr2")));
-            // the export protocol overview lists the export; its "Details" (the code opens them on actionSeperator) show the summary
+            // the export protocol overview lists the export; its "Details" show the summary
             var date = summary.Split("editTextDate [EditText] ")[1].Substring(0, 10);
-            Assert.Contains("actionSeperator [ActionMenuItemView] Details", _app.WaitFor("0: " + date, "tap imageButtonExportProtocolOverview"));
-            var details = _app.WaitFor("Export-Zusammenfassung", "pick listWidgetTableView 0", "menu actionSeperator");
+            Assert.Contains("action_details [ActionMenuItemView] Details", _app.WaitFor("0: " + date, "tap imageButtonExportProtocolOverview"));
+            var details = _app.WaitFor("Export-Zusammenfassung", "pick listWidgetTableView 0", "menu action_details");
             Assert.Contains("editTextTechnician [EditText] 4711", details);
             _app.Do("dialog positive", "menu action_Cancel");
         }

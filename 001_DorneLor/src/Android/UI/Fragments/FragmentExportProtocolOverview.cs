@@ -132,7 +132,7 @@ namespace DorneLor.UI
 		private void toolbarOptions_MenuItemClick(object sender, Android.Support.V7.Widget.Toolbar.MenuItemClickEventArgs e)
 		{
 			int s = e.Item.ItemId;
-			if (s == Resource.Id.actionSeperator )
+			if (s == Resource.Id.action_details )
 				_exportProtocolPresenter.OnShowDetails(currentSelectedRow);
 		}
 
