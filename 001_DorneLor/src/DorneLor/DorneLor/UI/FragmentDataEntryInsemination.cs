@@ -328,9 +328,9 @@ namespace DorneLor.UI
                 if (m.Success)
                 {
                     this.ShowDialogMessage("Warnung", "Bei der Chargeneingabe sind keine Umlaute erlaubt!");
-                    string modifiedCharge = charge.Substring(0, charge.Length - 1);
+                    string modifiedCharge = charge.Remove(m.Index, m.Length);
                     editTextChargeNumber.Text = modifiedCharge;
-                    editTextChargeNumber.SetSelection(modifiedCharge.Length);
+                    editTextChargeNumber.SetSelection(m.Index);
 
                     return;
                 }
@@ -356,7 +356,7 @@ namespace DorneLor.UI
                         if (length >= 1)
                         {
                             this.ShowDialogMessage("Warnung", "Es sind keine Sonderzeichen erlaubt!");
-                            string modifiedCharge = charge.Substring(0, length - 1);
+                            string modifiedCharge = Regex.Replace(charge, "[^a-zA-Z0-9_\\-,./+]", string.Empty);
                             editTextChargeNumber.Text = modifiedCharge;
                             editTextChargeNumber.SetSelection(modifiedCharge.Length);
                         }
