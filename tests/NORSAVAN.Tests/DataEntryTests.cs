@@ -52,6 +52,21 @@ namespace NORSAVAN.Tests
         }
 
         [Fact]
+        public void ServiceTypeChangeOpensTheAnimalAgain()
+        {
+            Visit.Start(_app, "111112");
+            _app.Do("menu modeInseminationBEDIENUNG");
+
+            var counted = _app.Do("pick spinnerService 5");
+            var examined = _app.Do("pick spinnerService 6");
+
+            Assert.Contains("spinnerService [Spinner] Ultraschall Anzahl", counted);
+            Assert.Contains("editTextAnimalNumber2 [EditText]  (deaktiviert)", counted);
+            Assert.Contains("spinnerService [Spinner] Rektaluntersuchung", examined);
+            Assert.DoesNotContain("editTextAnimalNumber2 [EditText]  (deaktiviert)", examined);
+        }
+
+        [Fact]
         public void OverviewListsTheEntriesOfTheProcess()
         {
             var process = Visit.Start(_app, "111113").Process;

@@ -510,6 +510,11 @@ namespace DorneLor.UI
             // Standard Zeitvorgabe sichtbar
             this.editTextTime.Visibility = ViewStates.Visible;
             this.textViewTime.Visibility = ViewStates.Visible;
+            this.editTextTime.Enabled = true;
+
+            // Standard Animalsuche aktiv
+            this.imageButtonSelectAnimal.Enabled = true;
+            this.editTextAnimalNumber2.Enabled = true;
 
             switch(name)
             {
