@@ -55,7 +55,11 @@ namespace DorneLor.UI
             _numberPickerView.FocusChange += delegate
             {
                 var imm = (Android.Views.InputMethods.InputMethodManager)this.Activity.GetSystemService(Context.InputMethodService);
-                imm.HideSoftInputFromWindow(this.Activity.CurrentFocus.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                var currentFocus = this.Activity.CurrentFocus;
+                if (currentFocus != null)
+                {
+                    imm.HideSoftInputFromWindow(currentFocus.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                }
             };
             _numberPickerView.ValueChanged += delegate
             {
