@@ -100,8 +100,10 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             int farmCount = -1;
             bool isTableEmpty = false;
             bool isNoError = true;
+            SqliteTransaction transaction = null;
             try
             {
+                transaction = _dbHelper.ConnectionCipher.BeginTransaction();
                 using (SqliteCommand cmd = _dbHelper.ConnectionCipher.CreateCommand())
                 {
                     cmd.CommandText = "DELETE FROM Farms;";
@@ -156,10 +158,23 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                     }
                 }
 
+                if (isNoError)
+                {
+                    transaction.Commit();
+                }
+                else
+                {
+                    transaction.Rollback();
+                }
+
                 return isNoError;
             }
             catch (Exception ex)
             {
+                if (transaction != null)
+                {
+                    transaction.Dispose();
+                }
                 _dbHelper.Logger.ErrorFormat("RepositoryFarmsSqlite::CrateNewFarmsInDatabase(): " + ex.Message, null);
                 return false;
             }
