@@ -96,6 +96,7 @@ namespace ZalnoRen.Database.Updates
 			catch(Exception ex)
 			{
 				_logger.ErrorFormat("Failed to"+currCommand+", ex:" + ex.ToString());
+				RetVal = false;
 			}
 			return RetVal;
 		}
