@@ -134,7 +134,7 @@ namespace ZalnoRen.ImportCSV.servicefees
             {
                 bool programIsCompletelyImported = ImportServiceFeeFile(filePathServiceFeeName, filter2, ref listOfServiceFees);
 
-                if (!programIsCompletelyImported)
+                if (programIsCompletelyImported)
                 {
                     adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllServiceFeesWereSuccessfullyImported));
                 }
