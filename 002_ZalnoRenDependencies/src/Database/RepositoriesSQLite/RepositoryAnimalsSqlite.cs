@@ -23,12 +23,13 @@ namespace ZalnoRen.Database.RepositoriesSQLite
 
         #region Common
 
-        private bool GetAnimalId(SqliteConnection connection, string earNumber, out int animalId)
+        private bool GetAnimalId(SqliteConnection connection, string earNumber, int farmId, out int animalId)
         {
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = "SELECT id FROM Animals WHERE earNumber = @EarNumber;";
+                command.CommandText = "SELECT id FROM Animals WHERE earNumber = @EarNumber AND farmId = @FarmId;";
                 command.Parameters.Add("@EarNumber", System.Data.DbType.String).Value = earNumber;
+                command.Parameters.Add("@FarmId", System.Data.DbType.Int32).Value = farmId;
 
                 var obj = command.ExecuteScalar();
                 if ((obj != null) && int.TryParse(obj.ToString(), out animalId))
@@ -644,7 +645,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                 }
                             }
 
-                            if (GetAnimalId(_dbHelper.ConnectionCipher, animal.EarNumber, out animalId))
+                            if (GetAnimalId(_dbHelper.ConnectionCipher, animal.EarNumber, animal.Farm.Id, out animalId))
                             {
                                 animal.Id = animalId;
 
@@ -792,8 +793,9 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             {
                 using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
                 {
-                    command.CommandText = "DELETE FROM Animals WHERE earNumber=@earNumber;";
+                    command.CommandText = "DELETE FROM Animals WHERE earNumber=@earNumber AND farmId=@farmId;";
                     command.Parameters.Add("@earNumber", System.Data.DbType.String).Value = animal.EarNumber;
+                    command.Parameters.Add("@farmId", System.Data.DbType.Int32).Value = animal.Farm.Id;
 
                     result = (command.ExecuteNonQuery() == 1);
                 }
