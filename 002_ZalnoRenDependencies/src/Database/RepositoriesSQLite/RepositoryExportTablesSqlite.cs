@@ -410,7 +410,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                 {
                     using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
                     {
-                        command.CommandText = "SELECT * FROM InseminationExport;";
+                        command.CommandText = "SELECT * FROM InseminationExport WHERE send=@send;";
                         command.Parameters.Add("@send", DbType.Int32).Value = 0;
                         using (SqliteDataReader reader = command.ExecuteReader())
                         {
@@ -928,7 +928,12 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                         {
                             DataRow row = dtMovements.NewRow();
                             tempM = TransformReaderToMovement(reader);
-                            row["RegularTechnician"] = tempM.RegularTechnician.PersonalNumber;
+                            if (tempM == null)
+                            {
+                                status = false;
+                                return null;
+                            }
+                            row["RegularTechnician"] = tempM.RegularTechnician != null ? tempM.RegularTechnician.PersonalNumber : "";
                             row["OutflowTechnician"] = tempM.OutflowStorageTechnician != null ? tempM.OutflowStorageTechnician.PersonalNumber : "";
                             row["OutflowFarm"] = tempM.OutflowStorageFarm != null ? tempM.OutflowStorageFarm.Number : "";
                             row["InflowTechnician"] = tempM.InflowStorageTechnician != null ? tempM.InflowStorageTechnician.PersonalNumber : "";
