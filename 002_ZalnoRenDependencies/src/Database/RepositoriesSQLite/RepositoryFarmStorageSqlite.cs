@@ -192,6 +192,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             catch (Exception ex)
             {
                 _dbHelper.Logger.ErrorFormat("RepositoryFarmStorageSqlite::CreateStorageFarmsForExisitingBullStocks(): " + ex);
+                success = false;
             }
 
             return success;
