@@ -1130,13 +1130,13 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                             movement = TransformReaderToMovement(reader);
 
                             //Es gibt ein code, der nicht gefunden wird.
-                            if(movement.BookingType ==null || movement.MovementType ==null)
+                            if(movement == null || movement.BookingType ==null || movement.MovementType ==null)
                             {
                                 fileIsReafyForExport = false;
                                 return null;
                             }
 
-                            row["RegularTechnician"] = movement.RegularTechnician.PersonalNumber;
+                            row["RegularTechnician"] = movement.RegularTechnician != null ? movement.RegularTechnician.PersonalNumber : "";
                             row["OutflowTechnician"] = movement.OutflowStorageTechnician != null ? movement.OutflowStorageTechnician.PersonalNumber : "";
                             row["OutflowFarm"] = movement.OutflowStorageFarm != null ? movement.OutflowStorageFarm.Number : "";
                             row["InflowTechnician"] = movement.InflowStorageTechnician != null ? movement.InflowStorageTechnician.PersonalNumber : "";
