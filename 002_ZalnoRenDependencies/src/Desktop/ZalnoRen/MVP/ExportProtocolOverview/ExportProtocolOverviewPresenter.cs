@@ -68,7 +68,7 @@ namespace ZalnoRen.MVP.ExportProtocolOverview
             _headerForExportProtocolTable = new List<TableHeaderColumn>();
             _headerForExportProtocolTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldDate), 50, typeof(DateTime), Domain.Enums.TextAlign.LEFT, true, 0));
 
-            if (_currentSortingType != null && _headerForExportProtocolTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && _headerForExportProtocolTable.Count > _currentSortingType.NumberOfColumn)
             {
                 _headerForExportProtocolTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 _headerForExportProtocolTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
