@@ -603,7 +603,10 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryInsemination
                 _dataEntryInseminationView.EnableViewElements((int)EnableMode.PROCESS_NOT_RUNNING, false, CurrentUserRole);
                 ShowModeSwitch();
 
-                _dataEntryInseminationView.PaidBy = Int32.Parse( CurrentPaidBy.Value);
+                if (CurrentPaidBy != null)
+                {
+                    _dataEntryInseminationView.PaidBy = Int32.Parse( CurrentPaidBy.Value);
+                }
                ProveContainerSettingsForSelectedPaidBy(CurrentPaidBy);
                 
                 
@@ -1869,15 +1872,19 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryInsemination
             {
                 List<string> items = new List<string>();
 
-                foreach (Codeset item in _codesetRep.GetCodesetsWithGroup("KZ_VORAUSBEZAHLT").OrderBy(o => o.Value).ToList())
+                List<Codeset> paidByCodesets = _codesetRep.GetCodesetsWithGroup("KZ_VORAUSBEZAHLT").OrderBy(o => o.Value).ToList();
+
+                foreach (Codeset item in paidByCodesets)
                 {
                     items.Add(item.Description);
                 }
 
-                _viewHelper.ShowDialogSelection(R.GetString(Resource.String.HeaderSelection), items.ToArray(),  selection,
+                int selectedIndex = paidByCodesets.FindIndex(o => o.Value == selection.ToString());
+
+                _viewHelper.ShowDialogSelection(R.GetString(Resource.String.HeaderSelection), items.ToArray(),  selectedIndex,
                   delegate 
                   {
-                      Codeset paidBy = _codesetRep.GetCodesetWithGroupAndValue("KZ_VORAUSBEZAHLT", selection.ToString());
+                      Codeset paidBy = (selectedIndex >= 0 && selectedIndex < paidByCodesets.Count) ? paidByCodesets[selectedIndex] : null;
 
                       if (paidBy != null)
                       {
@@ -1914,7 +1921,7 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryInsemination
                           _dataEntryInseminationView.SetControlFocus(UIControlsFocusable.PAIDBY);
                       }
                   },
-                  delegate (int e) { selection = e; });
+                  delegate (int e) { selectedIndex = e; });
             }
         }
 
@@ -2349,6 +2356,8 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryInsemination
                                 else
                                 {
                                     _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderWarning), R.GetString(Resource.String.ErrorMessageCantUpdateInsemination));
+                                    _validatedInseminationToSave = null;
+                                    break;
                                 }
 
                                 //Versenden der Fragen bzgl. Bullenwechsel und Spermarückgabe
