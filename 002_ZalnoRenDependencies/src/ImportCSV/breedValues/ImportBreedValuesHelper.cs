@@ -146,7 +146,10 @@ namespace ZalnoRen.ImportCSV.breedValues
                                     finalBreedValues.Add(arrChargeColumns[cnt]);
                                 }
 
-                                dataTable.Rows.Add(finalBreedValues.ToArray());
+                                if (finalBreedValues.Count == 83)
+                                    dataTable.Rows.Add(finalBreedValues.ToArray());
+                                else
+                                    result = false;
 
                                 currentLineCounter++;
                             }
@@ -169,8 +172,7 @@ namespace ZalnoRen.ImportCSV.breedValues
         private bool ValidateInteger(string breedValue, ref int currentIntBreedValue, ref ErrorType errorType)
         {
             int val = -1;
-            int.TryParse(breedValue, out val);
-            if (val > -1)
+            if (int.TryParse(breedValue, out val) && val > -1)
             {
                 currentIntBreedValue = val;
                 return true;
