@@ -97,7 +97,7 @@ namespace ZalnoRen.MVP.Selection.DeliveryOrderSelection {
 
                 _viewHelper.RunOnUiThread(() => {
                     _viewHelper.ProgressBarStop();
-                    if (_deliveryOrderSelectionView != null) {
+                    if (_deliveryOrderSelectionView != null && _rowsForDeliveryOrdersTable != null) {
                         _deliveryOrderSelectionView.ShowTableOfDeliveryOrders(_rowsForDeliveryOrdersTable, _headerForDeliveryOrdersTable, _currentSortingType);
                     }
                 });
@@ -138,8 +138,11 @@ namespace ZalnoRen.MVP.Selection.DeliveryOrderSelection {
                         }
                     }
                 } else {
-                    _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderWarning), R.GetString(Resource.String.MessageFarmNoDeliveryOrders));
-                    CancelSelection();
+                    _rowsForDeliveryOrdersTable = null;
+                    _viewHelper.RunOnUiThread(() => {
+                        _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderWarning), R.GetString(Resource.String.MessageFarmNoDeliveryOrders));
+                        CancelSelection();
+                    });
                     return;
                 }
                 PrepareHeadersOfDeliveryOrdersTable();
