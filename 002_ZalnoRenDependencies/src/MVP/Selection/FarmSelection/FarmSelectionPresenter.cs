@@ -84,7 +84,7 @@ namespace ZalnoRen.MVP.Selection.FarmSelection {
             _headerForFarmsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldCity), 30, typeof(string), TextAlign.LEFT, true));
 
             if (_currentSortingType != null) {
-                if (_headerForFarmsTable.Count >= _currentSortingType.NumberOfColumn) {
+                if (_headerForFarmsTable.Count > _currentSortingType.NumberOfColumn) {
                     _headerForFarmsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                     _headerForFarmsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
                 }
