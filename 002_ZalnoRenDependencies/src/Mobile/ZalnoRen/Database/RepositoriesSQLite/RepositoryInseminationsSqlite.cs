@@ -542,11 +542,11 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                 {
                     using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
                     {
-                        command.CommandText = "SELECT COUNT(id) from Insemination WHERE dataset=@dataset;";
+                        command.CommandText = "SELECT id from Insemination WHERE dataset=@dataset LIMIT 1;";
                         command.Parameters.Add("@dataset", System.Data.DbType.String).Value = dataset;
                         object count = command.ExecuteScalar();
                         int tmp = -1;
-                        int.TryParse(count.ToString(), out tmp);
+                        int.TryParse(Convert.ToString(count), out tmp);
                         result = (tmp > 0) ? true : false;
                         inseminationId = tmp;
                     }
