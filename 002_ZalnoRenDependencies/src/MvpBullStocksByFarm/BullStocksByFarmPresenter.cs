@@ -463,7 +463,12 @@ namespace ZalnoRen.MVP.BullStocksByFarm
                         if (farm != null)
                         {
                             _currentFarm = farm;
+                            _currentFarmStorage = _farmStorageRep.GetStorageByFarmNumber(farm.Number);
                             _bullStocksByFarmView.FarmName = _currentFarm.Name;
+                            _bullStocksByFarmView.FarmShelf = _currentFarmStorage != null
+                                                                  ? _currentFarmStorage.Container.ToString() + "/" +
+                                                                    _currentFarmStorage.Shelf.ToString()
+                                                                  : string.Empty;
 
                             _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessagePreparingData));
 
