@@ -457,6 +457,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             catch (Exception ex)
             {
                 _dbHelper.Logger.ErrorFormat("RepositoryUsersSqlite::UpdateUsersFromImportFile(): " + ex.Message);
+                result = false;
             }
 
             return result;
