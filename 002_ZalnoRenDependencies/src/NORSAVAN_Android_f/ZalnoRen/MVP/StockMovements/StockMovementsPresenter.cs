@@ -212,12 +212,12 @@ namespace ZalnoRen.MVP.StockMovements
                     rowValues.Add(bullStock.ChargeNumber);
                     foreach (var bullStock2 in bullStocks)
                     {
-                        if (bullStock2.ChargeNumber == bullStock.ChargeNumber && bullStock2.Farm.Id == _currentFarm.Id)
+                        if (bullStock2.ChargeNumber == bullStock.ChargeNumber && bullStock2.Farm.Id == _currentFarm?.Id)
                         {
                             totalAmount = totalAmount + bullStock2.Amount;
                             ownAmount = ownAmount + bullStock2.Amount;
                         }
-                        else if (bullStock2.ChargeNumber == bullStock.ChargeNumber && bullStock2.Farm.Id != _currentFarm.Id)
+                        else if (bullStock2.ChargeNumber == bullStock.ChargeNumber && bullStock2.Farm.Id != _currentFarm?.Id)
                         {
                             totalAmount = totalAmount + bullStock2.Amount;
                             otherAmount = otherAmount + bullStock2.Amount;
@@ -808,9 +808,9 @@ namespace ZalnoRen.MVP.StockMovements
                     {
                         _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderAttention), R.GetString(Resource.String.MessageMovementStockLow));
                     }
-                    _currentAmountOfPortions = amount;
                 }
             }
+            _currentAmountOfPortions = amount;
 
         }
 
@@ -851,6 +851,7 @@ namespace ZalnoRen.MVP.StockMovements
                     _currentSequenceNumber = -1;
                     _currentListOfChargesForBull = new List<KeyValuePair<int, string[]>>();
                     _currentBullStock = null;
+                    _currentAmountOfPortions = 0;
                     _sequenceNumberForCurrentOrder = 1;
 
                     if (_stockMovementView != null)
@@ -890,6 +891,7 @@ namespace ZalnoRen.MVP.StockMovements
                         _stockMovementView.BullName = "";
                         _stockMovementView.BullNumber = "";
                         _stockMovementView.BullPrice = decimal.Zero;
+                        GenerateNumberOfDeliveryOrderAndShow();
                     }
                     break;
 
