@@ -40,6 +40,25 @@ namespace NORSAVAN.Tests
         }
 
         [Fact]
+        public void EditedProcessMovesItsVisitAndCancelsTheOriginal()
+        {
+            var process = Visit.Start(_app, "111112").Process;
+            _app.Do("tap imageButton_process", "dialog positive", "dialog negative");
+            var overview = _app.WaitFor(process.ProcessNumber, "menu home", "pick listViewNavigation 6");
+            _app.WaitFor("BS: 0", "pick listWidgetTableView " + Visit.Row(overview, process.ProcessNumber), "tap actionDetails");
+
+            var asked = _app.Do("tap actionProcessEdit", "type editTextFarmNumber 111111", "menu actionSave");
+            _app.Do("dialog positive");
+
+            Assert.Contains("Soll der Vorgang wirklich geändert werden?", asked);
+            // the visit fee stands anew at the new farm; the original, cancelled, keeps its farm
+            System.Collections.Generic.List<Service> services = null;
+            _app.OnUi(a => services = new RepositoryServicesSqlite().GetServicesWithProcessNumber(process));
+            Assert.Equal(new[] { "75111111 KZ_STATUSBEWSATZ_NEU_UNBEKANNT", "75111112 KZ_STATUSBEWSATZ_STORNO_UNBEKANNT" },
+                services.Select(s => s.FarmNumber + " " + s.DatasetStatus.Name).OrderBy(t => t));
+        }
+
+        [Fact]
         public void EndingProcessAtCashFarmShowsBillOfVisitAndInsemination()
         {
             var process = Visit.Start(_app, "111113").Process;

@@ -450,6 +450,7 @@ namespace ZalnoRen.MVP.ProcessDetails
                 if (state.Name == "KZ_STATUSBEWSATZ_NEU_BEKANNT" | state.Name == "KZ_STATUSBEWSATZ_NEU_UNBEKANNT")
                 {
                     bool send = service.Send;
+                    Service cancelledService = _serviceRep.GetServiceWithId(service.Id);
                     if (send == true || send == false && state.Name == _codesetRep.GetCodesetWithName ("KZ_STATUSBEWSATZ_NEU_BEKANNT").Name) {
                         service.DatasetStatus = _codesetRep.GetCodesetWithName ("KZ_STATUSBEWSATZ_NEU_BEKANNT");
                     } else {
@@ -463,18 +464,19 @@ namespace ZalnoRen.MVP.ProcessDetails
 
                     bool newServiceSaved = _serviceRep.SaveNewService(service);
 
-                    if (newServiceSaved) 
+                    if (newServiceSaved && cancelledService != null) 
                     {
                         if (send == true || send == false && state.Name == _codesetRep.GetCodesetWithName("KZ_STATUSBEWSATZ_NEU_BEKANNT").Name) 
                         {
-                            service.DatasetStatus = _codesetRep.GetCodesetWithName("KZ_STATUSBEWSATZ_STORNO_BEKANNT");
+                            cancelledService.DatasetStatus = _codesetRep.GetCodesetWithName("KZ_STATUSBEWSATZ_STORNO_BEKANNT");
                         } 
 						else 
 						{
-                            service.DatasetStatus = _codesetRep.GetCodesetWithName("KZ_STATUSBEWSATZ_STORNO_UNBEKANNT");
+                            cancelledService.DatasetStatus = _codesetRep.GetCodesetWithName("KZ_STATUSBEWSATZ_STORNO_UNBEKANNT");
                         }
 
-                        _serviceRep.UpdateExisitingService(service);
+                        cancelledService.Send = false;
+                        _serviceRep.UpdateExisitingService(cancelledService);
                     }
 
                     _dataEntryLogRep.InsertServiceLogEntry(service);
@@ -735,6 +737,7 @@ namespace ZalnoRen.MVP.ProcessDetails
 				    if (processUpdated)
 				    {
                         UpdateProcessChilds();
+						_oldProcess = new Process (_currentProcess.Id, _currentProcess.ProcessNumber, _currentProcess.FarmNumber, _currentProcess.Date, _currentProcess.Status);
 					}
 					else
 					{
