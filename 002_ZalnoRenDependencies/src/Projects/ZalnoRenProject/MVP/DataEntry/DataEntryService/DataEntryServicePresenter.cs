@@ -349,6 +349,11 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryService
 
             // Prüfen ob Landesbesamer angemeldet ist
             var user = _settingsHelper.GetCurrentUser();
+            if (user == null)
+            {
+                _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderWarning), R.GetString(Resource.String.ErrorMessageCurrentTechnicianWasNotFound));
+                return false;
+            }
             var allow = false;
             allow = DataEntryHelper.AllowedTechnicianType(user.InseminatorType);
             if (!allow)
@@ -1067,6 +1072,10 @@ namespace ZalnoRen.MVP.DataEntry.DataEntryService
                     OnReset();
                     break;
                 case ViewMode.UPDATE:
+                    if (biologicalPlusibilityValidationsWereExecuted && !ValidationOfBiologicalPlausibilityWasSuccessfull)
+                    {
+                        save = false;
+                    }
                     if (role != UserRole.PROGRAMMART_TIERARZT && !biologicalPlusibilityValidationsWereExecuted)
                     {
                         ValidateServiceFields(out service);
