@@ -50,7 +50,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                         {
                             DataRow tableRow = dataTable.NewRow();
                             tableRow["BullName"] = reader.IsDBNull(0) ? String.Empty : reader.GetString(0);
-                            tableRow["BullNummer"] = reader.IsDBNull(1) ? DBNull.Value :(object) reader.GetDecimal(1);
+                            tableRow["BullNummer"] = reader.IsDBNull(1) ? DBNull.Value :(object) reader.GetString(1);
                             tableRow["PB"] = reader.IsDBNull(2) ? String.Empty : reader.GetString(2);
                             tableRow["Preis"] = reader.IsDBNull(3) ? DBNull.Value :(object) reader.GetDecimal(3);
                             tableRow["Rasse"] = reader.IsDBNull(4) ? String.Empty : reader.GetString(4);
