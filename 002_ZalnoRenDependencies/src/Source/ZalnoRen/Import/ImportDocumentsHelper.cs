@@ -97,7 +97,7 @@ namespace ZalnoRen.ImportCSV
             if (listOfErrors.Count > 0) {
                 logger.InfoFormat(Application.Context.GetString(Resource.String.StartWritingErrorProtocol));
 
-                StreamWriter writer = new StreamWriter(new FileStream(this.errorProtocolFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None));
+                StreamWriter writer = new StreamWriter(new FileStream(this.errorProtocolFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None));
 
                 foreach (ImportErrorProtocol importError in listOfErrors) {
                     writer.WriteLine(importError.RegularTechnicianNumber + " : " + importError.Filename + " : " + (int)importError.FailureType + " : " + importError.FieldNumber + " : " + importError.CurrentLine);
