@@ -78,12 +78,12 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
         private void GetRequiredDirectories() {
             _numberOfEmployee = _settingsHelper.GetCurrentNumberOfEmployee();
             _mainTechnicianNr = _settingsHelper.GetRegularTechnician()?.PersonalNumber;
-            _technicianMainFolderFTP = Path.Combine(_ftpPfad, _mainTechnicianNr);
+            _technicianMainFolderFTP = Path.Combine(_ftpPfad ?? string.Empty, _mainTechnicianNr ?? string.Empty);
             _technicianBackupFolderFTP = Path.Combine(_technicianMainFolderFTP, FOLDER_NAME_BACKUP);
             _technicianDownloadFolderFTP = Path.Combine(_technicianMainFolderFTP, FOLDER_NAME_DOWNLOAD);
             _technicianUploadFolderFTP = Path.Combine(_technicianMainFolderFTP, FOLDER_NAME_UPLOAD);
             _technicianUpdateFolderFTP = Path.Combine(_technicianMainFolderFTP, FOLDER_NAME_UPDATE);
-            _publicFolderFTP = Path.Combine(_ftpPfad, FOLDER_NAME_PUBLIC);
+            _publicFolderFTP = Path.Combine(_ftpPfad ?? string.Empty, FOLDER_NAME_PUBLIC);
         }
 
         private void CreateLogFile() {
