@@ -105,6 +105,8 @@ namespace ZalnoRen.Database.RepositoriesSQLite
         {
             bool isComplete = true;
             try {
+                using (var transaction = _dbHelper.ConnectionCipher.BeginTransaction())
+                {
                 using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
                 {
                     command.CommandText = "DELETE FROM Charge;";
@@ -129,6 +131,8 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                             isComplete = false;
                         }
                     }
+                }
+                transaction.Commit();
                 }
             }
             catch (Exception ex)
