@@ -170,7 +170,7 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                 //filter items
                 if (showOnlyNotSend)
                 {
-                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p LEFT JOIN (Select processNumber, date from Insemination Where send = @send) as i on i.processNumber = p.processNumber and i.date = p.date WHERE 1=1");
+                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p JOIN (Select processNumber, date from Insemination Where send = @send) as i on i.processNumber = p.processNumber and i.date = p.date WHERE 1=1");
                     listOfParams.Add(new SqliteParameter("@send", DbType.Int32) { Value = 0 });
                 }
                 else
@@ -284,12 +284,12 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                 //filter items
                 if (showOnlyNotSend)
                 {
-                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p LEFT JOIN (Select processNumber, date from Insemination Where send = @send) as i on i.processNumber = p.processNumber and i.date = p.date JOIN (Select processNumber, date from Services Where send = @send) as s on s.processNumber = p.processNumber and s.date = p.date WHERE 1=1 ");
+                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p LEFT JOIN (Select processNumber, date from Insemination Where send = @send) as i on i.processNumber = p.processNumber and i.date = p.date LEFT JOIN (Select processNumber, date from Services Where send = @send) as s on s.processNumber = p.processNumber and s.date = p.date WHERE (i.processNumber IS NOT NULL OR s.processNumber IS NOT NULL) ");
                     listOfParams.Add(new SqliteParameter("@send", DbType.Int32) { Value = 0 });
                 }
                 else
                 {
-                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p LEFT JOIN (Select processNumber, date from Insemination) as i on i.processNumber = p.processNumber and i.date = p.date JOIN (Select processNumber, date from Services) as s on s.processNumber = p.processNumber and s.date = p.date WHERE 1=1 ");
+                    sb = new StringBuilder("SELECT DISTINCT id, processNumber, farmNumber, date, status from (SELECT * FROM Processes as p LEFT JOIN (Select processNumber, date from Insemination) as i on i.processNumber = p.processNumber and i.date = p.date LEFT JOIN (Select processNumber, date from Services) as s on s.processNumber = p.processNumber and s.date = p.date WHERE 1=1 ");
                 }
                 //filter by farmnumber
                 if (farm != null)
