@@ -79,7 +79,7 @@ namespace ZalnoRen.Helper
             directoryDetails = new List<FTPFileInfo>();
             err = null;
             // build URI
-            source = CombineVirtualPath(this._ServerUri.AbsolutePath, source) + "/";
+            source = "/" + CombineVirtualPath(this._ServerUri.AbsolutePath, source).TrimStart('/') + "/";
             
             // Get the object used to communicate with the server.
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri(this._ServerUri, source));
@@ -95,7 +95,7 @@ namespace ZalnoRen.Helper
                 response = (FtpWebResponse)request.GetResponse();
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    while (reader.Peek() >= 0)
+                    while (!reader.EndOfStream)
                     {
                         string line = reader.ReadLine();
                         if (this.GetFileInfo(line, out fileInfo))
@@ -136,7 +136,7 @@ namespace ZalnoRen.Helper
         {
             err = null;
             // build URI
-            source = CombineVirtualPath(this._ServerUri.AbsolutePath, source);
+            source = "/" + CombineVirtualPath(this._ServerUri.AbsolutePath, source).TrimStart('/');
             // Get the object used to communicate with the server.
             FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri(this._ServerUri, source));
             request.Credentials = new NetworkCredential(this._UserName, this._Password);
@@ -198,7 +198,7 @@ namespace ZalnoRen.Helper
             err = null;
             FtpWebResponse response = null;
             // build URI
-            destination = CombineVirtualPath(this._ServerUri.AbsolutePath, destination);
+            destination = "/" + CombineVirtualPath(this._ServerUri.AbsolutePath, destination).TrimStart('/');
             // Delete file on remote destination, but only if exsists
             Uri uri = new Uri(this._ServerUri, destination);
             DeleteFile(uri, true, true);
@@ -327,7 +327,7 @@ namespace ZalnoRen.Helper
             foreach (string s in paths)
             {
                 if (!string.IsNullOrWhiteSpace(s))
-                    newPath += CombineVirtualPath(newPath, s.Trim());
+                    newPath = CombineVirtualPath(newPath, s.Trim());
             }
 
             return newPath;
