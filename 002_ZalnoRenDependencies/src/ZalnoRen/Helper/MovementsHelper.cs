@@ -330,11 +330,14 @@ namespace ZalnoRen.Helper
                         movementsRep.SaveMovementOfAnyType(newMovement);
 
 
-                        currentBullFromInsemination.InseminationAmount = currentBullFromInsemination.InseminationAmount + 1;
-                        _logger.InfoFormat("Info", "Letze Besamungsdatum wird für Bulle Aktualisiert:" + inseminationNew.Date.ToString("dd:MM:yyyy"));
-                        currentBullFromInsemination.InseminationDate = inseminationNew.Date;
-                        _logger.InfoFormat("Info", "Letze Besamungsdatum wird für Bulle Aktualisiert:" + inseminationNew.Date.ToString("dd:MM:yyyy"));
-                        bullsRep.UpdateBull(currentBullFromInsemination);
+                        if (currentBullFromInsemination != null)
+                        {
+                            currentBullFromInsemination.InseminationAmount = currentBullFromInsemination.InseminationAmount + 1;
+                            _logger.InfoFormat("Info", "Letze Besamungsdatum wird für Bulle Aktualisiert:" + inseminationNew.Date.ToString("dd:MM:yyyy"));
+                            currentBullFromInsemination.InseminationDate = inseminationNew.Date;
+                            _logger.InfoFormat("Info", "Letze Besamungsdatum wird für Bulle Aktualisiert:" + inseminationNew.Date.ToString("dd:MM:yyyy"));
+                            bullsRep.UpdateBull(currentBullFromInsemination);
+                        }
                     }
                 }
             }
