@@ -122,7 +122,7 @@ namespace ZalnoRen.MVP.AnimalDetails
             //ear number seven
             Regex reg = new Regex("^\\d{7}$");
             bool match = reg.IsMatch(_animalDetailsView.EarNumberSeven);
-            if (match == false)
+            if (match == false && _viewMode != ViewMode.UPDATE)
             {
                 _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.MessageAnimalEarNumberMustSevenFigure));
                 return false;
@@ -130,14 +130,14 @@ namespace ZalnoRen.MVP.AnimalDetails
             //ear number five
             reg = new Regex("^\\d{5}$");
             match = reg.IsMatch(_animalDetailsView.EarNumberFive);
-            if (match == false)
+            if (match == false && _viewMode != ViewMode.UPDATE)
             {
                 _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.MessageAnimalEarNumber2FivePositions));
                 return false;
             }
             //birthday*
             DateTime date = DateTime.Now;
-            if (string.IsNullOrWhiteSpace(_animalDetailsView.Birthdate) == false)
+            if (string.IsNullOrWhiteSpace(_animalDetailsView.Birthdate) == false && _viewMode != ViewMode.UPDATE)
             {
                 if (DateTime.TryParse(_animalDetailsView.Birthdate, out date) == false || DateTime.Now.Date.Subtract(date).Days < 0)
                 {
@@ -162,7 +162,7 @@ namespace ZalnoRen.MVP.AnimalDetails
             //bic father
             reg = new Regex("^\\d{0,2}$");
             match = reg.IsMatch(_animalDetailsView.FatherBIC);
-            if (match == false)
+            if (match == false && _viewMode != ViewMode.UPDATE)
             {
                 _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.MessageWrongFatherBIC));
                 return false;
@@ -170,13 +170,13 @@ namespace ZalnoRen.MVP.AnimalDetails
             //number father
             reg = new Regex("^\\d{0,8}$");
             match = reg.IsMatch(_animalDetailsView.FatherNumber);
-            if (match == false)
+            if (match == false && _viewMode != ViewMode.UPDATE)
             {
                 _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.MessageWrongFatherNumber));
                 return false;
             }
             //name father
-            if (_animalDetailsView.FatherName.Length > 10)
+            if (_animalDetailsView.FatherName.Length > 10 && _viewMode != ViewMode.UPDATE)
             {
                 _viewHelper.ShowDialogMessage(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.MessageFatherNameToLong));
                 return false;
@@ -286,10 +286,13 @@ namespace ZalnoRen.MVP.AnimalDetails
             }
             else if (_viewMode == ViewMode.UPDATE)
             {
-                if (_animalsRep.UpdateAnimal(_currentAnimal) > 0)
+                if (DataAreValid())
                 {
-                    _viewHelper.ShowToastMessage(R.GetString(Resource.String.MessageAnimalUpdated));
-                    OnRaiseActionEvent(_currentAnimal);
+                    if (_animalsRep.UpdateAnimal(_currentAnimal) > 0)
+                    {
+                        _viewHelper.ShowToastMessage(R.GetString(Resource.String.MessageAnimalUpdated));
+                        OnRaiseActionEvent(_currentAnimal);
+                    }
                 }
             }
         }
