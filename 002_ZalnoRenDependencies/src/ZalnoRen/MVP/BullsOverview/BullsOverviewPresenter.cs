@@ -277,7 +277,7 @@ namespace ZalnoRen.MVP.BullsOverview
                 newRow["Anzahl"] = b.InseminationAmount == 0 ? "" : b.InseminationAmount.ToString();
 
                 //only add row in table if there is free or prepaid stock (otherwise it should no be visible
-                if (bullRow.CellsData[3] != "0" | bullRow.CellsData[4] != "0" )
+                if ((bullRow.CellsData[3] != "0" && bullRow.CellsData[3] != "X") | (bullRow.CellsData[4] != "0" && bullRow.CellsData[4] != "X"))
                 {
                     // Add row to table
                     documentTable.Rows.Add(newRow);
