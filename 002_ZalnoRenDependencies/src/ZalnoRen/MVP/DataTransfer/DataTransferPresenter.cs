@@ -484,7 +484,7 @@ namespace ZalnoRen.MVP.DataTransfer
         private void UploadFiles(Action actionSuccess, Action<string> failedAction)
         {
             
-            if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+            if (currentThread == null || !currentThread.IsAlive)
             {
                 
                 _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageUploadingData));
@@ -578,7 +578,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     foreach (var Loadedfile in files)
                     {
                         if (!Loadedfile.EndsWith(".pdf") && !Loadedfile.EndsWith(".pl2")
-                            && !Loadedfile.EndsWith(".pl2.temp"))
+                            && !Loadedfile.EndsWith(".pl2.temp") && !Loadedfile.EndsWith(".pl2.backup"))
                         {
                             File.Delete(Loadedfile);
                         }
@@ -603,7 +603,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     var technicianFolder = _ftpClient.GetListing(_technicianUploadFolderFTP);
                     foreach (DownloadFileTechnicianEnums dftEnum in Enum.GetValues(typeof(DownloadFileTechnicianEnums)))
                     {
-                        if (technicianFolder.Any(item => string.Compare(item.Name, Enum.GetName(typeof(DownloadFilePublicEnums), dftEnum)) == 0))
+                        if (technicianFolder.Any(item => string.Compare(item.Name, Enum.GetName(typeof(DownloadFileTechnicianEnums), dftEnum)) == 0))
                             continue;
 
                         var fileNameOut = "";
@@ -718,7 +718,7 @@ namespace ZalnoRen.MVP.DataTransfer
         {
             if (_ftpClient != null && PrepareFtpConnection())
             {
-                if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                if (currentThread == null || !currentThread.IsAlive)
                 {
                     _logger.InfoFormat("Starte die Dateien vom FTP-Server zu laden...");
                     _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageDownloadingData));
@@ -1417,7 +1417,7 @@ namespace ZalnoRen.MVP.DataTransfer
             {
                 if (_ftpClient != null)
                 {
-                    if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                    if (currentThread == null || !currentThread.IsAlive)
                     {
                         _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageLoadingInstallationFile));
                         Thread thread = new Thread(() =>
@@ -1534,7 +1534,7 @@ namespace ZalnoRen.MVP.DataTransfer
             if (_ftpClient != null)
             {
 
-                if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                if (currentThread == null || !currentThread.IsAlive)
                 {
                     _logger.InfoFormat("Start Download/Upload of Files...");
                     _viewHelper.RunOnUiThread(() =>
@@ -1827,7 +1827,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     if (_ftpClient != null)
                     {
 
-                        if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                        if (currentThread == null || !currentThread.IsAlive)
                         {
                             _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageUploadingData));
                             Thread thread = new Thread(() =>
@@ -1998,7 +1998,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     {
                         var localFtpLogWithNewName = Path.Combine(_viewHelper.DirectoryImport, "ftp_log.txt");
 
-                        File.Copy(localFtpLog, localFtpLogWithNewName);
+                        File.Copy(localFtpLog, localFtpLogWithNewName, true);
 
                         if (File.Exists(localFtpLogWithNewName))
                         {
@@ -2052,7 +2052,7 @@ namespace ZalnoRen.MVP.DataTransfer
                     if (_ftpClient != null)
                     {
 
-                        if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                        if (currentThread == null || !currentThread.IsAlive)
                         {
                             _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageUploadingData));
                             Thread thread = new Thread(() =>
@@ -2186,7 +2186,7 @@ namespace ZalnoRen.MVP.DataTransfer
             if (_ftpClient != null)
             {
 
-                if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped)
+                if (currentThread == null || !currentThread.IsAlive)
                 {
                     _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessageUploadingData));
                     Thread thread = new Thread(() =>
