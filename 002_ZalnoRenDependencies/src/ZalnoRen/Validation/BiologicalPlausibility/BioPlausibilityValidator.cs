@@ -140,8 +140,8 @@ namespace ZalnoRen.Validation.BiologicalPlausibility
             }
             else
             {
-                _inseminationPresenter.ValidationOfBiologicalPlausibilityWasSuccessfull = true;
-                _inseminationPresenter.OnSave(true, true);
+                _servicePresenter.ValidationOfBiologicalPlausibilityWasSuccessfull = true;
+                _servicePresenter.OnSave(true);
                 return;
             }
         }
