@@ -118,6 +118,7 @@ namespace ZalnoRen.Database.UpdateDatabase
                     catch (SqliteException e)
                     {
                         _dbHelper.Logger.ErrorFormat("FillRequiredDataToDatabase::AddSettingsToDatabase()" + R.GetString(Resource.String.ExceptionCantUpdateCodesets) + e.Message);
+                        transactionSuccess = false;
                     }
                 }
 
