@@ -499,6 +499,7 @@ namespace ZalnoRen.Database.Updates
             catch (Exception e)
             {
                 _dbHelper.Logger.ErrorFormat("DBUPdateHelperV13::MoveBreedValuesToNewTables(): " + e.Message);
+                result = false;
             }
             return result;
         }
