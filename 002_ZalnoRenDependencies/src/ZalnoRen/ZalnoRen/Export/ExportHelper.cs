@@ -60,6 +60,10 @@ namespace ZalnoRen.Export
 			    int countMovements= 0;
 
 			    PrepareFileName();
+			    if (startFileWithName.Length == 0)
+			    {
+			        return false;
+			    }
 
                 if(_resendData)
                 {
@@ -407,8 +411,9 @@ namespace ZalnoRen.Export
 
 			_timeStampForExport = DateTime.Now;
 
-            if (regularTechnician == null && numberOfEmployee.Length == 0)
+            if (regularTechnician == null)
 			{
+			    startFileWithName = "";
 			    _viewHelper.ShowDialogMessageMainUI(R.GetString(Resource.String.HeaderError), R.GetString(Resource.String.ErrorMessageInvalidRegularTechnicianData));
                 _logger.ErrorFormat(R.GetString(Resource.String.HeaderError) + R.GetString(Resource.String.ErrorMessageInvalidRegularTechnicianData));
                 return;
