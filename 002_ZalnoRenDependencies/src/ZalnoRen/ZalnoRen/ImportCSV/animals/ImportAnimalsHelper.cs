@@ -248,7 +248,7 @@ namespace ZalnoRen.ImportCSV.animals
         {
             CultureInfo enGB = new CultureInfo("de-DE");
             DateTime validFrom;
-            bool success = DateTime.TryParse(date, out validFrom);
+            bool success = DateTime.TryParse(date, enGB, DateTimeStyles.None, out validFrom);
             dateValidFrom = validFrom;
             return success;
         }
