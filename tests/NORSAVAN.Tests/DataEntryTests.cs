@@ -77,6 +77,8 @@ namespace NORSAVAN.Tests
             Assert.Contains("== ActivityMain: Erfassungsübersicht ==", overview);
             Assert.Matches(@"75111113 \| 45674 \| \d \| 91111114 \| " + System.DateTime.Today.ToString("dd.MM") + " ", overview);
             Assert.Contains("75111113 | 0/0 | 0 | 20 |", overview);
+            // the running process refuses changes of its entries
+            Assert.DoesNotContain("action_dataentry_edit", overview);
         }
 
         [Theory]

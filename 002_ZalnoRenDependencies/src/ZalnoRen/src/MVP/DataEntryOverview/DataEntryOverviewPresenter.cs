@@ -115,8 +115,7 @@ namespace ZalnoRen.MVP.DataEntryOverview
 
             if (_dataEntryOverviewView != null)
             {
-                _dataEntryOverviewView.RefuseInseminationsAndServicesChanges(_anyProcessActive);
-                _dataEntryOverviewView.RefuseInseminationsAndServicesChanges(RefuseChangeForEBB());
+                _dataEntryOverviewView.RefuseInseminationsAndServicesChanges(_anyProcessActive || RefuseChangeForEBB());
 
                 if (_currentFarm != null)
                 {
@@ -162,7 +161,7 @@ namespace ZalnoRen.MVP.DataEntryOverview
             //Wenn der anstehende Prozess ein EBB-Prozess ist, die Sicht auf die Besamungen auf dem Service aber nicht von dem eingestellten Regular-Technicianzusammenhängt, soll die Funktionalität verboten werden.
             if (usertype == UserRole.PROGRAMMART_EBB)
             {
-                if (technician.PersonalNumber != user.PersonalNumber)
+                if (technician?.PersonalNumber != user.PersonalNumber)
                 {
                     return true;
                 }
