@@ -45,7 +45,7 @@ namespace Peltator.Pdf.Generator
                 //Current job
                 _headerCurrentJob = _header == null ? null : (IHeaderModule)_header.Clone();
                 _footerCurrentJob = _footer == null ? null : (IFooterModule)_footer.Clone();
-                _contentsCurrentJob = Clone(_contents);
+                _contentsCurrentJob = Clone(_contents ?? new List<IContentModule>());
 
                 PdfFixedDocument document = new PdfFixedDocument();
                 PdfDocumentInformation info = new PdfDocumentInformation
