@@ -107,6 +107,7 @@ namespace Peltator.Pdf.Generator.Modules
         {
             double rowHeight = PdfTextEngine.GetStringHeight("|", sao.Font, bounds.Width) + marginTop + marginBottom;
             string groupValue = "";
+            bool isFirstRow = true;
             do
             {
                 if (Table.Rows.Count == 0)
@@ -114,7 +115,13 @@ namespace Peltator.Pdf.Generator.Modules
 
                 DataRow currentRow = Table.Rows[0];
 
-                if (groupValue != currentRow[ColumnForGrouping].ToString())
+                bool isNewGroup = groupValue != currentRow[ColumnForGrouping].ToString();
+                double nextHeight = rowHeight + (isNewGroup ? 5 + rowHeight + penWidth : 0);
+                if (!isFirstRow && nextHeight + rowHeight + (marginTop + marginBottom) * 3 + penWidth >= bounds.Height)
+                    break;
+                isFirstRow = false;
+
+                if (isNewGroup)
                 {
                     groupValue = currentRow[ColumnForGrouping].ToString();
                     MoveTop(5, bounds);
@@ -195,7 +202,7 @@ namespace Peltator.Pdf.Generator.Modules
 
             PdfStringLayoutOptions sloCell = new PdfStringLayoutOptions
             {
-                HorizontalAlign = GetAlign(ColumnInfos[ColumnForGrouping].HorizAlign),
+                HorizontalAlign = GetAlign(ColumnInfos.Where(c => c.ColumnIndex == ColumnForGrouping).Select(c => c.HorizAlign).FirstOrDefault()),
                 Width = textWidth,
                 X = textLeft,
                 Y = top
