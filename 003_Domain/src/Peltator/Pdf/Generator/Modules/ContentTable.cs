@@ -115,6 +115,9 @@ namespace Peltator.Pdf.Generator.Modules
                 if (Table.Rows.Count == 0)
                     break;
 
+                if (height + (marginBottom) >= bounds.Height)
+                    break;
+
                 var row = Table.Rows[0];
                 double top = bounds.Top + (sao.Font.Size / 2) + marginTop;
                 double left = bounds.Left;
