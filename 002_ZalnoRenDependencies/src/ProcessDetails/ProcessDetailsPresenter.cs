@@ -180,7 +180,7 @@ namespace ZalnoRen.MVP.ProcessDetails
 			headerForTable.Add (new TableHeaderColumn ("", 0, typeof(string), TextAlign.LEFT, false));
 
 			if (_currentSortingType != null) {
-				if (headerForTable.Count >= _currentSortingType.NumberOfColumn) {
+				if (headerForTable.Count > _currentSortingType.NumberOfColumn) {
 					headerForTable [_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
 					headerForTable [_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
 				}

@@ -87,7 +87,7 @@ namespace ZalnoRen.MVP.Selection.UserSelection {
             _headerForUsersTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldNumber), 50, typeof(int), TextAlign.LEFT, true));
 
             if (_currentSortingType != null) {
-                if (_headerForUsersTable.Count >= _currentSortingType.NumberOfColumn) {
+                if (_headerForUsersTable.Count > _currentSortingType.NumberOfColumn) {
                     _headerForUsersTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                     _headerForUsersTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
                 }

@@ -105,7 +105,7 @@ namespace ZalnoRen.MVP.ProcessOverview
 			};
 			if (_currentSortingType != null)
 			{
-				if (headerForTable.Count >= _currentSortingType.NumberOfColumn) {
+				if (headerForTable.Count > _currentSortingType.NumberOfColumn) {
 					headerForTable [_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
 					headerForTable [_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
 				}

@@ -110,7 +110,7 @@ namespace ZalnoRen.MVP.AnimalsInspection
                 new TableHeaderColumn("n.tr.", 13, typeof(int), TextAlign.LEFT, false, 0),
                 new TableHeaderColumn("earNumber", 0, typeof(string), TextAlign.LEFT, false, 0)
             };
-            if (_currentSortingType != null && headerForAnimalsTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && headerForAnimalsTable.Count > _currentSortingType.NumberOfColumn)
             {
                 headerForAnimalsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 headerForAnimalsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

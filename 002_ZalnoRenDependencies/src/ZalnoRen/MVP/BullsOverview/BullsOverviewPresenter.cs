@@ -148,7 +148,7 @@ namespace ZalnoRen.MVP.BullsOverview
             this.headerForBullsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldS), 6, typeof(string), TextAlign.LEFT, false, 0));
             this.headerForBullsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldFree), 18, typeof(int), TextAlign.LEFT, false, 0));
             this.headerForBullsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldPrepaid), 18, typeof(int), TextAlign.LEFT, false, 0));
-            if (_currentSortingType != null && headerForBullsTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && headerForBullsTable.Count > _currentSortingType.NumberOfColumn)
             {
                 this.headerForBullsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 this.headerForBullsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

@@ -165,7 +165,7 @@ namespace ZalnoRen.MVP.BullStoragesOverview
             _headerForBullStoragesTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldPrepaid), 14, typeof(int), TextAlign.LEFT, true));
             _headerForBullStoragesTable.Add(new TableHeaderColumn("", 0, typeof(int), TextAlign.LEFT, true));
 
-            if (_currentSortingType != null && _headerForBullStoragesTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && _headerForBullStoragesTable.Count > _currentSortingType.NumberOfColumn)
             {
                 _headerForBullStoragesTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 _headerForBullStoragesTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

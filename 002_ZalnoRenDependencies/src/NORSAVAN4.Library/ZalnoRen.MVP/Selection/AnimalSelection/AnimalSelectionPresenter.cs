@@ -79,7 +79,7 @@ namespace ZalnoRen.MVP.Selection.AnimalSelection
 			};
 			if (_currentSortingType != null)
 			{
-				if (_headerForAnimalsTable.Count >= _currentSortingType.NumberOfColumn)
+				if (_headerForAnimalsTable.Count > _currentSortingType.NumberOfColumn)
 				{
 					_headerForAnimalsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
 					_headerForAnimalsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

@@ -240,7 +240,7 @@ namespace ZalnoRen.MVP.DataEntryOverview
             headerForTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldS), 4, typeof(int), TextAlign.LEFT, false, 0));
             headerForTable.Add(new TableHeaderColumn("", 0, typeof(string), TextAlign.LEFT, false, 0));   // Um Typ-Dataset in Rows zu übergeben
 
-            if (_currentSortingType != null && headerForTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && headerForTable.Count > _currentSortingType.NumberOfColumn)
             {
                 headerForTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 headerForTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

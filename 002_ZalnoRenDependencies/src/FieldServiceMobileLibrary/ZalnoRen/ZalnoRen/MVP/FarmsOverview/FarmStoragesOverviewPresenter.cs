@@ -58,7 +58,7 @@ namespace ZalnoRen.MVP.FarmsOverview
             _headerForFarmsTable.Add(new TableHeaderColumn(Helper.R.GetString(Resource.String.FieldShelf), 13, typeof(int), TextAlign.LEFT, true));
             _headerForFarmsTable.Add(new TableHeaderColumn(Helper.R.GetString(Resource.String.FieldShelf), 0, typeof(int), TextAlign.LEFT, true));
 
-            if (this._currentSortingType != null && _headerForFarmsTable.Count >= this._currentSortingType.NumberOfColumn)
+            if (this._currentSortingType != null && _headerForFarmsTable.Count > this._currentSortingType.NumberOfColumn)
             {
                 _headerForFarmsTable[this._currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 _headerForFarmsTable[this._currentSortingType.NumberOfColumn].IsSortAscending = this._currentSortingType.AcsColumn;

@@ -45,7 +45,7 @@ namespace ZalnoRen.MVP.FarmsOverview
             headerForFarmsTable.Add(new TableHeaderColumn(Helper.R.GetString(Resource.String.FieldNumber), 25, typeof(int), TextAlign.LEFT, true));
             headerForFarmsTable.Add(new TableHeaderColumn(Helper.R.GetString(Resource.String.FieldCity), 25, typeof(string), TextAlign.LEFT, true));
 
-            if (_currentSortingType != null && headerForFarmsTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && headerForFarmsTable.Count > _currentSortingType.NumberOfColumn)
             {
                 headerForFarmsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 headerForFarmsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;

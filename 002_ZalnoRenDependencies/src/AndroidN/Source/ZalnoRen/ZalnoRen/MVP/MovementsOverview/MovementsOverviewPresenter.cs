@@ -129,7 +129,7 @@ namespace ZalnoRen.MVP.MovementsOverview
             headerForMovementsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldBull), 27, typeof(string), TextAlign.LEFT, false, 0));
             headerForMovementsTable.Add(new TableHeaderColumn(R.GetString(Resource.String.FieldCount), 15, typeof(int), TextAlign.LEFT, false, 0));
 
-            if (_currentSortingType != null && headerForMovementsTable.Count >= _currentSortingType.NumberOfColumn)
+            if (_currentSortingType != null && headerForMovementsTable.Count > _currentSortingType.NumberOfColumn)
             {
                 headerForMovementsTable[_currentSortingType.NumberOfColumn].IsSelectedSortColumn = true;
                 headerForMovementsTable[_currentSortingType.NumberOfColumn].IsSortAscending = _currentSortingType.AcsColumn;
