@@ -76,7 +76,7 @@ namespace DorneLor.Helpers.AutomaticDatatransfer
         private void StartDatatransfer()
         {
             DorneLor.UI.ActivityHolder.currentActivity.ViewHelper.ProgressBarStart("Automatische Datenbanksicherung wird ausgeführt. Bitte haben Sie einen Moment Geduld...");
-            if (_currentDBhread == null || _currentDBhread.ThreadState == ThreadState.Stopped)
+            if (_currentDBhread == null || !_currentDBhread.IsAlive)
             {
                 var currentDBhread = new Thread(StartBackupOfDatabase);
                 currentDBhread.IsBackground = true;

@@ -111,7 +111,7 @@ namespace DorneLor.Helpers.AutomaticDatatransfer
         private void StartDatatransfer()
         {
             DorneLor.UI.ActivityHolder.currentActivity.ViewHelper.ProgressBarStart(message: "Automatische Datenübetragung wird ausgeführt. Bitte haben Sie einen Moment Geduld...");
-            if (_currentImportThread == null || _currentImportThread.ThreadState == ThreadState.Stopped)
+            if (_currentImportThread == null || !_currentImportThread.IsAlive)
             {
                 var currentImportThread = new Thread(StartDatatransferInThread);
                 currentImportThread.IsBackground = true;

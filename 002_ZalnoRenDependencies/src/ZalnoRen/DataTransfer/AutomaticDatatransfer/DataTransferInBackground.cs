@@ -168,7 +168,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
 
         public void ReceiveAndSendInBackground(Action onFilesReceivedAndSended, Action<string> failedAction) {
             if (_ftpClient != null && PrepareFtpConnection()) {
-                if (currentThread == null || currentThread.ThreadState == ThreadState.Stopped) {
+                if (currentThread == null || !currentThread.IsAlive) {
                     _logger.InfoFormat("Das Automatische Emfangen/Exportieren der Daten starten...");
                     Thread downloadUploadThread = new Thread(() => {
                         _logger.InfoFormat("Schritt1.Das Import-Verzeichniss bereinigen.");

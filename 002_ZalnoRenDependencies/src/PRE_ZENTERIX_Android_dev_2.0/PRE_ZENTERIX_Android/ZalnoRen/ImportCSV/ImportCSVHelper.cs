@@ -143,7 +143,7 @@ namespace ZalnoRen.ImportCSV
                     _viewHelper.ProgressBarStart(Application.Context.GetString(Resource.String.MessageImportRunning));
                     
 
-                    if (currentImportThread == null || currentImportThread.ThreadState == System.Threading.ThreadState.Stopped)
+                    if (currentImportThread == null || !currentImportThread.IsAlive)
                     {
                         Thread thread = new Thread(new ThreadStart(StartImport));
                         thread.IsBackground = true;

@@ -134,7 +134,7 @@ namespace ZalnoRen.MVP.FarmsOverview
                 Thread tableBuilderThread = _currenTableThread;
                 Thread.MemoryBarrier();
 
-                if (tableBuilderThread == null || tableBuilderThread.ThreadState == System.Threading.ThreadState.Stopped)
+                if (tableBuilderThread == null || !tableBuilderThread.IsAlive)
                 {
                     tableBuilderThread = new Thread(new ParameterizedThreadStart(ShowTable));
                     tableBuilderThread.IsBackground = true;
