@@ -502,7 +502,7 @@ namespace ZalnoRen.MVP.DataTransfer.AutomaticDatatransfer {
                 if (PrepareFtpConnection()) {
                     FtpListItem[] techItems = _ftpClient.GetListing(_technicianUploadFolderFTP);
                     foreach (DownloadFileTechnicianEnums dftEnum in Enum.GetValues(typeof(DownloadFileTechnicianEnums))) {
-                        if (!techItems.Any(item => string.Compare(item.Name, Enum.GetName(typeof(DownloadFilePublicEnums), dftEnum)) == 0)) {
+                        if (!techItems.Any(item => string.Compare(item.Name, Enum.GetName(typeof(DownloadFileTechnicianEnums), dftEnum)) == 0)) {
                             var fileName = "";
                             if (DataTransferHelper.FoundFile(dftEnum, _mainTechnicianNr, _numberOfEmployee, techItems, out fileName)) {
                                 string remoteFile = Path.Combine(_technicianUploadFolderFTP, fileName);
