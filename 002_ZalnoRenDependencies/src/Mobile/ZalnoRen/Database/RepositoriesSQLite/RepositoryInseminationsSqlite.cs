@@ -788,13 +788,13 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                                 isTechnician = true;
                             }
                             int recordCount = -1;
-                            command.CommandText = "SELECT COUNT(id) from Insemination WHERE dataset=@dataset AND farmNumber=@farmNumber AND date=@date AND earNumber=@earNumber AND counter=@counter;";
+                            command.CommandText = "SELECT id from Insemination WHERE dataset=@dataset AND farmNumber=@farmNumber AND date=@date AND earNumber=@earNumber AND counter=@counter LIMIT 1;";
                             command.Parameters["@dataset"].Value = insemination.Dataset;
                             command.Parameters["@farmNumber"].Value = insemination.FarmNumber;
                             command.Parameters["@date"].Value = insemination.Date;
                             command.Parameters["@earNumber"].Value = insemination.EarNumber;
                             command.Parameters["@counter"].Value = insemination.Counter;
-                            int.TryParse(command.ExecuteScalar().ToString(), out recordCount);
+                            int.TryParse(Convert.ToString(command.ExecuteScalar()), out recordCount);
                             if (recordCount > 0)
                             {
                                 _processRepo.CreateNewProcessIfNotExisiting(insemination.ProcessNumber, insemination.FarmNumber, insemination.Date);
