@@ -31,14 +31,14 @@ namespace ZalnoRen.ImportCSV.charges
             bool success = false;
             bool result = true;
 
-            ads = viewHelper;
+            _viewHelper = viewHelper;
 
             var transmitChargesFileEmployeeData = currentTechnician.PersonalNumber.Trim()+ "_" + _settingsHelper.GetCurrentNumberOfEmployee().Trim() +"_n.ch2";
 
             var files = Directory.GetFiles(importFilesPath).Where((string name) => name.Contains(transmitChargesFileEmployeeData)).ToArray();
             if (files == null || files.Length == 0)
             {
-                adr.InfoFormat(Application.Context.GetString(Resource.String.MessageChargesFileMissing));
+                Log.InfoFormat(Application.Context.GetString(Resource.String.MessageChargesFileMissing));
 
                 return true;
             }
@@ -58,19 +58,19 @@ namespace ZalnoRen.ImportCSV.charges
                     },
                     erorMsg =>
                     {
-                        adr.Error(erorMsg);
+                        Log.Error(erorMsg);
                     });
 
                     if (!success)
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveChargesIntoDB));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveChargesIntoDB));
 
                         return false;
                     }
                 }
                 else
                 {
-                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNoValidChargesToSave));
+                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNoValidChargesToSave));
 
                     return false;
                 }
@@ -81,7 +81,7 @@ namespace ZalnoRen.ImportCSV.charges
 
         private bool ReadAndValidateChargesFile(string filePath, string fileName, ref List<ImportErrorProtocol> listOfErrors, ref List<Charge> listOfCharges, User currentTechnician)
         {
-            adr.InfoFormat("Die Chargen-Datei [" + fileName + "] wird importiert...");
+            Log.InfoFormat("Die Chargen-Datei [" + fileName + "] wird importiert...");
 
             var result = true;
 
@@ -111,7 +111,7 @@ namespace ZalnoRen.ImportCSV.charges
                             {
                                 listOfErrors.Add(new ImportErrorProtocol(fileName, ErrorType.ColumnCountsToSmall, line, -1, currentTechnician.PersonalNumber));
 
-                                adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
+                                Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
                                                " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt" + ":" + line + " |");
 
                                 result = false;
@@ -125,7 +125,7 @@ namespace ZalnoRen.ImportCSV.charges
                             {
                                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, 1, currentTechnician.PersonalNumber));
 
-                                adr.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
+                                Log.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
                                                " | ZeilenNr:" + lineNumber + " | Inhalt" + ":" + line + " |");
 
                                 result = false;
@@ -147,7 +147,7 @@ namespace ZalnoRen.ImportCSV.charges
                             {
                                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, 4, currentTechnician.PersonalNumber));
 
-                                adr.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
+                                Log.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
                                                " | ZeilenNr:" + lineNumber + " | Inhalt" + ":" + line + " |");
 
                                 result = false;
@@ -160,7 +160,7 @@ namespace ZalnoRen.ImportCSV.charges
                             {
                                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, 3, currentTechnician.PersonalNumber));
 
-                                adr.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
+                                Log.ErrorFormat("Fehler in ImportChargeHelper: | Code:" + (int)errorType + " | Datei:" + fileName +
                                                " | ZeilenNr:" + lineNumber + " | Inhalt" + ":" + line + " |");
 
                                 result = false;
@@ -175,7 +175,7 @@ namespace ZalnoRen.ImportCSV.charges
             }
             catch (Exception e)
             {
-                adr.ErrorFormat("Es ist ein Fehler beim Import der Chargen-Datei aufgetreten ex:" + e.Message);
+                Log.ErrorFormat("Es ist ein Fehler beim Import der Chargen-Datei aufgetreten ex:" + e.Message);
                 return false;
             }
 

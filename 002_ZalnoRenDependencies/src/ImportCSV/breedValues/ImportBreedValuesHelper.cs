@@ -32,13 +32,13 @@ namespace ZalnoRen.ImportCSV.breedValues
         {
             bool succesfull = false;
             bool result = true;
-            this.ads = viewHelper;
+            this._viewHelper = viewHelper;
             string fileName = currentTechnician.PersonalNumber.Trim() + "_" + _settingsHelper.GetCurrentNumberOfEmployee().Trim() + "_n.zw2";
             string oldFileName = "Zucht2.neu";
             var arrFiles = System.IO.Directory.GetFiles(importFilesPath).Where(name => name.Contains(fileName) || name.Contains(oldFileName)).ToArray();
             if (arrFiles == null || arrFiles.Length == 0)
             {
-                adr.InfoFormat(Application.Context.GetString(Resource.String.MessageChargesFileMissing));
+                Log.InfoFormat(Application.Context.GetString(Resource.String.MessageChargesFileMissing));
                 return true;
             }
             DataTable operationTable = new DataTable();
@@ -52,10 +52,10 @@ namespace ZalnoRen.ImportCSV.breedValues
                     {
                         succesfull = _breedValuesRep.SaveImportedBreedValues(operationTable);
                         if (!succesfull)
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBreedValuesIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBreedValuesIntoDB));
                     }
                     else
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBreedValuesWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBreedValuesWereImported));
 
                     return succesfull;
                 }
@@ -66,10 +66,10 @@ namespace ZalnoRen.ImportCSV.breedValues
                     {
                         succesfull = _breedValuesRep.SaveImportedBreedValues(operationTable);
                         if (!succesfull)
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBreedValuesIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBreedValuesIntoDB));
                     }
                     else
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBreedValuesWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBreedValuesWereImported));
                     
                     return succesfull;
                 }
@@ -79,7 +79,7 @@ namespace ZalnoRen.ImportCSV.breedValues
 
         private bool ReadAndValidateCurrentBreedValue(string filePath, string fileName, ref List<ImportErrorProtocol> listOfErrors, ref DataTable dataTable, User currentTechnician)
         {
-            adr.InfoFormat("Die Zuchtwert-Datei [" + fileName + "] wird importiert...");
+            Log.InfoFormat("Die Zuchtwert-Datei [" + fileName + "] wird importiert...");
             int errorColumn = -1;
             bool result = true;
             string lineContent = "";
@@ -114,14 +114,14 @@ namespace ZalnoRen.ImportCSV.breedValues
                                     alreadyCountetBreedValues.Add(arrChargeColumns[0]);
                                 else
                                 {
-                                    adr.InfoFormat("Zuchtwerte für Bulle sind bereits vorhanden, damit wird diese Zeile nicht importiert.");
+                                    Log.InfoFormat("Zuchtwerte für Bulle sind bereits vorhanden, damit wird diese Zeile nicht importiert.");
                                     continue;
                                 }
 
                                 if (arrChargeColumns.Count() < 83)
                                 {
                                     listOfErrors.Add(new ImportErrorProtocol(fileName, ErrorType.ColumnCountsToSmall, lineContent, -1, currentTechnician.PersonalNumber));
-                                    this.adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
+                                    this.Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
                                         " | Datei:" + fileName + " | ZeilenNr:" + currentLineCounter + " | Inhalt:" + lineContent + " |");
                                     result = false;
                                     continue;
@@ -159,7 +159,7 @@ namespace ZalnoRen.ImportCSV.breedValues
             }
             catch (Exception ex)
             {
-                adr.ErrorFormat("Beim Import der Bullenbestände ist ein Fehler aufgetreten ex:" + ex.Message);
+                Log.ErrorFormat("Beim Import der Bullenbestände ist ein Fehler aufgetreten ex:" + ex.Message);
                 if (lineContent.Length > 0 && errorColumn >= 0)
                 {
                     listOfErrors.Add(new ImportErrorProtocol(fileName, errorValidate, lineContent, errorColumn, currentTechnician.PersonalNumber));

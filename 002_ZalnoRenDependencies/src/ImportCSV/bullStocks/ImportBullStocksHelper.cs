@@ -70,11 +70,11 @@ namespace ZalnoRen.ImportCSV.bullStocks
                 FileInfo bsFile = new FileInfo(Path.Combine(importFilesPath, bullStockFileName));
                 if (!bsFile.Exists)
                 {
-                    this.adr.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullStockFileMissing));
+                    this.Log.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullStockFileMissing));
                     return true;
                 }
 
-                this.adr.InfoFormat("Die Bullenbestände-Datei [" + bullStockFileName + "] wird importiert...");
+                this.Log.InfoFormat("Die Bullenbestände-Datei [" + bullStockFileName + "] wird importiert...");
                 List<Bull> bullsList = _bullsResp.GetAllBulls(_userRole);
                 List<Farm> farmsList = _farmsResp.GetAllFarms();
 
@@ -115,7 +115,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             }
             catch (Exception ex)
             {
-                this.adr.ErrorFormat("{0} {1}", Application.Context.GetString(Resource.String.ErrorMessageImportOfBullStockFailed), ex.Message);
+                this.Log.ErrorFormat("{0} {1}", Application.Context.GetString(Resource.String.ErrorMessageImportOfBullStockFailed), ex.Message);
                 return false;
             }
         }
@@ -131,7 +131,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
                 var statusDeletedKnownCodeset = codesetsRep.GetCodesetWithName("KZ_STATUSBEWSATZ_GELOESCHT_BEKANNT");
                 var statusStornoKnownCodeset = codesetsRep.GetCodesetWithName("KZ_STATUSBEWSATZ_STORNO_BEKANNT");
 
-                adr.InfoFormat("Start BullStocks Correction");
+                Log.InfoFormat("Start BullStocks Correction");
                 List<Insemination> stillNotSentInseminations = sqlite.GetAllNotSendInseminations();
                 /// New --> BS eingeben
                 foreach (var insemination in stillNotSentInseminations)
@@ -170,9 +170,9 @@ namespace ZalnoRen.ImportCSV.bullStocks
             }
             catch (Exception)
             {
-                adr.ErrorFormat("Exception in ImportBullStocksHelper::CorrectBullStocks()");
+                Log.ErrorFormat("Exception in ImportBullStocksHelper::CorrectBullStocks()");
             }
-            adr.InfoFormat("BullStocks Correction finished");
+            Log.InfoFormat("BullStocks Correction finished");
         }
 
         private void CorrectFarmStorages()
@@ -270,7 +270,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (columnsOfLine.Count() < 5)
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, ErrorType.ColumnCountsToSmall, line, -1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
+                this.Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullStockImport) +
                     " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }
@@ -280,7 +280,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (!ValidateBullNr(columnsOfLine[curColumn].Trim(), bullsList, ref bullStocks, out errorType))
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, curColumn + 1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(messageError +
+                this.Log.ErrorFormat(messageError +
                     " | Code:" + (int)errorType + " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }
@@ -288,7 +288,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (!ValidateFarmNr(columnsOfLine[curColumn].Trim(), farmsList, ref bullStocks, out errorType))
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, curColumn + 1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(messageError +
+                this.Log.ErrorFormat(messageError +
                     " | Code:" + (int)errorType + " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }
@@ -296,7 +296,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (!ValidateShelf(columnsOfLine[curColumn].Trim(), ref bullStocks, out errorType))
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, curColumn + 1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(messageError +
+                this.Log.ErrorFormat(messageError +
                     " | Code:" + (int)errorType + " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }
@@ -304,7 +304,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (!ValidateAmount(columnsOfLine[curColumn].Trim(), ref bullStocks, out errorType))
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, curColumn + 1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(messageError +
+                this.Log.ErrorFormat(messageError +
                     " | Code:" + (int)errorType + " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }
@@ -312,7 +312,7 @@ namespace ZalnoRen.ImportCSV.bullStocks
             if (!ValidateChargeNumber(columnsOfLine[curColumn].Trim(), ref bullStocks, out errorType))
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, curColumn + 1, currentTechnician.PersonalNumber));
-                this.adr.ErrorFormat(messageError +
+                this.Log.ErrorFormat(messageError +
                     " | Code:" + (int)errorType + " | Datei:" + fileName + " | ZeilenNr:" + lineNumber + " | Inhalt:" + line + " |");
                 return false;
             }

@@ -12,15 +12,9 @@ namespace ZalnoRen.ImportCSV
     {
         protected const char SEPARATOR = ';';
 
-        protected IViewHelper ads;
+        protected IViewHelper _viewHelper;
 
-        protected ILog adr = LogManager.GetLogger("ImportHelper");
-
-        protected IViewHelper _viewHelper { get => ads; set => ads = value; }
-
-        protected IViewHelper ViewHelper { get => ads; set => ads = value; }
-
-        protected ILog Log => adr;
+        protected ILog Log = LogManager.GetLogger("ImportHelper");
 
         protected int FAMRNUMBER_LENGTH = 8;
         protected int BULLNUMBER_LENGTH = 8;

@@ -69,7 +69,7 @@ namespace ZalnoRen.ImportCSV.bulls
         {
             _currentRegularTechnician = currentTechnician;
             var importSuccessful = false;
-            ads = viewHelper;
+            _viewHelper = viewHelper;
 
             string fileNameNew = currentTechnician.PersonalNumber.Trim() + "_" + numberOfEmployee.Trim() + "_n.bu2";
             string fileNameExisting = currentTechnician.PersonalNumber.Trim() + "_" + numberOfEmployee.Trim() + "_e.bu2";
@@ -80,7 +80,7 @@ namespace ZalnoRen.ImportCSV.bulls
                 .Where(name => name.Contains(fileNameNew) || name.Contains(fileNameExisting) || name.Contains(fileNameNewDemoExtern) || name.Contains(fileNameExistingDemoExtern)).ToArray();
             if (allFilesForBulls == null || allFilesForBulls.Length == 0) 
             {
-                adr.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullsFileMissing), new object[0]);
+                Log.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullsFileMissing), new object[0]);
                 return true;
             }
             List<Bull> listOfCurrentBullsToImport = null;
@@ -99,12 +99,12 @@ namespace ZalnoRen.ImportCSV.bulls
                         importSuccessful = _bullsRepo.CreateNewBullsInDatabase(listOfCurrentBullsToImport);
                         if (!importSuccessful)
                         {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
                         importSuccessful = false;
                     }
                     return importSuccessful;
@@ -121,12 +121,12 @@ namespace ZalnoRen.ImportCSV.bulls
                         importSuccessful = _bullsRepo.UpdateBullsInDatabase(listOfCurrentBullsToImport);
                         if (!importSuccessful)
                         {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
                         importSuccessful = false;
                     }
                     return importSuccessful;
@@ -145,12 +145,12 @@ namespace ZalnoRen.ImportCSV.bulls
                         importSuccessful = _bullsRepo.CreateNewBullsInDatabase(listOfCurrentBullsToImport);
                         if (!importSuccessful)
                         {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
                         importSuccessful = false;
                     }
                     return importSuccessful;
@@ -168,12 +168,12 @@ namespace ZalnoRen.ImportCSV.bulls
                         importSuccessful = _bullsRepo.UpdateBullsInDatabase(listOfCurrentBullsToImport);
                         if (!importSuccessful)
                         {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveBullsIntoDB), new object[0]);
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllBullsWereImported), new object[0]);
                         importSuccessful = false;
                     }
                     return importSuccessful;
@@ -190,7 +190,7 @@ namespace ZalnoRen.ImportCSV.bulls
           ref List<ImportErrorProtocol> listOfErrors,
           ref List<Bull> listOfBullsToImport)
         {
-            adr.InfoFormat("Die Bullen-Datei [" + nameOfFile + "] wird importiert...", new object[0]);
+            Log.InfoFormat("Die Bullen-Datei [" + nameOfFile + "] wird importiert...", new object[0]);
 
             listOfBullsToImport = new List<Bull>();
 
@@ -235,7 +235,7 @@ namespace ZalnoRen.ImportCSV.bulls
                                             listOfErrors.Add(new ImportErrorProtocol(nameOfFile, errTyp, userData,
                                                 currentField != -1 ? ++currentField : currentField = -1,
                                                 _currentRegularTechnician.PersonalNumber));
-                                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullsImport) + "|Error:" + errTyp + " | Datei:" + nameOfFile + " | ZeilenNr:" + rowCount + " | Inhalt:" + userData + " |", new object[0]);
+                                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullsImport) + "|Error:" + errTyp + " | Datei:" + nameOfFile + " | ZeilenNr:" + rowCount + " | Inhalt:" + userData + " |", new object[0]);
                                         }
                                         if (curBull != null)
                                         {
@@ -247,7 +247,7 @@ namespace ZalnoRen.ImportCSV.bulls
                                         listOfErrors.Add(new ImportErrorProtocol(nameOfFile, errTyp, userData,
                                             currentField != -1 ? ++currentField : currentField = -1,
                                             _currentRegularTechnician.PersonalNumber));
-                                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullsImport) + "|Error:" + errTyp + " | Datei:" + nameOfFile + " | ZeilenNr:" + rowCount + " | Inhalt:" + userData + " |", new object[0]);
+                                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinBullsImport) + "|Error:" + errTyp + " | Datei:" + nameOfFile + " | ZeilenNr:" + rowCount + " | Inhalt:" + userData + " |", new object[0]);
                                     }
                                 }
                                 rowCount++;
@@ -258,13 +258,13 @@ namespace ZalnoRen.ImportCSV.bulls
                 }
                 else
                 {
-                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageBullsFileMissing), new object[0]);
+                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageBullsFileMissing), new object[0]);
                     returnResult = false;
                 }
             }
             catch (Exception ex)
             {
-                adr.ErrorFormat("ImportBullsHelper::ReadAndValidateCurrentBullFile::Exception:" + ex.Message, new object[0]);
+                Log.ErrorFormat("ImportBullsHelper::ReadAndValidateCurrentBullFile::Exception:" + ex.Message, new object[0]);
                 returnResult = false;
             }
             return returnResult;
@@ -334,7 +334,7 @@ namespace ZalnoRen.ImportCSV.bulls
                     isTestBullsCodeset = repo.GetCodesetWithName(EvaluatedBull.KZ_PRUEFBULLE_NEIN.ToString());
                 }, err =>
                 {
-                    adr.Error(err);
+                    Log.Error(err);
                 });
             }
             else
@@ -344,7 +344,7 @@ namespace ZalnoRen.ImportCSV.bulls
                     isTestBullsCodeset = repo.GetCodesetWithGroupAndValue("KZ_PRUEFBULLE", isTestBullStr);
                 }, err =>
                 {
-                    adr.Error(err);
+                    Log.Error(err);
                 });
             }
             if (isTestBullsCodeset == null)

@@ -32,7 +32,7 @@ namespace ZalnoRen.ImportCSV.subSettings
         {
             _viewHelper = viewHelper;
 
-            adr.InfoFormat("Die Sonsitg-Einstellungen-Datei [" + importFilesPath + "] wird importiert...");
+            Log.InfoFormat("Die Sonsitg-Einstellungen-Datei [" + importFilesPath + "] wird importiert...");
 
             try
             {
@@ -48,7 +48,7 @@ namespace ZalnoRen.ImportCSV.subSettings
                 }
                 else
                 {
-                    adr.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullStockFileMissing));
+                    Log.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageBullStockFileMissing));
                     FileWasFound = false;
                     return true;
                 }
@@ -90,7 +90,7 @@ namespace ZalnoRen.ImportCSV.subSettings
             }
             catch (Exception e)
             {
-                adr.ErrorFormat("{0} {1}", Application.Context.GetString(Resource.String.ErrorMessageImportOfBullStockFailed), e.Message);
+                Log.ErrorFormat("{0} {1}", Application.Context.GetString(Resource.String.ErrorMessageImportOfBullStockFailed), e.Message);
                 return false;
             }
         }
@@ -107,7 +107,7 @@ namespace ZalnoRen.ImportCSV.subSettings
 
         private bool ParseAdvancedSettingsLine(string line, int lineNumber, string fileName, User currentTechnician, out Setting setting, ref List<ImportErrorProtocol> listOfErrors)
         {
-            adr.InfoFormat("Die SonstigenEinstellungen-Datei [" + fileName + "] wird importiert...");
+            Log.InfoFormat("Die SonstigenEinstellungen-Datei [" + fileName + "] wird importiert...");
 
             setting = new Setting();
             string[] elements = line.Split(';');
@@ -115,7 +115,7 @@ namespace ZalnoRen.ImportCSV.subSettings
             if (elements.Count() < 3)
             {
                 listOfErrors.Add(new ImportErrorProtocol(fileName, ErrorType.ColumnCountsToSmall, line, -1, currentTechnician.PersonalNumber));
-                adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinSubSettingsImport)
+                Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinSubSettingsImport)
                                  + " | Datei:" + fileName
                                  + " | ZeilenNr:" + lineNumber
                                  + " | Inhalt:" + line + " |");
@@ -136,7 +136,7 @@ namespace ZalnoRen.ImportCSV.subSettings
             {
                 errorType = ErrorType.MissingValue;
                 listOfErrors.Add(new ImportErrorProtocol(fileName, errorType, line, 1, currentTechnician.PersonalNumber));
-                adr.ErrorFormat(errMessage + " | Code:" + (int)errorType + " | Datei:" + fileName
+                Log.ErrorFormat(errMessage + " | Code:" + (int)errorType + " | Datei:" + fileName
                                  + " | ZeilenNr:" + lineNumber
                                  + " | Inhalt:" + line + " |");
                 return false;

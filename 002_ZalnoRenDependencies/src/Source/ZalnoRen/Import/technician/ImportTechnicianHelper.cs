@@ -61,7 +61,7 @@ namespace ZalnoRen.ImportCSV.technician
             SettingsHelper helper = new SettingsHelper();
             bool returnValue = false;
 
-            this.ads = viewHelper;
+            this._viewHelper = viewHelper;
 
             var technicianPersonalnumber = currentTechnician.PersonalNumber.ToString();
             var regularTechnicianPersonalnumber = helper.GetCurrentNumberOfEmployee();
@@ -77,7 +77,7 @@ namespace ZalnoRen.ImportCSV.technician
 				Where(name => name.Contains(usersImportFile1) || name.Contains(usersImportFile2) || name.Contains(usersImportFile3) || name.Contains(usersImportFile4)).ToArray();
 
             if (availabeTechnicianImportFiles == null || availabeTechnicianImportFiles.Length == 0) {
-                adr.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageUsersFileMissing));
+                Log.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageUsersFileMissing));
                 return true;
             }
 
@@ -95,12 +95,12 @@ namespace ZalnoRen.ImportCSV.technician
                     {
                         returnValue = _usersRepo.CreateNewUsersFromImportFile(listOfUsers);
                         if (returnValue == false) {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
                         returnValue = false;
                     }
                     CheckRegularTechnician(ref listOfErrors, techFileToImport);
@@ -114,12 +114,12 @@ namespace ZalnoRen.ImportCSV.technician
                     {
                         returnValue = _usersRepo.UpdateUsersFromImportFile(listOfUsers);
                         if (returnValue == false) {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
                         returnValue = false;
                     }
                     CheckRegularTechnician(ref listOfErrors, techFileToImport);
@@ -133,12 +133,12 @@ namespace ZalnoRen.ImportCSV.technician
                     {
                         returnValue = _usersRepo.CreateNewUsersFromImportFile(listOfUsers);
                         if (returnValue == false) {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
                         returnValue = false;
                     }
                     CheckRegularTechnician(ref listOfErrors, techFileToImport);
@@ -151,12 +151,12 @@ namespace ZalnoRen.ImportCSV.technician
                     {
                         returnValue = _usersRepo.UpdateUsersFromImportFile(listOfUsers);
                         if (returnValue == false) {
-                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
+                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageCantSaveUsersIntoDB));
                         }
                     }
                     else
                     {
-                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
+                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllUsersWereImported));
                         returnValue = false;
                     }
                     CheckRegularTechnician(ref listOfErrors, techFileToImport);
@@ -177,7 +177,7 @@ namespace ZalnoRen.ImportCSV.technician
             bool containsRegularTechnician = ProveIfRegularTechnicianExsisiting();
             if (containsRegularTechnician == false) {
                 listOfErrors.Add(new ImportErrorProtocol(file,ErrorType.RegularTechnicianIsMissing, "Stammtechniker wurde nicht importiert!Das Programm besitzt keine Stammtechnikernummer!", 0, this._currentRegularTechnician.PersonalNumber));
-                this.ads.ShowDialogMessageMainUI(R.GetString(Resource.String.HeaderError), "Das Programm besitzt keine Stammtechnikernummer! Sie können keine Erfassungen vornehmen.  Bitte melden Sie sich unbedingt in der Zentrale.");
+                this._viewHelper.ShowDialogMessageMainUI(R.GetString(Resource.String.HeaderError), "Das Programm besitzt keine Stammtechnikernummer! Sie können keine Erfassungen vornehmen.  Bitte melden Sie sich unbedingt in der Zentrale.");
             }
         }
 
@@ -198,8 +198,8 @@ namespace ZalnoRen.ImportCSV.technician
 
         public bool ReadAndValidateCurrentUsersFile(String filePath, string nameOfFile, ref List<ImportErrorProtocol> listOfErrors, ref List<User> listOfUsers)
         {
-            adr.InfoFormat("Die Techniker-Datei [" + nameOfFile + "] wird importiert...");
-            adr.InfoFormat(Application.Context.GetString(Resource.String.MessageImportRunning));
+            Log.InfoFormat("Die Techniker-Datei [" + nameOfFile + "] wird importiert...");
+            Log.InfoFormat(Application.Context.GetString(Resource.String.MessageImportRunning));
 
             listOfUsers = new List<User>();
             User aktuellUser = null;
@@ -247,7 +247,7 @@ namespace ZalnoRen.ImportCSV.technician
                                 //add to protocol
                                 listOfErrors.Add(new ImportErrorProtocol(nameOfFile, errorType, line, _currentFieldNumber == -1 ? _currentFieldNumber = -1 : _currentFieldNumber + 1, this._currentRegularTechnician.PersonalNumber));
 
-                                adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinUsersImport)
+                                Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageWithinUsersImport)
                                                 + "|Error:" + errorType
                                                 + " | Datei:" + nameOfFile
                                                 + " | ZeilenNr:" + numberOfLines
@@ -263,7 +263,7 @@ namespace ZalnoRen.ImportCSV.technician
             }
             catch (Exception e)
             {
-                adr.ErrorFormat("ImportTechnicianHelper::ReadAndValidateCurrentUsersFile::Exception:"+e.Message);
+                Log.ErrorFormat("ImportTechnicianHelper::ReadAndValidateCurrentUsersFile::Exception:"+e.Message);
                 returnValue = false;
                 return returnValue;
             }
@@ -368,7 +368,7 @@ namespace ZalnoRen.ImportCSV.technician
                         _typeOfTechnician = cs_technicianType;
                     }), new Action<string>((string errorMessage) =>
                     {
-                        adr.Error(errorMessage);
+                        Log.Error(errorMessage);
                     }));
                     if (_typeOfTechnician == null)
                     {

@@ -587,7 +587,7 @@ namespace ZalnoRen.ImportCSV.animals
             _currentRegularTechnician = currentTechnician;
             SettingsHelper settingsHelper = new SettingsHelper();
             bool isSuccess = false;
-            ViewHelper = viewHelper;
+            _viewHelper = viewHelper;
             string currentTechnicianNumber = currentTechnician.PersonalNumber.ToString();
             string currentNumberOfEmployee = settingsHelper.GetCurrentNumberOfEmployee();
             string animalFileNameOne = currentTechnicianNumber.Trim() + "_" + currentNumberOfEmployee.Trim() + "_n.ti2";

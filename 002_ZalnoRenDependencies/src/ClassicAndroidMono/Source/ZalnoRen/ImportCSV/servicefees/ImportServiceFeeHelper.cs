@@ -110,7 +110,7 @@ namespace ZalnoRen.ImportCSV.servicefees
             _currentRegularTechnician = currentTechnician;
             _listOfErrors = listOfErrors;
             var isSucessfull = false;
-            ads = viewHelper;
+            _viewHelper = viewHelper;
 
 
             const string filter2 = "DLGebuehr2.neu";
@@ -121,7 +121,7 @@ namespace ZalnoRen.ImportCSV.servicefees
 
             if (filesOfServiceFee == null || filesOfServiceFee.Length == 0)
             {
-                adr.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageServiceFeeFileMissing));
+                Log.InfoFormat(Application.Context.GetString(Resource.String.ErrorMessageServiceFeeFileMissing));
                 return true;
             }
 
@@ -136,18 +136,18 @@ namespace ZalnoRen.ImportCSV.servicefees
 
                 if (programIsCompletelyImported)
                 {
-                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllServiceFeesWereSuccessfullyImported));
+                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllServiceFeesWereSuccessfullyImported));
                 }
 
                 isSucessfull = _serviceFeeRep.CreateNewServiceFeesInDatabase(listOfServiceFees);
 
                 if (isSucessfull)
                 {
-                    adr.InfoFormat(Application.Context.GetString(Resource.String.InfoMessageServiceFeesWereSuccessfullyImported));
+                    Log.InfoFormat(Application.Context.GetString(Resource.String.InfoMessageServiceFeesWereSuccessfullyImported));
                 }
                 else
                 {
-                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageFailedToSaveServiceFeesinDatabase));
+                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageFailedToSaveServiceFeesinDatabase));
                 }
 
                 return isSucessfull;
@@ -165,8 +165,8 @@ namespace ZalnoRen.ImportCSV.servicefees
         /// <returns>true / false if import was successfull</returns>
         public bool ImportServiceFeeFile(string filePath, string nameOfFile, ref List<ServiceFee> listOfServiceFees)
         {
-            adr.InfoFormat("Die Dienstleistungen-Datei [" + nameOfFile + "] wird importiert...");
-            adr.InfoFormat(Application.Context.GetString(Resource.String.InfoMessageImportServiceFeesStarted));
+            Log.InfoFormat("Die Dienstleistungen-Datei [" + nameOfFile + "] wird importiert...");
+            Log.InfoFormat(Application.Context.GetString(Resource.String.InfoMessageImportServiceFeesStarted));
 
             var isImportProgrammData = false;
             Codeset codesetObject = null;
@@ -206,7 +206,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                         _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, _errorType, line,
                                             (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
 
-                                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService)+"|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService)+"|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                         continue;
                                     }
 
@@ -218,7 +218,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                         _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, _errorType, line,
                                             (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
 
-                                        adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                        Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                         continue;
                                     }
 
@@ -237,7 +237,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                             _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, _errorType, line,
                                                 (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
 
-                                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                             continue;
                                         }
 
@@ -269,13 +269,13 @@ namespace ZalnoRen.ImportCSV.servicefees
                                             _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, ErrorType.NoMatch, line,
                                                 (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
 
-                                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                         }
                                         else
                                         {
                                             _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, (_errorType), line, (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
 
-                                            adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                            Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                         }
 
                                         isImportProgrammData = true;
@@ -293,7 +293,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                 {
                                     isImportProgrammData = true;
                                     _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, _errorType, line, (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
-                                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
+                                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                 }
                             }
                             streamReader.Close();
@@ -302,13 +302,13 @@ namespace ZalnoRen.ImportCSV.servicefees
                 }
                 else
                 {
-                    adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageServiceFeeFileMissing));
+                    Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageServiceFeeFileMissing));
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                adr.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageImportOfServiceFeeFailed) + ":Exception:" + ex.Message);
+                Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageImportOfServiceFeeFailed) + ":Exception:" + ex.Message);
                 isImportProgrammData = true;
             }
             return isImportProgrammData;
@@ -376,7 +376,7 @@ namespace ZalnoRen.ImportCSV.servicefees
             },
             errorMessage =>
             {
-                adr.Error(errorMessage);
+                Log.Error(errorMessage);
             });
 
             if (serviceCodesets.Count > 0)
