@@ -69,7 +69,7 @@ namespace DorneLor.UI
             }
 
             tableView = view.FindViewById<WidgetTableView>(DorneLor.Resource.Id.widget_tableView);
-            tableView.TableHeaderTextColor = 2131492945;
+            tableView.TableHeaderTextColor = Resource.Color.TableHeader;
 
             if (MyViewCreated != null) MyViewCreated();
 

@@ -69,19 +69,19 @@ namespace DorneLor.UI
 				switch (editTextNumber)
 				{
 				case 2:
-					empty = R.GetString(2131165682);
+					empty = R.GetString(Resource.String.FieldBehaelter);
 					ShowNumberPickerForEditText(position, editTextNumber, editTextValue, empty, _maxValueContainer, _minValueContainer);
 					break;
 				case 3:
-					empty = R.GetString(2131165420);
+					empty = R.GetString(Resource.String.FieldShelf);
 					ShowNumberPickerForEditText(position, editTextNumber, editTextValue, empty, _maxValueShelf, _minValueShelf);
 					break;
 				case 4:
-					empty = R.GetString(2131165682);
+					empty = R.GetString(Resource.String.FieldBehaelter);
 					ShowNumberPickerForEditText(position, editTextNumber, editTextValue, empty, _maxValueContainer, _minValueContainer);
 					break;
 				case 5:
-					empty = R.GetString(2131165420);
+					empty = R.GetString(Resource.String.FieldShelf);
 					ShowNumberPickerForEditText(position, editTextNumber, editTextValue, empty, _maxValueShelf, _minValueShelf);
 					break;
 				}
@@ -139,11 +139,11 @@ namespace DorneLor.UI
 
 		public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
 		{
-			inflater.Inflate(2131689485, menu);
-			menuItemSearch = menu.FindItem(2131296746);
+			inflater.Inflate(Resource.Menu.MenuSearchPrint, menu);
+			menuItemSearch = menu.FindItem(Resource.Id.MenuActionSearch);
 			searchView = Android.Support.V4.View.MenuItemCompat.GetActionView(menuItemSearch).JavaCast<Android.Support.V7.Widget.SearchView>();
 			searchView.SetIconifiedByDefault(iconified: true);
-			searchView.QueryHint = GetString(2131165738);
+			searchView.QueryHint = GetString(Resource.String.ActionSearch);
 			searchView.QueryTextChange += searchView_QueryTextChange;
 			FragmentUtils.SetSearchViewTextColor(searchView);
 			base.OnCreateOptionsMenu(menu, inflater);
@@ -153,10 +153,10 @@ namespace DorneLor.UI
 		{
 			if (view == null)
 			{
-				view = inflater.Inflate(2130903122, container, attachToRoot: false);
+				view = inflater.Inflate(Resource.Layout.FragmentStoragesOverview, container, attachToRoot: false);
 			}
-			tableView = view.FindViewById<WidgetTableView>(2131296639);
-			tableView.TableHeaderTextColor = 2131492945;
+			tableView = view.FindViewById<WidgetTableView>(Resource.Id.TableViewFarms);
+			tableView.TableHeaderTextColor = Resource.Color.TableHeader;
 			MyViewCreated?.Invoke();
 			return view;
 		}
@@ -171,7 +171,7 @@ namespace DorneLor.UI
 		{
 			base.OnOptionsItemSelected(item);
 			int itemId = item.ItemId;
-			if (itemId == 2131296756)
+			if (itemId == Resource.Id.MenuActionPrint)
 			{
 				_presenter.OnPrintCalled();
 			}

@@ -34,11 +34,11 @@ namespace DorneLor.UI
 
 		public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
 		{
-			inflater.Inflate(2131689473, menu);
+			inflater.Inflate(Resource.Menu.MenuChargeSelection, menu);
 			if (menu.HasVisibleItems)
 			{
-				menuItemModeFree = menu.FindItem(2131296749);
-				menuItemModePrepaid = menu.FindItem(2131296750);
+				menuItemModeFree = menu.FindItem(Resource.Id.MenuActionModeFree);
+				menuItemModePrepaid = menu.FindItem(Resource.Id.MenuActionModePrepaid);
 			}
 			MyViewCreated?.Invoke();
 			base.OnCreateOptionsMenu(menu, inflater);
@@ -48,10 +48,10 @@ namespace DorneLor.UI
 		{
 			if (view == null)
 			{
-				view = inflater.Inflate(2130903101, container, attachToRoot: false);
+				view = inflater.Inflate(Resource.Layout.FragmentChargeSelection, container, attachToRoot: false);
 			}
-			tableView = view.FindViewById<WidgetTableView>(2131296551);
-			tableView.TableHeaderTextColor = 2131492945;
+			tableView = view.FindViewById<WidgetTableView>(Resource.Id.TableViewCharges);
+			tableView.TableHeaderTextColor = Resource.Color.TableHeader;
 			return view;
 		}
 
@@ -60,16 +60,16 @@ namespace DorneLor.UI
 			base.OnOptionsItemSelected(item);
 			switch (item.ItemId)
 			{
-			case 2131296748:
+			case Resource.Id.MenuActionCancel:
 				chargeSelectionPresenterCallbacks.CancelSelection();
 				break;
-			case 2131296747:
+			case Resource.Id.MenuActionOK:
 				chargeSelectionPresenterCallbacks.OnChargeSelected(currentSelectedRow, true);
 				break;
-			case 2131296749:
+			case Resource.Id.MenuActionModeFree:
 				chargeSelectionPresenterCallbacks.SwitchMode(ChargeSelectionMode.FreeCharge);
 				break;
-			case 2131296750:
+			case Resource.Id.MenuActionModePrepaid:
 				chargeSelectionPresenterCallbacks.SwitchMode(ChargeSelectionMode.PrepaidCharge);
 				break;
 			}
