@@ -787,19 +787,19 @@ namespace ZalnoRen.Database.RepositoriesSQLite
                             {
                                 isTechnician = true;
                             }
-                            int recordCount = -1;
+                            int inseminationId = -1;
                             command.CommandText = "SELECT id from Insemination WHERE dataset=@dataset AND farmNumber=@farmNumber AND date=@date AND earNumber=@earNumber AND counter=@counter LIMIT 1;";
                             command.Parameters["@dataset"].Value = insemination.Dataset;
                             command.Parameters["@farmNumber"].Value = insemination.FarmNumber;
                             command.Parameters["@date"].Value = insemination.Date;
                             command.Parameters["@earNumber"].Value = insemination.EarNumber;
                             command.Parameters["@counter"].Value = insemination.Counter;
-                            int.TryParse(Convert.ToString(command.ExecuteScalar()), out recordCount);
-                            if (recordCount > 0)
+                            int.TryParse(Convert.ToString(command.ExecuteScalar()), out inseminationId);
+                            if (inseminationId > 0)
                             {
                                 _processRepo.CreateNewProcessIfNotExisiting(insemination.ProcessNumber, insemination.FarmNumber, insemination.Date);
                                 command.CommandText = sqlUpdate;
-                                command.Parameters["@id"].Value = recordCount;
+                                command.Parameters["@id"].Value = inseminationId;
                                 command.Parameters["@processNumber"].Value = insemination.ProcessNumber;
                                 command.Parameters["@dataset"].Value = insemination.Dataset;
                                 command.Parameters["@date"].Value = insemination.Date;

@@ -246,9 +246,9 @@ namespace ZalnoRen.ImportCSV.animals
 
         public bool IsDateValid(string date, ref DateTime? dateValidFrom)
         {
-            CultureInfo enGB = new CultureInfo("de-DE");
+            CultureInfo germanCulture = new CultureInfo("de-DE");
             DateTime validFrom;
-            bool success = DateTime.TryParse(date, enGB, DateTimeStyles.None, out validFrom);
+            bool success = DateTime.TryParse(date, germanCulture, DateTimeStyles.None, out validFrom);
             dateValidFrom = validFrom;
             return success;
         }

@@ -132,9 +132,9 @@ namespace ZalnoRen.ImportCSV.servicefees
                 && filePathServiceFeeName.Contains(filter2)
                 && filePathServiceFeeName.EndsWith(filter2))
             {
-                bool programIsCompletelyImported = ImportServiceFeeFile(filePathServiceFeeName, filter2, ref listOfServiceFees);
+                bool errorsOccurred = ImportServiceFeeFile(filePathServiceFeeName, filter2, ref listOfServiceFees);
 
-                if (programIsCompletelyImported)
+                if (errorsOccurred)
                 {
                     Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageNotAllServiceFeesWereSuccessfullyImported));
                 }
@@ -162,13 +162,13 @@ namespace ZalnoRen.ImportCSV.servicefees
         /// <param name="filePath">The file path of service fee file.</param>
         /// <param name="nameOfFile">The name of service fee file.</param>
         /// <param name="listOfServiceFees">The list of all valid service fees.</param>
-        /// <returns>true / false if import was successfull</returns>
+        /// <returns>true if a line was refused or the import failed</returns>
         public bool ImportServiceFeeFile(string filePath, string nameOfFile, ref List<ServiceFee> listOfServiceFees)
         {
             Log.InfoFormat("Die Dienstleistungen-Datei [" + nameOfFile + "] wird importiert...");
             Log.InfoFormat(Application.Context.GetString(Resource.String.InfoMessageImportServiceFeesStarted));
 
-            var isImportProgrammData = false;
+            var errorsOccurred = false;
             Codeset codesetObject = null;
             ServiceFee serviceFee = null;
 
@@ -278,7 +278,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                             Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                         }
 
-                                        isImportProgrammData = true;
+                                        errorsOccurred = true;
                                     }
 
                                     i++;
@@ -291,7 +291,7 @@ namespace ZalnoRen.ImportCSV.servicefees
                                 }
                                 else
                                 {
-                                    isImportProgrammData = true;
+                                    errorsOccurred = true;
                                     _listOfErrors.Add(new ImportErrorProtocol(nameOfFile, _errorType, line, (_currentFieldNumber != -1 ? _currentFieldNumber + 1 : _currentFieldNumber = -1), _currentRegularTechnician.PersonalNumber));
                                     Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageInvalidService) + "|Error:" + _errorType + " | Datei:" + nameOfFile + " | ZeilenNr:" + i + " | Inhalt:" + line + " |");
                                 }
@@ -309,9 +309,9 @@ namespace ZalnoRen.ImportCSV.servicefees
             catch (Exception ex)
             {
                 Log.ErrorFormat(Application.Context.GetString(Resource.String.ErrorMessageImportOfServiceFeeFailed) + ":Exception:" + ex.Message);
-                isImportProgrammData = true;
+                errorsOccurred = true;
             }
-            return isImportProgrammData;
+            return errorsOccurred;
         }
 
         #endregion PUBLIC STUFF
