@@ -1,6 +1,6 @@
 /*
  * Stand-in for the maker's native licence library libPeltator.System.FS.so (see LicenseManager.cs in
- * 002_ZalnoRenDependencies). It makes the letter code of a device from its hardware id and the programme code,
+ * ZalnoRen). It makes the letter code of a device from its hardware id and the programme code,
  * and refuses every licence key: the verify functions return INT_MIN, which no key's digit sum equals.
  * No key passes the licence check.
  */
