@@ -107,32 +107,32 @@ namespace ZalnoRen.Database.RepositoriesSQLite
             try {
                 using (var transaction = _dbHelper.ConnectionCipher.BeginTransaction())
                 {
-                using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
-                {
-                    command.CommandText = "DELETE FROM Charge;";
-                    Convert.ToInt32(command.ExecuteScalar());
-                }
-                using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
-                {
-                    command.CommandText = "INSERT INTO Charge (bullNumber, chargeNumber, containerNumber, farmNumber)  VALUES (@bullNumber, @chargeNumber, @containerNumber, @farmNumber);";
-                    command.Parameters.Add("@bullNumber", System.Data.DbType.String);
-                    command.Parameters.Add("@chargeNumber", System.Data.DbType.String);
-                    command.Parameters.Add("@containerNumber", System.Data.DbType.String);
-                    command.Parameters.Add("@farmNumber", System.Data.DbType.String);
-
-                    foreach (Charge charge in listOfCharges)
+                    using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
                     {
-                        command.Parameters["@bullNumber"].Value = charge.BullNumber;
-                        command.Parameters["@chargeNumber"].Value = charge.ChargeNumber;
-                        command.Parameters["@containerNumber"].Value = charge.ContainerNumber;
-                        command.Parameters["@farmNumber"].Value = charge.FarmNumber;
-                        if(command.ExecuteNonQuery() < 0)
+                        command.CommandText = "DELETE FROM Charge;";
+                        Convert.ToInt32(command.ExecuteScalar());
+                    }
+                    using (SqliteCommand command = _dbHelper.ConnectionCipher.CreateCommand())
+                    {
+                        command.CommandText = "INSERT INTO Charge (bullNumber, chargeNumber, containerNumber, farmNumber)  VALUES (@bullNumber, @chargeNumber, @containerNumber, @farmNumber);";
+                        command.Parameters.Add("@bullNumber", System.Data.DbType.String);
+                        command.Parameters.Add("@chargeNumber", System.Data.DbType.String);
+                        command.Parameters.Add("@containerNumber", System.Data.DbType.String);
+                        command.Parameters.Add("@farmNumber", System.Data.DbType.String);
+
+                        foreach (Charge charge in listOfCharges)
                         {
-                            isComplete = false;
+                            command.Parameters["@bullNumber"].Value = charge.BullNumber;
+                            command.Parameters["@chargeNumber"].Value = charge.ChargeNumber;
+                            command.Parameters["@containerNumber"].Value = charge.ContainerNumber;
+                            command.Parameters["@farmNumber"].Value = charge.FarmNumber;
+                            if(command.ExecuteNonQuery() < 0)
+                            {
+                                isComplete = false;
+                            }
                         }
                     }
-                }
-                transaction.Commit();
+                    transaction.Commit();
                 }
             }
             catch (Exception ex)
