@@ -180,10 +180,7 @@ namespace ZalnoRen.MVP.BullStocksByFarm
                 _bullStocksByFarmView.FarmRegion = regionFromFarmNumber;
                 _bullStocksByFarmView.FarmNumber = numberFromFarmNumber;
                 _bullStocksByFarmView.FarmName = _currentFarm.Name;
-                _bullStocksByFarmView.FarmShelf = _currentFarmStorage != null
-                                                      ? _currentFarmStorage.Container.ToString() + "/" +
-                                                        _currentFarmStorage.Shelf.ToString()
-                                                      : string.Empty;
+                _bullStocksByFarmView.FarmShelf = ShelfOfCurrentFarm();
             }
             else
             {
@@ -194,6 +191,16 @@ namespace ZalnoRen.MVP.BullStocksByFarm
             }
         }
 
+
+        /// <summary>
+        /// Container and shelf of the current farm's storage ("container/shelf"), or empty without a storage.
+        /// </summary>
+        private string ShelfOfCurrentFarm()
+        {
+            return _currentFarmStorage != null
+                       ? _currentFarmStorage.Container.ToString() + "/" + _currentFarmStorage.Shelf.ToString()
+                       : string.Empty;
+        }
 
         private void SetSelectedFarmToCurrent(int farmId)
         {
@@ -465,10 +472,7 @@ namespace ZalnoRen.MVP.BullStocksByFarm
                             _currentFarm = farm;
                             _currentFarmStorage = _farmStorageRep.GetStorageByFarmNumber(farm.Number);
                             _bullStocksByFarmView.FarmName = _currentFarm.Name;
-                            _bullStocksByFarmView.FarmShelf = _currentFarmStorage != null
-                                                                  ? _currentFarmStorage.Container.ToString() + "/" +
-                                                                    _currentFarmStorage.Shelf.ToString()
-                                                                  : string.Empty;
+                            _bullStocksByFarmView.FarmShelf = ShelfOfCurrentFarm();
 
                             _viewHelper.ProgressBarStart(R.GetString(Resource.String.MessagePreparingData));
 
